@@ -1,0 +1,7 @@
+using Microsoft.Xna.Framework;
+using Core.Build.Assets;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace Core.SceneGraph.Grx
+{
+}
