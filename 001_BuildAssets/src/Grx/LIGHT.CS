@@ -5,6 +5,21 @@ using Microsoft.Xna.Framework;
 
 namespace Build.Assets.Grx
 {
+    #region Enum Light
+    /// <summary>
+    /// Light enum definitions
+    /// </summary>
+    public enum LightType : int
+    {
+        Off = 0,
+        Directional,
+        Omni,
+        Pop,
+        Spot,
+        Ambient
+    }
+    #endregion
+
 	public class Light
 	{
 		[ContentSerializer]

@@ -5,6 +5,11 @@ using Microsoft.Xna.Framework.Content;
 
 namespace Build.Assets.Logic
 {
+    public enum AnimationId
+    {
+        None
+    }
+
     public class ArchetypeRenderAnimMovements
     {
         private AnimationId _id;

@@ -1,5 +1,9 @@
 namespace Build.Assets.Logic
 {
+    public class ArchetypeRenderSkinCluster
+    {
+    }
+
     public class ArchetypeRenderSkin
     {
         /// <summary>

@@ -3,12 +3,6 @@ using System.Linq;
 
 namespace Core.Collections
 {
-    public interface IPool
-    {
-        void Reset();
-        int GetEffectiveSize();
-        int GetReallocCount();
-    }
     /// <summary>
     /// Elements are never removed; Reset only rewinds the pointer, so the same instances get handed
     /// out again.

@@ -18,19 +18,6 @@ namespace Core.SceneGraph.Grx
     }
     #endregion
 
-    #region Enum Light
-    /// <summary>
-    /// Light enum definitions
-    /// </summary>
-    public enum LightType : int
-    {
-        Disable = 0,
-        Directional,
-        Omin,
-        Spot
-    }
-    #endregion
-
     #region Enum FlagsObject
     /// <summary>
     /// Flags permitidos para definir un objeto Render

@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace Core.Tests
+{
+    /// <summary>
+    /// The one Game of the test run (MonoGame allows one at a time). Its GraphicsDevice belongs to
+    /// the thread that created it, so every test that draws runs its code through Run.
+    /// </summary>
+    public class GraphicsFixture : IDisposable
+    {
+        readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
+        readonly Thread _thread;
+
+        public Game Game { get; private set; }
+        public GraphicsDeviceManager Graphics { get; private set; }
+
+        public GraphicsFixture()
+        {
+            _thread = new Thread(() => { foreach (Action a in _queue.GetConsumingEnumerable()) a(); });
+            _thread.IsBackground = true;
+            _thread.Start();
+            Run(() =>
+            {
+                Game = new Game();
+                Graphics = new GraphicsDeviceManager(Game);
+                Game.RunOneFrame();
+            });
+        }
+
+        /// <summary>Runs the action on the graphics thread and rethrows what it throws.</summary>
+        public void Run(Action action)
+        {
+            Exception error = null;
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                _queue.Add(() => { try { action(); } catch (Exception e) { error = e; } done.Set(); });
+                done.Wait();
+            }
+            if (error != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        public void Dispose()
+        {
+            Run(() => Game.Dispose());
+            _queue.CompleteAdding();
+        }
+    }
+
+    [CollectionDefinition("Graphics")]
+    public class GraphicsCollection : ICollectionFixture<GraphicsFixture>
+    {
+    }
+}
