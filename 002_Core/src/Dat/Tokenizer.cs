@@ -35,7 +35,10 @@ namespace Core.Dat
 
 			_linesProcessed = 0;
 
-			ProcessNextLine();
+			do
+			{
+				ProcessNextLine();
+			} while (!AtEnd && _currentTokens.Count == 0);
 		}
 		#endregion
 
@@ -141,7 +144,7 @@ namespace Core.Dat
 
 					addNewToken = true;
 				}
-				else if (ch == '/')
+				else if (ch == '/' && (nextCh == '/' || parseCommentLine == 1))
 				{
 					// The second slash emits the pending text plus "//" as one token. The rest of
 					// the line up to CR becomes one token: "a // x" gives a, //, " x".

@@ -19,7 +19,7 @@ namespace Core.MathEx
         /// Approximates a square root by halving the float's exponent bits; only meaningful for
         /// positive finite inputs and the error can reach a few percent.
         /// </summary>
-        public static float SqrtAprox(float value)
+        public static float SqrtAprox(this float value)
         {
             AproxSqrtHelper helper = default(AproxSqrtHelper);
             helper.x = value;
@@ -74,7 +74,7 @@ namespace Core.MathEx
         /// Returns the signed shortest turn from fAng1 to fAng2 for angles in [0, 2π); e.g. 0.1 to
         /// 6.0 gives 6.0 - 2π ≈ -0.28 instead of 5.9.
         /// </summary>
-        public static float GetNearestDiffAngle02PI(float fAng1, float fAng2)
+        public static float GetNearestDiffAngle02PI(this float fAng1, float fAng2)
         {
             float diff = fAng2 - fAng1;
             if (diff >= 0f)

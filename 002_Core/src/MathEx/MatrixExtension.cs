@@ -857,7 +857,7 @@ namespace Core.MathEx
         /// This copies the matrix and forwards to the ref overload. The returned angles are in
         /// radians.
         /// </summary>
-        static public void GetEulerAngles(Matrix mat44, out float x, out float y, out float z)
+        static public void GetEulerAngles(this Matrix mat44, out float x, out float y, out float z)
         {
             GetEulerAngles(ref mat44, out x, out y, out z);
         }

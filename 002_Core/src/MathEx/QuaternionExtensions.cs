@@ -28,7 +28,6 @@ namespace Core.MathEx
             vv = forward.X;
             forward.X = 0;
             pitch = -2.0f * (float) Math.Acos(Vector3.Dot(Vector3.UnitY, forward)) + MathHelper.Pi;
-            vv = forward.X;
             forward.X = vv;
             
             vv = forward.Z;

@@ -167,17 +167,15 @@ namespace Core.MathEx
         /// <returns></returns>
         public static Vector3 RotateY(Vector3 vector3, float p)
         {
-            // This is not a standard Y rotation matrix. With p = 0 it gives (Z, Y, X), so it swaps
-            // X and Z.
-            float posX = ((float)Math.Sin(p) * vector3.X + (float)Math.Cos(p) * vector3.Z);
-            float posZ = ((float)Math.Cos(p) * vector3.X + (float)Math.Sin(p) * vector3.Z);
+            float posX = ((float)Math.Cos(p) * vector3.X + (float)Math.Sin(p) * vector3.Z);
+            float posZ = (-(float)Math.Sin(p) * vector3.X + (float)Math.Cos(p) * vector3.Z);
             return new Vector3(posX, vector3.Y, posZ);
         }
 
         /// <summary>
         /// Calculate the angle of a vector
         /// </summary>
-        public static float GetAngleY(ref Vector3 vDir)
+        public static float GetAngleY(this ref Vector3 vDir)
         {
             // Atan2(X, Z) measures the angle from +Z toward +X. For example, (1, 0, 0) gives pi/2.
             float ang = (float)Math.Atan2(vDir.X, vDir.Z);

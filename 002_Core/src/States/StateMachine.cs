@@ -19,8 +19,8 @@ namespace Core.States
 
         public virtual bool Init()
         {
-            // _StateInitial is never assigned in the shown code, so Init relies on it having been
-            // set before this call. It is dropped once it becomes the current state.
+            // The initial state is dropped once it becomes the current state.
+            this._StateInitial = new StateTemplate<StateMachine>();
             this._StateInitial.Set(this, new BeginDelegate(this.BeginStateInitial), new RunDelegate(this.StateInitial), new EndDelegate(this.EndStateInitial), -1);
             this._currentState = this._StateInitial;
             this._StateInitial = null;
