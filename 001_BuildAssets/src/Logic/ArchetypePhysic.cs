@@ -39,6 +39,13 @@ namespace Build.Assets.Logic
             Human           = 1 << 8,
             Cargo           = 1 << 9,
             DestroyPiece    = 1 << 10,
+            Box             = 1 << 11,
+            Character       = 1 << 12,
+            Water           = 1 << 13,
+            DroppedObject   = 1 << 14,
+            StaticIgnore    = 1 << 15,
+            PlayerObject    = 1 << 16,
+            HelicopterObject= 1 << 17,
             /// <summary>
             /// A combined mask; it has no entry in the name table.
             /// </summary>

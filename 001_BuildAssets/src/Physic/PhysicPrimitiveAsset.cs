@@ -61,7 +61,7 @@ namespace Build.Assets.Physic
         /// <summary>
         /// A sphere uses only Distance1 as its radius.
         /// </summary>
-        public void GetSphere(out Matrix transform, out float radius)
+        public void GetSphere(ref Matrix transform, ref float radius)
         {
             transform = _xform;
             radius = _distance1;
@@ -70,7 +70,7 @@ namespace Build.Assets.Physic
         /// <summary>
         /// A box takes all three distances as its per-axis size.
         /// </summary>
-        public void GetBox(out Matrix transform, out Vector3 scale)
+        public void GetBox(ref Matrix transform, ref Vector3 scale)
         {
             transform = _xform;
             scale = new Vector3(_distance1, _distance2, _distance3);
@@ -79,14 +79,14 @@ namespace Build.Assets.Physic
         /// <summary>
         /// Capsules and cylinders share a layout: Distance1 the length, Distance2 the radius.
         /// </summary>
-        public void GetCapsule(out Matrix transform, out float lenght, out float radius)
+        public void GetCapsule(ref Matrix transform, ref float lenght, ref float radius)
         {
             transform = _xform;
             lenght = _distance1;
             radius = _distance2;
         }
 
-        public void GetCylinder(out Matrix transform, out float lenght, out float radius)
+        public void GetCylinder(ref Matrix transform, ref float lenght, ref float radius)
         {
             transform = _xform;
             lenght = _distance1;

@@ -163,9 +163,10 @@ namespace Core.Physic
 
             // Releases every registered object and empties both lists; heightmaps, floors and the
             // skin-id map are left as they are.
-            for (int i = 0; i < _allPhysicObjects.Count; i++)
+            // A copy is walked, since an object's Clear removes it from the list.
+            foreach (PhysicObject obj in _allPhysicObjects.ToArray())
             {
-                _allPhysicObjects[i].Clear();
+                obj.Clear();
             }
 
             _allPhysicObjects.Clear();
@@ -485,7 +486,7 @@ namespace Core.Physic
             TriangleMeshObject tri = new TriangleMeshObject(id, iGroup, iIgnoreGroup, model, Matrix.Identity, material);
             // This ignore set is applied in place of the iIgnoreGroup argument given to the
             // constructor.
-            AddIgnoreGroups(tri, ArchetypePhysic.PhysicGroup.Box | ArchetypePhysic.PhysicGroup.Chain | ArchetypePhysic.PhysicGroup.Plane | ArchetypePhysic.PhysicGroup.StaticMesh);
+            AddIgnoreGroups(tri, ArchetypePhysic.PhysicGroup.Box | ArchetypePhysic.PhysicGroup.Chains | ArchetypePhysic.PhysicGroup.Plane | ArchetypePhysic.PhysicGroup.StaticMesh);
             AddPhysicObject(tri);
             return tri;
         }
@@ -1133,7 +1134,7 @@ namespace Core.Physic
         {
             foreach (PhysicStaticMeshAsset m in smeshes)
             {
-                CreateStaticMesh(-1, ArchetypePhysic.PhysicGroup.StaticMesh, ArchetypePhysic.PhysicGroup.Box | ArchetypePhysic.PhysicGroup.Chain | ArchetypePhysic.PhysicGroup.Plane | ArchetypePhysic.PhysicGroup.StaticMesh, matrix, m);
+                CreateStaticMesh(-1, ArchetypePhysic.PhysicGroup.StaticMesh, ArchetypePhysic.PhysicGroup.Box | ArchetypePhysic.PhysicGroup.Chains | ArchetypePhysic.PhysicGroup.Plane | ArchetypePhysic.PhysicGroup.StaticMesh, matrix, m);
             }
         }
 
@@ -1145,7 +1146,7 @@ namespace Core.Physic
                 string propName = String.Empty;
                 HeightmapObject hm = new HeightmapObject(-1, ArchetypePhysic.PhysicGroup.Character, ArchetypePhysic.PhysicGroup.Character | ArchetypePhysic.PhysicGroup.StaticMesh, base.Game, hmap, propName, Vector3.Zero);
 
-                AddIgnoreGroups(hm, ArchetypePhysic.PhysicGroup.Box | ArchetypePhysic.PhysicGroup.Chain | ArchetypePhysic.PhysicGroup.Plane);
+                AddIgnoreGroups(hm, ArchetypePhysic.PhysicGroup.Box | ArchetypePhysic.PhysicGroup.Chains | ArchetypePhysic.PhysicGroup.Plane);
                 hm.Immovable = true;
                 hm.Body.SetInactive();
 

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using Core.SceneGraph.Grx.Helpers;
 using Core.Physic.PhysicObjects;
 using JigLibX.Physics;
 

@@ -4,7 +4,6 @@ using JigLibX.Collision;
 using JigLibX.Geometry;
 using JigLibX.Math;
 using JigLibX.Physics;
-using JigLibX.Utils;
 using Microsoft.Xna.Framework;
 
 using Core.Physic.PhysicObjects;

@@ -5,7 +5,6 @@ using JigLibX.Math;
 using JigLibX.Geometry;
 using Microsoft.Xna.Framework;
 
-using Core.Game.GameObjects.Vehicles;
 
 namespace Core.Physic.Controllers {
     /// <summary>

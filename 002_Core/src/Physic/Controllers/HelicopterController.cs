@@ -3,12 +3,9 @@ using JigLibX.Geometry;
 using JigLibX.Math;
 using JigLibX.Physics;
 using JigLibX.Collision;
-using JigLibX.Utils;
-using JigLibX.Vehicles;
 using Core.Physic.Controllers;
 
 using Microsoft.Xna.Framework;
-using Core.SceneGraph.Data;
 using Core.MathEx;
 
 namespace Core.Physic.Controllers

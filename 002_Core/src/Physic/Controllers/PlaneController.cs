@@ -4,7 +4,6 @@ using JigLibX.Geometry;
 using JigLibX.Collision;
 using JigLibX.Math;
 using Core.MathEx;
-using Core.Physic.Sensors;
 using Core.Physic.PhysicObjects;
 using Microsoft.Xna.Framework;
 

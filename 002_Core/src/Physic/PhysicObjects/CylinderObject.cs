@@ -1,6 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
-using Build.Assets.Logic.ArchetypePhysic;
+using static Build.Assets.Logic.ArchetypePhysic;
 using JigLibX.Collision;
 using JigLibX.Geometry;
 using JigLibX.Physics;

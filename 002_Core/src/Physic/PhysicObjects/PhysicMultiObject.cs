@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using Build.Assets.Logic;
-using Build.Assets.Logic.ArchetypePhysic;
+using static Build.Assets.Logic.ArchetypePhysic;
 using Build.Assets.Physic;
 using Core.Physic.Controllers;
 using Microsoft.Xna.Framework;
@@ -9,7 +9,6 @@ using JigLibX.Collision;
 using JigLibX.Geometry;
 using JigLibX.Math;
 using JigLibX.Physics;
-using Plane = JigLibX.Geometry.Plane;
 
 namespace Core.Physic.PhysicObjects
 {

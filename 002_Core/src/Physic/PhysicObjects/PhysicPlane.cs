@@ -1,5 +1,5 @@
 using System;
-using Build.Assets.Logic.ArchetypePhysic;
+using static Build.Assets.Logic.ArchetypePhysic;
 using Build.Assets.Physic;
 using Core.Physic.Controllers;
 using JigLibX.Collision;

@@ -3,14 +3,13 @@ using JigLibX.Collision;
 using JigLibX.Physics;
 using JigLibX.Math;
 using JigLibX.Geometry;
-using Core.Data;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Build.Assets.Logic;
 using Build.Assets.Physic;
-using Engine.STDLib;
 using Core.Physic.Controllers;
+using PhysicFloorAssetList = System.Collections.Generic.List<Build.Assets.Physic.PhysicFloorAsset>;
 
 
 namespace Core.Physic.PhysicObjects
