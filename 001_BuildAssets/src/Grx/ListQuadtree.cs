@@ -165,8 +165,8 @@ namespace Build.Assets.Grx
         }
 
         /// <summary>
-        /// Only edges are tested, so a triangle lying wholly inside a quad without crossing a
-        /// border touches no child.
+        /// A child is touched when an edge of the triangle starts in it or crosses it, or when the
+        /// child lies under the triangle with no edge in it (its centre is inside the triangle).
         /// </summary>
         bool[] Quadrant(ref Triangle tri)
         {
@@ -192,10 +192,28 @@ namespace Build.Assets.Grx
                     // edge length.
                     intersect = f.HasValue && f >= 0.0f && f <= (vSeg).Length();
                 }
-                q[i] = intersect;
+                Vector2 centre = (_nodes[i]._limits.Min + _nodes[i]._limits.Max) * 0.5f;
+                q[i] = intersect || Inside(ref tri, ref centre);
             }
 
             return q;
+        }
+
+        /// <summary>
+        /// Tells if the point (X, world Z) is inside the triangle seen from above, either winding.
+        /// </summary>
+        static bool Inside(ref Triangle tri, ref Vector2 p)
+        {
+            bool neg = false, pos = false;
+            for (int j = 0; j < 3; j++)
+            {
+                Vector3 a = tri.Vertex[j];
+                Vector3 b = tri.Vertex[(j + 1) % 3];
+                float side = (b.X - a.X) * (p.Y - a.Z) - (b.Z - a.Z) * (p.X - a.X);
+                neg |= side < 0.0f;
+                pos |= side > 0.0f;
+            }
+            return !(neg && pos);
         }
 
         /// <summary>
