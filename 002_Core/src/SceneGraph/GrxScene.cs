@@ -7,12 +7,10 @@ using Microsoft.Xna.Framework.Input;
 
 using Core.SceneGraph.Grx;
 using Core.SceneGraph.Grx.Data;
-using Core.SceneGraph.Grx.Input;
-using Core.SceneGraph.Grx.Utils;
-using Core.SceneGraph.Grx.Shading;
+using static Core.SceneGraph.Grx.Shading;
 using Core.SceneGraph.Shadows;
 using Core.SceneGraph.Scene;
-using Debug = Core.SceneGraph.Grx.Debug;
+using Debug = Core.Debug;
 
 namespace Core.SceneGraph {
     /// <summary>

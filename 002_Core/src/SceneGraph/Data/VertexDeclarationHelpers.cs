@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
 
-using Core.IO;
 using Core.SceneGraph.Grx;
 
 namespace Core.SceneGraph.Data

@@ -8,14 +8,12 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 
 using Core.Threading;
-using Core.SceneGraph.Fonts;
 using Core.SceneGraph.Grx.Widgets;
 using Core.SceneGraph.Helpers;
 using Core.SceneGraph.Grx.PS;
 using Core.SceneGraph.Grx.Data;
 using Core.SceneGraph.Grx.Glow;
 using Core.SceneGraph.Grx.Fonts;
-using Core.SceneGraph.Shading;
 using Core.SceneGraph.Grx.Animation;
 using Core.SceneGraph.Grx.PostProcess;
 

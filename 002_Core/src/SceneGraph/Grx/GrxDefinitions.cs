@@ -29,6 +29,7 @@ namespace Core.SceneGraph.Grx
         /// Single bits that can be combined. TypeObjects groups the bits that mark what kind of
         /// object it is.
         /// </summary>
+        None = 0,
         Visible = 1 << 0,
         Helper = 1 << 1,
         Standar = 1 << 2,
@@ -47,6 +48,25 @@ namespace Core.SceneGraph.Grx
         /// int.MaxValue sets every bit except the sign bit, so it includes all the flags above.
         /// </summary>
         All = int.MaxValue
+    };
+    #endregion
+
+    #region Enum MaterialFlags
+    /// <summary>
+    /// Material codes of Build.Assets.Grx.MaterialInfo as SetRenderState reads them.
+    /// </summary>
+    public enum MaterialFlags : int
+    {
+        Opaque = Build.Assets.Grx.MaterialInfo.NoBlending_ZWrite_ZTest,
+        Solid = Build.Assets.Grx.MaterialInfo.Blending,
+        Custom = Build.Assets.Grx.MaterialInfo.NoZWrite,
+        Alpha = Build.Assets.Grx.MaterialInfo.Blending_NoZWrite,
+        Add = Build.Assets.Grx.MaterialInfo.SaturateBlending_NoZWrite_Blending,
+        AlphaMask = Build.Assets.Grx.MaterialInfo.Particles_NonPremultiply,
+        AlphaSolid = Build.Assets.Grx.MaterialInfo.Particles_NoZWrite_NoSaturate,
+        AddSolid = Build.Assets.Grx.MaterialInfo.Particles_NoZWrite_Saturate,
+        SelfIlluminated = Build.Assets.Grx.MaterialInfo.TwoSided,
+        Glossy = Build.Assets.Grx.MaterialInfo.DepthBias
     };
     #endregion
 }

@@ -47,7 +47,7 @@ namespace Core.SceneGraph.Grx
         protected InstanceParams[] _meshParams;
         int _drawOrder;
         protected Animator _animator;
-        QuadtreeNode _mySceneNode;
+        Scene.QuadtreeNode _mySceneNode;
         bool _bUpdateWorld;
         protected int _iMyTimeStamp = -1;
 
@@ -535,7 +535,7 @@ namespace Core.SceneGraph.Grx
             }
         }
 
-        public void SetRenderTechnique(Core.SceneGraph.Shading.ShadingTechnique tech)
+        public void SetRenderTechnique(Shading.ShadingTechnique tech)
         {
             for (int i = 0; i < _meshParams.Length; ++i)
             {
@@ -543,7 +543,7 @@ namespace Core.SceneGraph.Grx
             }
         }
 
-        public void SetRenderTechnique(Core.SceneGraph.Shading.ShadingTechnique tech, int idxMesh)
+        public void SetRenderTechnique(Shading.ShadingTechnique tech, int idxMesh)
         {
             if (idxMesh != -1 && idxMesh < _meshParams.Length)
             {
@@ -593,41 +593,41 @@ namespace Core.SceneGraph.Grx
                 switch (p.Name)
                 {
                     case "MaterialAmbientColor":
-                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.MaterialAmbient_Vec3] = new Core.Collections.Variant(p.GetValueVector3());
+                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.Ambient_V3] = new Core.Collections.Variant(p.GetValueVector3());
                         break;
                     case "MaterialDiffuseColor":
-                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.MaterialDiffuse_Vec3] = new Core.Collections.Variant(p.GetValueVector3());
+                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.Diffuse_V3] = new Core.Collections.Variant(p.GetValueVector3());
                         break;
                     case "SpecularPower":
                     case "Shiny":
-                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.SpecularPower_Float] = new Core.Collections.Variant(p.GetValueSingle());
+                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.Shiny_F1] = new Core.Collections.Variant(p.GetValueSingle());
                         break;
                     case "t_diff":
-                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.DiffuseMap_Texture2D] = new Core.Collections.Variant(p.GetValueTexture2D());
+                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.DiffuseTexture_Tex2D] = new Core.Collections.Variant(p.GetValueTexture2D());
                         break;
                     case "t_lightmap":
-                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.SelfIllum_Texture2D] = new Core.Collections.Variant(p.GetValueTexture2D());
+                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.LightmapTexture_Tex2D] = new Core.Collections.Variant(p.GetValueTexture2D());
                         break;
                     case "t_normal":
-                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.NormalMap_Texture2D] = new Core.Collections.Variant(p.GetValueTexture2D());
+                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.NormalTexture_Tex2D] = new Core.Collections.Variant(p.GetValueTexture2D());
                         break;
                     case "t_spec":
-                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.SpecularTexture_Texture2D] = new Core.Collections.Variant(p.GetValueTexture2D());
+                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.SpecularTexture_Tex2D] = new Core.Collections.Variant(p.GetValueTexture2D());
                         break;
                     case "Alpha":
-                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.Alpha_Float] = new Core.Collections.Variant(p.GetValueSingle());
+                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.Alpha_V1] = new Core.Collections.Variant(p.GetValueSingle());
                         break;
                     case "SelfIllum":
                         _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.SelfIllum_Bool] = new Core.Collections.Variant(p.GetValueBoolean());
                         break;
                     case "FogBase":
-                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.FogBase_Float] = new Core.Collections.Variant(p.GetValueSingle());
+                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.FogBase_V1] = new Core.Collections.Variant(p.GetValueSingle());
                         break;
                     case "FogNear":
-                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.FogNear_Float] = new Core.Collections.Variant(p.GetValueSingle());
+                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.FogNear_V1] = new Core.Collections.Variant(p.GetValueSingle());
                         break;
                     case "FogFar":
-                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.FogFar_Float] = new Core.Collections.Variant(p.GetValueSingle());
+                        _meshParams[m].Parameters[(int)InstanceParams.ShaderParams.FogFar_V1] = new Core.Collections.Variant(p.GetValueSingle());
                         break;
                 }
             }
@@ -656,7 +656,7 @@ namespace Core.SceneGraph.Grx
             get { return _name.GetHashCode(); }
         }
 
-        internal QuadtreeNode MySceneNode
+        internal Scene.QuadtreeNode MySceneNode
         {
             get { return _mySceneNode; }
             set { _mySceneNode = value; }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Core.Serialization;
 using Core.MathEx;
 using Microsoft.Xna.Framework;
 

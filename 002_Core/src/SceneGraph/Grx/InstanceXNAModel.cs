@@ -18,7 +18,7 @@ namespace Core.SceneGraph.Grx
         private static bool _bShowFog = true;
         private StandardModel _model;
 
-        internal InstanceXNAModel(StandardModel model, string name, int id, Instance.FlagsObject flags) : base(id, flags)
+        internal InstanceXNAModel(StandardModel model, string name, int id, FlagsObject flags) : base(id, flags)
         {
             this._model = model;
             this._numSections = this._model.ModelAsset.Meshes.Count;

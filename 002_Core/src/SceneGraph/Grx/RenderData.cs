@@ -445,7 +445,7 @@ namespace Core.SceneGraph.Grx
 #endif
             }
 
-            RenderStates.RasterizerType rasterizerType = bWired ? RenderStates.RasterizerType.CullCCF_Wired_off : RenderStates.RasterizerType.CullCCF_off;
+            RenderStates.RasterizerType rasterizerType = bWired ? RenderStates.RasterizerType.CullNone_Wired : RenderStates.RasterizerType.CullNone_Solid;
 
             if (bZWrite == false && ((material & (int)MaterialFlags.SelfIlluminated) == 0))
 			{

@@ -281,7 +281,7 @@ namespace Core.SceneGraph.Helpers
         [Conditional("DEBUG")]
         public void _DebugDrawTriangle(Triangle triangle, uint color)
         {
-            _DebugDrawTriangle(triangle.VertexA, triangle.VertexB, triangle.VertexC, color);
+            _DebugDrawTriangle(triangle.Vertex[0], triangle.Vertex[1], triangle.Vertex[2], color);
         }
 
         // ---------------------------------------------------------------------

@@ -341,27 +341,27 @@ namespace Core.SceneGraph.Grx.Data
             // Used flags must have the same order than 'n' specification
             if (position != null)
             {
-                n.Used |= (int)ElementUsed.POSITION; n.ElementsCount++;
+                n.Used |= (int)FlagsData.Position; n.ElementsCount++;
             }
             if (normal != null)
             {
-                n.Used |= (int)ElementUsed.NORMAL;   n.ElementsCount++;
+                n.Used |= (int)FlagsData.Normal;   n.ElementsCount++;
             }
             if (uv0 != null)
             {
-                n.Used |= (int)ElementUsed.UV0;      n.ElementsCount++;
+                n.Used |= (int)FlagsData.UV0;      n.ElementsCount++;
             }
             if (uv1 != null)
             {
-                n.Used |= (int)ElementUsed.UV1;      n.ElementsCount++;
+                n.Used |= (int)FlagsData.UV1;      n.ElementsCount++;
             }
             if (color0 != null)
             {
-                n.Used |= (int)ElementUsed.COLOR0;   n.ElementsCount++;
+                n.Used |= (int)FlagsData.Color0;   n.ElementsCount++;
             }
             if (color1 != null)
             {
-                n.Used |= (int)ElementUsed.COLOR1;   n.ElementsCount++;
+                n.Used |= (int)FlagsData.Color1;   n.ElementsCount++;
             }
 
             // Set indices
@@ -601,11 +601,11 @@ namespace Core.SceneGraph.Grx.Data
             vbuffer = new VertexBuffer[sections.Count];
             ibuffer = new IndexBuffer[sections.Count];
 
-            // A manual texture index
-            byte texCoordIndex = 0;
-
             for (int j = 0; j < sections.Count; ++j)
             {
+                // A manual texture index
+                byte texCoordIndex = 0;
+
                 // A manual offset
                 short offset = 0;
 
@@ -614,7 +614,7 @@ namespace Core.SceneGraph.Grx.Data
 
                 int used = sections[j].Used;
                 int idx = 0;
-                if ((used & (int)ElementUsed.POSITION) != 0)
+                if ((used & (int)FlagsData.Position) != 0)
                 {
                     element[idx] = new VertexElement(offset, VertexElementFormat.Vector3, VertexElementUsage.Position, 0);
                     // Offsets accumulate per element. For POS_N_C0 the offsets are 0, 12 and 24,
@@ -624,37 +624,37 @@ namespace Core.SceneGraph.Grx.Data
                     ++idx;
                 }
 
-                if ((used & (int)ElementUsed.NORMAL) != 0)
+                if ((used & (int)FlagsData.Normal) != 0)
                 {
                     element[idx] = new VertexElement(offset, VertexElementFormat.Vector3, VertexElementUsage.Normal, 0);
                     offset += 12; // sizeof(Vector3)
                     ++idx;
                 }
 
-                if ((used & (int)ElementUsed.UV0) != 0)
+                if ((used & (int)FlagsData.UV0) != 0)
                 {
                     element[idx] = new VertexElement(offset, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, texCoordIndex++);
                     offset += 8; // sizeof(Vector2)
                     ++idx;
                 }
 
-                if ((used & (int)ElementUsed.UV1) != 0)
+                if ((used & (int)FlagsData.UV1) != 0)
                 {
                     element[idx] = new VertexElement(offset, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, texCoordIndex++);
                     offset += 8; // sizeof(Vector2)
                     ++idx;
                 }
 
-                if ((used & (int)ElementUsed.COLOR0) != 0)
+                if ((used & (int)FlagsData.Color0) != 0)
                 {
                     element[idx] = new VertexElement(offset, VertexElementFormat.Vector4, VertexElementUsage.Color, 0);
                     offset += 16; //sizeof(Vector4)
                     ++idx;
                 }
 
-                if ((used & (int)ElementUsed.COLOR1) != 0)
+                if ((used & (int)FlagsData.Color1) != 0)
                 {
-                    element[idx] = new VertexElement(offset, VertexElementFormat.Vector4, VertexElementUsage.Color, 0);
+                    element[idx] = new VertexElement(offset, VertexElementFormat.Vector4, VertexElementUsage.Color, 1);
                     offset += 16; //sizeof(Vector4)
                     ++idx;
                 }

@@ -1,10 +1,8 @@
-using Grapevine;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Build.Assets;
 using Build.Assets.Grx;
-using Core.Mathematics;
 using Core.Collections;
 
 namespace Core.SceneGraph.Grx.Data

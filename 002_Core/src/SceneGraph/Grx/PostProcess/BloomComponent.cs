@@ -68,7 +68,7 @@ namespace Core.SceneGraph.Grx.PostProcess
         BloomSettings settings = new BloomSettings();
         IntermediateBuffer showBuffer = IntermediateBuffer.FinalResult;
         /// <summary>
-        /// Used only by NextBloomEffect; Draw reads _idxCurrent and _idxNext instead.
+        /// The preset NextBloomEffect moves to; it also becomes the pair Draw blends.
         /// </summary>
         int bloomSettingsIndex = 0;
 
@@ -179,6 +179,7 @@ namespace Core.SceneGraph.Grx.PostProcess
                 // The combine shader takes the original scene from sampler slot 1, while
                 // SpriteBatch binds the bloom texture to slot 0.
                 _gdevice.Textures[1] = buffer;
+                parameters["BaseTexture"].SetValue(buffer);
 
                 Viewport viewport = _gdevice.Viewport;
                 // Targets the back buffer at the current viewport size, not at the quarter size.
@@ -324,6 +325,7 @@ namespace Core.SceneGraph.Grx.PostProcess
             // Wraps back to the first preset after the last one.
             bloomSettingsIndex = (bloomSettingsIndex + 1) % BloomSettings.PresetSettings.Length;
             Settings.CopyFrom(BloomSettings.PresetSettings[bloomSettingsIndex]);
+            _idxCurrent = _idxNext = bloomSettingsIndex;
             Visible = true;
         }
         /// <summary>

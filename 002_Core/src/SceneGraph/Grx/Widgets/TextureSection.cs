@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Content;
 
 using Core.MathEx;
 using Core.SceneGraph.Grx;
-using Core.SceneGraph.Grx.Utils;
 using Core.SceneGraph.Grx.Widgets;
 
 namespace Core.SceneGraph.Grx.Widgets

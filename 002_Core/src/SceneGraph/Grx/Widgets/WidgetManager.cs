@@ -187,7 +187,7 @@ namespace Core.SceneGraph.Grx.Widgets
             int key = GetNewKey();
             w.SetKey(key);
 
-            if (w.Drawing == RenderLayerFilter.Opaque)
+            if (w.Drawing == Widget.DrawingType.Opaque)
                 _opaqueWidgets.Add(w);
             else
                 _traslucentWidgets.Add(w);
@@ -195,7 +195,7 @@ namespace Core.SceneGraph.Grx.Widgets
 
         internal void RemoveWidget(Widget w)
         {
-            if (w.Drawing == RenderLayerFilter.Opaque)           
+            if (w.Drawing == Widget.DrawingType.Opaque)           
                 _opaqueWidgets.Remove(w);            
             else
                 _traslucentWidgets.Remove(w);            
