@@ -336,7 +336,7 @@ namespace Core.SceneGraph.Grx
                     _waters[key] = water;
                 }
 
-                InstanceWater instance = new InstanceWater(water, key, ++_currentId, FlagsObject.Water);
+                InstanceWater instance = new InstanceWater(water, key, ++_currentId, FlagsObject.Visible | FlagsObject.Water);
                 return instance;
             }
             catch (Exception e)
@@ -427,11 +427,11 @@ namespace Core.SceneGraph.Grx
         }
 
         /// <summary>
-        /// Returns true when the loader has no pending requests.
+        /// Returns true while the loader has pending requests.
         /// </summary>
         public static bool SomethingPreloading()
         {
-            return _backgroundLoader.RequestCount() == 0;
+            return _backgroundLoader.RequestCount() != 0;
         }
 
         public static bool PreLoadModel(string assetPath)

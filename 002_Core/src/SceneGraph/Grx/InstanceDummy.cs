@@ -112,7 +112,7 @@ namespace Core.SceneGraph.Grx
 			Matrix invMatrix = Matrix.Invert(_xformUpdate);
 			Plane t;
 			Plane.Transform(ref plane, ref invMatrix, out t);
-            PlaneIntersectionType ret = BoungindBox.Intersects(t);
+            PlaneIntersectionType ret = BoundingBox.CreateFromSphere(boundingSphereModel).Intersects(t);
 			return ret;
 		}
 
@@ -127,7 +127,7 @@ namespace Core.SceneGraph.Grx
 			{
 				Plane t;
 				Plane.Transform(ref planes[x], ref invMatrix, out t);
-                PlaneIntersectionType ret = BoungindBox.Intersects(t);
+                PlaneIntersectionType ret = BoundingBox.CreateFromSphere(boundingSphereModel).Intersects(t);
                 if (ret == PlaneIntersectionType.Back)
                     return PlaneIntersectionType.Back;
 			}

@@ -114,7 +114,7 @@ namespace Core.SceneGraph.Grx
             Matrix inverse = Matrix.Invert(_xformUpdate);
             localRay.Position = Vector3.Transform(ray.Position, inverse);
             localRay.Direction = Vector3.TransformNormal(ray.Direction, inverse);
-            return BoungindBox.Intersects(localRay);
+            return BoundingBox.CreateFromSphere(boundingSphereModel).Intersects(localRay);
         }
 
         internal override PlaneIntersectionType Test(ref Plane plane)
@@ -122,7 +122,7 @@ namespace Core.SceneGraph.Grx
             Matrix inverse = Matrix.Invert(_xformUpdate);
             Plane localPlane;
             Plane.Transform(ref plane, ref inverse, out localPlane);
-            PlaneIntersectionType result = BoungindBox.Intersects(localPlane);
+            PlaneIntersectionType result = BoundingBox.CreateFromSphere(boundingSphereModel).Intersects(localPlane);
             return result;
         }
 
@@ -137,7 +137,7 @@ namespace Core.SceneGraph.Grx
             {
                 Plane localPlane;
                 Plane.Transform(ref planes[i], ref inverse, out localPlane);
-                PlaneIntersectionType result = BoungindBox.Intersects(localPlane);
+                PlaneIntersectionType result = BoundingBox.CreateFromSphere(boundingSphereModel).Intersects(localPlane);
                 if (result == PlaneIntersectionType.Back)
                 {
                     return PlaneIntersectionType.Back;

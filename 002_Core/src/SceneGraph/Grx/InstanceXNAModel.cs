@@ -148,7 +148,7 @@ namespace Core.SceneGraph.Grx
             Matrix matrix = Matrix.Invert(this._xformUpdate);
             Plane plane2;
             Plane.Transform(ref plane, ref matrix, out plane2);
-            return this.BoungindBox.Intersects(plane2);
+            return BoundingBox.CreateFromSphere(this.boundingSphereModel).Intersects(plane2);
         }
 
         /// <summary>
@@ -161,7 +161,7 @@ namespace Core.SceneGraph.Grx
             for (int i = 0; i < planes.Length; i++)
             {
                 Plane plane = Plane.Transform(planes[i], matrix);
-                if (this.BoungindBox.Intersects(plane) == PlaneIntersectionType.Back)
+                if (BoundingBox.CreateFromSphere(this.boundingSphereModel).Intersects(plane) == PlaneIntersectionType.Back)
                 {
                     return PlaneIntersectionType.Back;
                 }
@@ -177,7 +177,7 @@ namespace Core.SceneGraph.Grx
             // TransformNormal ignores translation. With a scaled transform the direction is not
             // unit length, so the returned distance is in local units.
             ray2.Direction = Vector3.TransformNormal(ray.Direction, matrix);
-            return this.BoungindBox.Intersects(ray2);
+            return BoundingBox.CreateFromSphere(this.boundingSphereModel).Intersects(ray2);
         }
 
         internal override void Draw(RenderDataContext context)

@@ -892,10 +892,14 @@ namespace Core.SceneGraph.Grx.Data
                 EffectTechnique technique = effect.CurrentTechnique;
                 EffectPassCollection pc = technique.Passes;
 
+                _gdevice.SetVertexBuffer(vbuffer[i]);
+                _gdevice.Indices = ibuffer[i];
+
                 foreach (EffectPass pass in pc)
                 {
                     try
                     {
+                        pass.Apply();
                         // Draws one section per effect pass, using vertices from 0 to VertexCount.
                         // An exception from the draw is written to the console and the remaining
                         // passes still run.

@@ -257,12 +257,12 @@ namespace Core.SceneGraph.Grx.Data
             if (context.UsePreTransform)
             {
                 Matrix temp;
-                Matrix.Multiply(ref _transforms[section], ref context.PreTransformMatrix, out temp);
+                Matrix.Multiply(ref _transforms[mesh.ParentBone.Index], ref context.PreTransformMatrix, out temp);
                 Matrix.Multiply(ref modelMatrix, ref temp, out finalWorld);
             }
             else
             {
-                Matrix.Multiply(ref modelMatrix, ref _transforms[section], out finalWorld);
+                Matrix.Multiply(ref modelMatrix, ref _transforms[mesh.ParentBone.Index], out finalWorld);
             }
             int partCounter = 0;
             foreach (Microsoft.Xna.Framework.Graphics.Effect effect in mesh.Effects)

@@ -99,7 +99,6 @@ namespace Core.SceneGraph.Grx.Widgets
 
         internal void Clear()
         { 
-            _manager = null;    
         }
 
         /// <summary>

@@ -213,16 +213,15 @@ namespace Core.SceneGraph.Grx.Widgets
             //update widgets
             if (_opaqueWidgets.Count > 0)
             {
-                // Adding or removing widgets from inside a widget's Update changes the list being
-                // enumerated and throws.
-                foreach (Widget widget in _opaqueWidgets)
+                // A copy is enumerated, since a fading Reset removes its widget from inside Update.
+                foreach (Widget widget in _opaqueWidgets.ToArray())
                 {               
                     widget.Update(time);
                 }
             }
             if (_traslucentWidgets.Count > 0)
             {
-                foreach (Widget widget in _traslucentWidgets)
+                foreach (Widget widget in _traslucentWidgets.ToArray())
                 {
                     widget.Update(time);
                 }
