@@ -8,14 +8,12 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 
 using Core.Threading;
-using Core.SceneGraph.Fonts;
 using Core.SceneGraph.Grx.Widgets;
 using Core.SceneGraph.Helpers;
 using Core.SceneGraph.Grx.PS;
 using Core.SceneGraph.Grx.Data;
 using Core.SceneGraph.Grx.Glow;
 using Core.SceneGraph.Grx.Fonts;
-using Core.SceneGraph.Shading;
 using Core.SceneGraph.Grx.Animation;
 using Core.SceneGraph.Grx.PostProcess;
 
@@ -338,7 +336,7 @@ namespace Core.SceneGraph.Grx
                     _waters[key] = water;
                 }
 
-                InstanceWater instance = new InstanceWater(water, key, ++_currentId, FlagsObject.Water);
+                InstanceWater instance = new InstanceWater(water, key, ++_currentId, FlagsObject.Visible | FlagsObject.Water);
                 return instance;
             }
             catch (Exception e)
@@ -429,11 +427,11 @@ namespace Core.SceneGraph.Grx
         }
 
         /// <summary>
-        /// Returns true when the loader has no pending requests.
+        /// Returns true while the loader has pending requests.
         /// </summary>
         public static bool SomethingPreloading()
         {
-            return _backgroundLoader.RequestCount() == 0;
+            return _backgroundLoader.RequestCount() != 0;
         }
 
         public static bool PreLoadModel(string assetPath)
