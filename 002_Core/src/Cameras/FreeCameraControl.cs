@@ -214,12 +214,10 @@ namespace Core.Cameras
             Vector3 vDir = target - pos;
             vDir.Normalize();
 
-            // Asin of the Y part gives the angle above the horizontal plane; Cos is zero for
-            // straight up or down, and then the division is undefined.
+            // Asin of the Y part gives the angle above the horizontal plane; the heading turns
+            // the camera's -Z toward the target.
             float fYaw = (float)Math.Asin(vDir.Y);
-            // Acos returns 0..π, so the heading has no sign and targets on either side of X give
-            // the same angle.
-            float fPitch = (float)Math.Acos(vDir.X / Math.Cos(fYaw)) - MathHelper.PiOver2;
+            float fPitch = (float)Math.Atan2(-vDir.X, -vDir.Z);
 
             fAngX = fPitch;
             fAngY = fYaw;
@@ -283,7 +281,7 @@ namespace Core.Cameras
             float fTx = q.X + q.X;
             float fTy = q.Y + q.Y;
             float fTz = q.Z + q.Z;
-            float fTxx = fTx * q.Z;
+            float fTxx = fTx * q.X;
             float fTyy = fTy * q.Y;
             float fTxy = fTz * q.X;
             float fTxw = q.W * fTy;

@@ -1,7 +1,5 @@
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using Build.Utilities;
 
 namespace Core.Input
 {
@@ -299,8 +297,8 @@ namespace Core.Input
 
         public override void Update(GameTime gameTime)
         {
-            // Only pad states are rolled here; the keyboard fields are never refreshed in this
-            // class, so the keyboard queries see their default state.
+            m_keyPrevState = m_keyCurrentState;
+            m_keyCurrentState = Keyboard.GetState();
             for (int i = 0; i < 4; i++)
             {
                 m_padPrevState[i] = m_padCurrentState[i];

@@ -177,9 +177,7 @@ namespace Core.Net
                 m_singleton.m_availableSessions.Count > idx)
             {
                 host = m_singleton.m_availableSessions[idx].HostGamertag;
-                // Milliseconds is only the millisecond part of the TimeSpan (0 to 999), not the
-                // total. A 1.2 s round trip reads as 200.
-                lag = m_singleton.m_availableSessions[idx].QualityOfService.AverageRoundtripTime.Milliseconds;
+                lag = (int)m_singleton.m_availableSessions[idx].QualityOfService.AverageRoundtripTime.TotalMilliseconds;
                 gamers = m_singleton.m_availableSessions[idx].CurrentGamerCount;
                 return true;
             }
@@ -387,12 +385,12 @@ namespace Core.Net
         // ---------------------------------------------------------------------
         void SessionEndedEventHandler(object sender, NetworkSessionEndedEventArgs e)
         {
-            // The end reason is only stored in m_errorMessage. m_endSessionEvent is never invoked
-            // here.
             m_errorMessage = e.EndReason.ToString();
 
             m_networkSession.Dispose();
             m_networkSession = null;
+            if (m_endSessionEvent != null)
+                m_endSessionEvent();
         }
     }
 }
