@@ -364,7 +364,7 @@ namespace Core.Profiler
         private void PrintMessage(string msg)
         {
             Engine.DrawText(0, 0f, _Line, Microsoft.Xna.Framework.Color.White, 1f, msg);
-            Console.Write(msg);
+            Console.WriteLine(msg);
             _Line += 16;
         }
 

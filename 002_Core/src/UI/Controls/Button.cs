@@ -113,8 +113,8 @@ namespace Core.UI.Controls
 				0, 
 				1, // Single Icon but two Text
                 0,
-                bOpaque?Core.SceneGraph.Grx.Widgets.Widget.DrawingType.Solid:
-				   Core.SceneGraph.Grx.Widgets.Widget.DrawingType.Transparent );
+                bOpaque?Core.SceneGraph.Grx.Widgets.Widget.DrawingType.Opaque:
+				   Core.SceneGraph.Grx.Widgets.Widget.DrawingType.Traslucent );
             // Registered before the icon is added, so the icon goes onto a widget that is already
             // live.
             Core.SceneGraph.Grx.Engine.Widgets2D.AddWidget( _widget );
@@ -146,16 +146,16 @@ namespace Core.UI.Controls
 				0, 
 				2, // Two Icon but Two Text
                 0,
-                bOpaque?Core.SceneGraph.Grx.Widgets.Widget.DrawingType.Solid:
-				   Core.SceneGraph.Grx.Widgets.Widget.DrawingType.Transparent );
+                bOpaque?Core.SceneGraph.Grx.Widgets.Widget.DrawingType.Opaque:
+				   Core.SceneGraph.Grx.Widgets.Widget.DrawingType.Traslucent );
             Core.SceneGraph.Grx.Engine.Widgets2D.AddWidget( _widget );
 			// The on and off textures sit at zero offset, both white and at the same depth, so
 			// only the status decides which one is shown.
-			_widget.AddTwoStateIcon( nTextureOn,
-					   codeOn,
-					   MathEx.Vector2i.Zero, // offset
-					   nTextureOff,
+			_widget.AddTwoStateIcon( nTextureOff,
 					   codeOff,
+					   MathEx.Vector2i.Zero, // offset
+					   nTextureOn,
+					   codeOn,
 					   MathEx.Vector2i.Zero, // offset
 					   Color.White.ToVector4(),
 					   Color.White.ToVector4(),

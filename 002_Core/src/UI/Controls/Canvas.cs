@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Core.MathEx;
 using Core.SceneGraph.Grx;
-using Core.SceneGraph.Grx.Struct;
 using Core.SceneGraph.Grx.Widgets;
 
 namespace Core.UI.Controls
@@ -53,7 +52,7 @@ namespace Core.UI.Controls
             _idTexture = idTexture;
             // The texture is drawn tinted white, so it keeps its own colours. The source rectangle
             // starts at 0,0 of the texture with the given size.
-            _widget = new Widget(0, 0, 0, 1, bOpaque == true ? Widget.DrawingType.Opaque : Widget.DrawingType.Transparent);
+            _widget = new Widget(0, 0, 0, 1, bOpaque == true ? Widget.DrawingType.Opaque : Widget.DrawingType.Traslucent);
             Engine.Widgets2D.AddWidget(_widget);
             Rectangle rViewSize = new Rectangle(0, 0, nSizeX, nSizeY);
             System.Nullable<Rectangle> rRect = new System.Nullable<Rectangle>(rViewSize);

@@ -1,4 +1,4 @@
-using Core.SceneGraph.Grx.Engine;
+using static Core.SceneGraph.Grx.Engine;
 using Core.SceneGraph.Grx.Widgets;
 using System.Text;
 
@@ -44,7 +44,7 @@ namespace Core.UI.Controls
             }
             _depth = depth;
             // Created with zero position and size, then sized by the text added later.
-            _widget =  new Widget(0, 0, 0, 0, bOpaque ? Widget.DrawingType.Opaque : Widget.DrawingType.Transparent);
+            _widget =  new Widget(0, 0, 0, 0, bOpaque ? Widget.DrawingType.Opaque : Widget.DrawingType.Traslucent);
             Widgets2D.AddWidget(_widget);
 
         }

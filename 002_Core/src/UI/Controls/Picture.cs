@@ -1,5 +1,5 @@
 using System.Linq;
-using Core.SceneGraph.Grx.Engine;
+using static Core.SceneGraph.Grx.Engine;
 using Core.SceneGraph.Grx.Widgets;
 using Microsoft.Xna.Framework;
 
@@ -32,7 +32,7 @@ namespace Core.UI.Controls
             _depth = depth;
             _WidgetID = nCode;
             //create widget
-            _widget = new Widget(0, 0, 1, 0, bOpaque ? Widget.DrawingType.OPAQUE : Widget.DrawingType.ALPHADRAWING );
+            _widget = new Widget(0, 0, 1, 0, bOpaque ? Widget.DrawingType.Opaque : Widget.DrawingType.Traslucent );
             Widgets2D.AddWidget(_widget);
             //add picture to widget
             _widget.AddIcon(nTexture, code, 0, 0, Color.White.ToVector4(), 0, depth);
