@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -11,7 +12,8 @@ namespace Build.Content
     /// Usage: ContentBuilder sourceFolder outputFolder. Under the source folder, by asset path:
     /// *.glsl effects become MGFX .xnb files for MonoGame's OpenGL EffectReader, *.font
     /// descriptions become Build.Assets.Grx.CustomFontTexture .xnb files over a plain glyph sheet,
-    /// and *.png placeholder pictures are copied (ContentManager loads a picture when no .xnb exists).
+    /// *.settings become objects read by MonoGame's ReflectiveReader, and *.png placeholder pictures
+    /// are copied (ContentManager loads a picture when no .xnb exists).
     /// </summary>
     class ContentBuilder
     {
@@ -57,6 +59,9 @@ namespace Build.Content
                         break;
                     case ".font":
                         BuildFont(File.ReadAllLines(file), Path.ChangeExtension(target, ".xnb"));
+                        break;
+                    case ".settings":
+                        BuildSettings(File.ReadAllLines(file), Path.ChangeExtension(target, ".xnb"));
                         break;
                 }
             }
@@ -260,6 +265,56 @@ namespace Build.Content
             foreach (char c in text)
                 h = (h ^ c) * 16777619;
             return (int)h;
+        }
+        #endregion
+
+        #region Settings
+        static readonly Dictionary<string, string> MemberReaders = new Dictionary<string, string>
+        {
+            { "string", "StringReader" }, { "float", "SingleReader" }, { "int", "Int32Reader" }, { "bool", "BooleanReader" }, { "Vector3", "Vector3Reader" },
+        };
+
+        /// <summary>
+        /// "type Full.Name, Assembly", then one "Member type value" line per public field, in the
+        /// order the class declares them.
+        /// </summary>
+        static void BuildSettings(string[] lines, string path)
+        {
+            List<string> readers = new List<string>();
+            List<string[]> members = new List<string[]>();
+            foreach (string line in lines)
+            {
+                string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (line.StartsWith("//") || words.Length < 2)
+                    continue;
+                if (words[0] == "type")
+                    readers.Insert(0, "Microsoft.Xna.Framework.Content.ReflectiveReader`1[[" + line.Substring(5).Trim() + "]], Microsoft.Xna.Framework");
+                else
+                {
+                    words[1] = "Microsoft.Xna.Framework.Content." + MemberReaders[words[1]] + ", Microsoft.Xna.Framework";
+                    if (!readers.Contains(words[1]))
+                        readers.Add(words[1]);
+                    members.Add(words);
+                }
+            }
+            WriteXnb(path, readers.ToArray(), w =>
+            {
+                foreach (string[] m in members)
+                {
+                    if (m[1].Contains("StringReader"))
+                    {
+                        w.Write7BitEncodedInt(readers.IndexOf(m[1]) + 1);
+                        w.Write(m[2]);
+                    }
+                    else if (m[1].Contains("Int32Reader"))
+                        w.Write(int.Parse(m[2]));
+                    else if (m[1].Contains("BooleanReader"))
+                        w.Write(bool.Parse(m[2]));
+                    else
+                        for (int i = 2; i < m.Length; i++)
+                            w.Write(float.Parse(m[i], CultureInfo.InvariantCulture));
+                }
+            });
         }
         #endregion
 

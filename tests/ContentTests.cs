@@ -46,7 +46,7 @@ namespace Core.Tests
                     new VertexPositionColorTexture(new Vector3(-1, 3, 0), Color.White, new Vector2(0, 2)),
                     new VertexPositionColorTexture(new Vector3(3, -1, 0), Color.White, new Vector2(2, 0)),
                 };
-                foreach (string name in new[] { "shaders/color", "shaders\\nomaterial", "shaders\\glows\\gloweffect", "Shaders/Water/Water" })
+                foreach (string name in new[] { "shaders/color", "shaders\\nomaterial", "shaders\\glows\\gloweffect", "Shaders/Water/Water", "shaders\\particles\\particleeffect" })
                 {
                     Effect effect = content.Load<Effect>(name);
                     Render(device, () =>
@@ -104,7 +104,7 @@ namespace Core.Tests
         }
 
         [Fact]
-        public void FontHasTheAsciiGlyphs()
+        public void FontAndGlowSettingsAreRead()
         {
             _gfx.Run(() =>
             {
@@ -112,6 +112,8 @@ namespace Core.Tests
                 CustomFontTexture font = content.Load<CustomFontTexture>("art\\fonts\\myriadProSmall.texture");
                 Assert.Equal(95, font.Cropping.Count);
                 Assert.Equal(new Vector2(24, 12), font.SpriteFont.MeasureString("a~Z"));
+                GlowSettings glow = content.Load<GlowSettings>("art/glows/glow");
+                Assert.NotNull(content.Load<Texture2D>(glow.TextureName));
                 content.Unload();
             });
         }
