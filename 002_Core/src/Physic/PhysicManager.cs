@@ -1014,7 +1014,7 @@ namespace Core.Physic
                 switch (volume.Type)
                 {
                     case PhysicPrimitiveAsset.Primitive.Box:
-                        volume.GetBox(ref matrix, ref vec);
+                        volume.GetBox(out matrix, out vec);
                         Matrix bxTransform = matrix;
                         bxTransform.Translation = Vector3.Zero;
                         // Rotation and translation are passed separately; the translation is
@@ -1048,7 +1048,7 @@ namespace Core.Physic
                         break;
                     case PhysicPrimitiveAsset.Primitive.Capsule:
                         float length = 0.0f, radio = 0.0f;
-                        volume.GetCapsule(ref matrix, ref length, ref radio);
+                        volume.GetCapsule(out matrix, out length, out radio);
                         Matrix capMat = matrix;
                         capMat.Translation = Vector3.Zero;
                         CapsuleObject capO = new CapsuleObject(-1, iGroup, iIgnroe, radio, length, capMat, matrix.Translation, mat);
@@ -1074,7 +1074,7 @@ namespace Core.Physic
                         break;
                     case PhysicPrimitiveAsset.Primitive.Sphere:
                         float radious = 0.0f;
-                        volume.GetSphere(ref matrix, ref radious);
+                        volume.GetSphere(out matrix, out radious);
                         Matrix spTransform = matrix;
                         spTransform.Translation = Vector3.Zero;
                         SphereObject spO = new SphereObject(-1, iGroup, iIgnroe, radious, spTransform, matrix.Translation, mat, PrimitiveProperties.MassTypeEnum.Density, 10.0f);
@@ -1100,7 +1100,7 @@ namespace Core.Physic
                         break;
                     case PhysicPrimitiveAsset.Primitive.Cylinder:
                         float height = 0.0f, radius = 0.0f;
-                        volume.GetCylinder(ref matrix, ref radius, ref height);
+                        volume.GetCylinder(out matrix, out radius, out height);
                         Matrix cyTransform = matrix;
                         cyTransform.Translation = Vector3.Zero;
                         CylinderObject cyO = new CylinderObject(-1, iGroup, iIgnroe, height, radius, cyTransform, matrix.Translation, mat);

@@ -64,13 +64,13 @@ namespace Core.Physic.PhysicObjects
                 switch (box.Type)
                 {
                 case PhysicPrimitiveAsset.Primitive.Box:
-                    box.GetBox(ref local, ref scale);
+                    box.GetBox(out local, out scale);
                     offset = local.Translation;
                     local.Translation = Vector3.Zero;
                     AddBox(local, offset, scale, material,box.Name);
                     break;
                 case PhysicPrimitiveAsset.Primitive.Capsule:
-                    box.GetCapsule(ref local, ref length, ref radius);
+                    box.GetCapsule(out local, out length, out radius);
                     offset = local.Translation;
                     local.Translation = Vector3.Zero;
                     // Capsule radius and length are scaled to 70% of the asset values, e.g. a
@@ -78,13 +78,13 @@ namespace Core.Physic.PhysicObjects
                     AddCapsule(local, offset, radius * 0.7f, length * 0.7f, material,box.Name);
                     break;
                 case PhysicPrimitiveAsset.Primitive.Sphere:
-                    box.GetSphere(ref local, ref size);
+                    box.GetSphere(out local, out size);
                     offset = local.Translation;
                     local.Translation = Vector3.Zero;
                     AddSphere(local, offset, size, material,box.Name);
                     break;
                 case PhysicPrimitiveAsset.Primitive.Cylinder:
-                    box.GetCylinder(ref local, ref radius, ref length);
+                    box.GetCylinder(out local, out radius, out length);
                     offset = local.Translation;
                     local.Translation = Vector3.Zero;
                     AddCylinder(local, offset, length, radius, material,box.Name);
