@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using Build.Assets.Logic;
@@ -7,8 +8,10 @@ using Core.Physic.PhysicObjects;
 using JigLibX.Geometry;
 using JigLibX.Physics;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
 using Xunit;
 using static Build.Assets.Logic.ArchetypePhysic;
+using static Core.Tests.XnbWriter;
 
 namespace Core.Tests
 {
@@ -108,6 +111,25 @@ namespace Core.Tests
                 Assert.Equal(Vector3.Down, theirs.Normal);
                 Assert.False(mine.OtherIsHeightMap);
             });
+        }
+
+        [Fact]
+        public void Archetype_GroupNamesReadAsFlags_AndWriteBackAsNames()
+        {
+            string dir = Directory.CreateTempSubdirectory("xnb").FullName;
+            ArchetypePhysic archetype = AssetReaderTests.Load<ArchetypePhysic>(dir, new GameServiceContainer(),
+                new[] { Of<ReflectiveReader<ArchetypePhysic>>(), Mg("StringReader") }, w =>
+            {
+                w.Str(2, "ship,STATICMESH");
+                w.Str(2, "helicopter");
+            });
+            Directory.Delete(dir, true);
+
+            Assert.Equal(PhysicGroup.StaticMesh | PhysicGroup.Ship, archetype.IgnoreGroupCollision);
+            Assert.Equal(PhysicGroup.Helicopter, archetype.GroupCollision);
+            Func<string, object> name = p => typeof(ArchetypePhysic).GetProperty(p, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(archetype);
+            Assert.Equal("StaticMesh,Ship", name("IgnoreCollisionNames"));
+            Assert.Equal("Helicopter", name("GroupCollisionName"));
         }
     }
 }
