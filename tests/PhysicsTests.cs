@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using Build.Assets.Geometry;
 using Build.Assets.Logic;
+using Build.Assets.Physic;
 using Core.Physic;
+using Core.Physic.Controllers;
 using Core.Physic.PhysicObjects;
 using JigLibX.Geometry;
 using JigLibX.Physics;
@@ -16,11 +20,20 @@ using static Core.Tests.XnbWriter;
 namespace Core.Tests
 {
     [Collection("Graphics")]
-    public class PhysicsTests
+    public class PhysicsTests : IDisposable
     {
         readonly GraphicsFixture _gfx;
+        readonly string _dir;
+        int _files;
 
-        public PhysicsTests(GraphicsFixture gfx) { _gfx = gfx; }
+        /// <summary>Level files go under the game's content folder, where Load finds them.</summary>
+        public PhysicsTests(GraphicsFixture gfx)
+        {
+            _gfx = gfx;
+            _dir = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, gfx.Game.Content.RootDirectory, "physics" + Guid.NewGuid().ToString("N"))).FullName;
+        }
+
+        public void Dispose() { Directory.Delete(_dir, true); }
 
         /// <summary>
         /// Runs the test on a new manager (the engine keeps one, and Clear ends it for good) and
@@ -35,11 +48,13 @@ namespace Core.Tests
         }
 
         /// <summary>Frames of 1/60 s: each Update starts a step on the worker; this waits for it.</summary>
-        internal static void Step(PhysicManager pm, int frames)
+        internal static void Step(PhysicManager pm, int frames, Action<GameTime> eachFrame = null)
         {
             GameTime time = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 60));
             for (int i = 0; i < frames; i++)
             {
+                if (eachFrame != null)
+                    eachFrame(time);
                 pm.Update(time);
                 while (!pm.ProcessHasEnd)
                     Thread.Sleep(0);
@@ -49,6 +64,51 @@ namespace Core.Tests
         internal static PhysicMultiObject Dummy(PhysicManager pm, int id, Vector3 size, Vector3 position)
         {
             return pm.CreateDummyPhysicObject(id, new ArchetypePhysic(), size, Vector3.Zero, Matrix.Identity, position, "dummy");
+        }
+
+        /// <summary>An archetype as the content pipeline gives it: groups by name.</summary>
+        ArchetypePhysic Archetype(string group, string ignore)
+        {
+            return AssetReaderTests.Load<ArchetypePhysic>(_dir, new GameServiceContainer(),
+                new[] { Of<ReflectiveReader<ArchetypePhysic>>(), Mg("StringReader") }, w => { w.Str(2, ignore); w.Str(2, group); });
+        }
+
+        static PhysicPrimitiveAsset Prim(PhysicPrimitiveAsset.Primitive type, Vector3 position, float d1, float d2, float d3)
+        {
+            PhysicPrimitiveAsset prim = new PhysicPrimitiveAsset();
+            prim.Name = "Part_" + type;
+            prim.Type = type;
+            prim.Transform = Matrix.CreateTranslation(position);
+            prim.Distance1 = d1;
+            prim.Distance2 = d2;
+            prim.Distance3 = d3;
+            prim.MaterialParams = new Vector3(0, 0.5f, 0.5f);
+            return prim;
+        }
+
+        static PhysicAsset Shape(params PhysicPrimitiveAsset[] prims)
+        {
+            PhysicAsset asset = new PhysicAsset();
+            asset.Volumes.AddRange(prims);
+            return asset;
+        }
+
+        /// <summary>A flat 3 x 3 heightmap from pos, spacing apart.</summary>
+        static PhysicHeightMapAsset Heightmap(string name, Vector3 pos, float spacing)
+        {
+            PhysicHeightMapAsset map = new PhysicHeightMapAsset(name, 3, 3, new float[9]);
+            map.Position = pos;
+            map.Scale = new Vector2(spacing);
+            map.BoundingBox = new BoundingBox(pos, pos + new Vector3(2 * spacing, 0, 2 * spacing));
+            return map;
+        }
+
+        /// <summary>Writes the level's .xnb and gives the name PhysicManager.Load takes.</summary>
+        string LevelFile(PhysicAsset level)
+        {
+            string name = "level" + (++_files);
+            XnbWriter.Write(Path.Combine(_dir, name + ".xnb"), level);
+            return Path.Combine(Path.GetFileName(_dir), name);
         }
 
         [Fact]
@@ -116,20 +176,123 @@ namespace Core.Tests
         [Fact]
         public void Archetype_GroupNamesReadAsFlags_AndWriteBackAsNames()
         {
-            string dir = Directory.CreateTempSubdirectory("xnb").FullName;
-            ArchetypePhysic archetype = AssetReaderTests.Load<ArchetypePhysic>(dir, new GameServiceContainer(),
-                new[] { Of<ReflectiveReader<ArchetypePhysic>>(), Mg("StringReader") }, w =>
-            {
-                w.Str(2, "ship,STATICMESH");
-                w.Str(2, "helicopter");
-            });
-            Directory.Delete(dir, true);
+            ArchetypePhysic archetype = Archetype("helicopter", "ship,STATICMESH");
 
             Assert.Equal(PhysicGroup.StaticMesh | PhysicGroup.Ship, archetype.IgnoreGroupCollision);
             Assert.Equal(PhysicGroup.Helicopter, archetype.GroupCollision);
             Func<string, object> name = p => typeof(ArchetypePhysic).GetProperty(p, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(archetype);
             Assert.Equal("StaticMesh,Ship", name("IgnoreCollisionNames"));
             Assert.Equal("Helicopter", name("GroupCollisionName"));
+        }
+
+        [Fact]
+        public void Level_LoadAnswersFloorsAndHeightmaps_HoldsABox_UnloadRemovesThem()
+        {
+            PhysicAsset level = Shape(
+                Prim(PhysicPrimitiveAsset.Primitive.Box, new Vector3(15, 2, 15), 1, 1, 1),
+                Prim(PhysicPrimitiveAsset.Primitive.Sphere, new Vector3(15, 2, 5), 0.5f, 0, 0),
+                Prim(PhysicPrimitiveAsset.Primitive.Capsule, new Vector3(5, 2, 15), 1, 0.3f, 0),
+                Prim(PhysicPrimitiveAsset.Primitive.Cylinder, new Vector3(12, 2, 12), 2, 0.5f, 0));
+            level.HeightMaps.Add(Heightmap("Island", Vector3.Zero, 10));
+            Vector3 a = new Vector3(2, 5, 2), b = new Vector3(2, 5, 8), c = new Vector3(8, 5, 2);
+            PhysicFloorAsset floor = new PhysicFloorAsset(1, new BoundingBox(a, new Vector3(8, 5, 8)));
+            floor.FloorTriangles.Add(new Triangle(ref a, ref b, ref c));
+            floor.FloorTriangles[0].Plane = new Plane(Vector3.Up, -5);
+            level.Floors.Add(floor);
+            string path = LevelFile(level);
+
+            WithManager(pm =>
+            {
+                pm.Load(path);
+                Vector3 normal;
+                Assert.Equal(5f, pm.GetFloor(new Vector3(3, 5.5f, 3), 2, PhysicManager.FloorSearch.Both, out normal));
+                Assert.Equal(0f, pm.GetFloor(new Vector3(15, 1.5f, 15), 2, PhysicManager.FloorSearch.StaticFloor, out normal));
+                Assert.Equal(Vector3.Up, normal);
+                Assert.Null(pm.GetFloor(new Vector3(15, 9, 15), 2, PhysicManager.FloorSearch.StaticFloor, out normal));
+                Assert.Equal(1, pm.GetNumHeightMaps());
+                Assert.Equal("Island", pm.GetHeightmapName(0));
+                BoundingBox box;
+                Assert.True(pm.GetHeightmapBoundingBox(0, out box));
+                Assert.Equal(new Vector3(20, 0, 20), box.Max);
+                Assert.NotNull(pm.GetObjectById(-1));
+
+                PhysicMultiObject dropped = Dummy(pm, 1, Vector3.One, new Vector3(9, 3, 9));
+                Step(pm, 60);
+                Assert.Equal(0.5f, dropped.Position.Y, 0.05f);
+
+                pm.Unload();
+                Assert.Equal(0, pm.GetNumHeightMaps());
+                Assert.Null(pm.GetObjectById(-1));
+                Step(pm, 30);
+                Assert.True(dropped.Position.Y < 0);
+            });
+        }
+
+        [Fact]
+        public void DynamicCollisions_SwitchOnTheLevelPrimitivesAroundATrackedObject()
+        {
+            PhysicAsset level = Shape(
+                Prim(PhysicPrimitiveAsset.Primitive.None, Vector3.Zero, 0, 0, 0),
+                Prim(PhysicPrimitiveAsset.Primitive.Box, new Vector3(110, 2, 110), 1, 1, 1),
+                Prim(PhysicPrimitiveAsset.Primitive.Box, new Vector3(-5, 2, -5), 2, 2, 2));
+            level.HeightMaps.Add(Heightmap("A", new Vector3(100, 0, 100), 10));
+            level.HeightMaps.Add(Heightmap("B", Vector3.Zero, 20));
+            string path = LevelFile(level);
+
+            WithManager(pm =>
+            {
+                pm.Load(path);
+                List<PhysicObject> prims = (List<PhysicObject>)typeof(PhysicManager).GetField("_primitivesLoaded", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pm);
+                PhysicMultiObject tracked = Dummy(pm, 1, Vector3.One, new Vector3(20, 1, 20));
+                Step(pm, 1);
+                Assert.False(prims[0].ActiveCollision);
+                Assert.True(prims[1].ActiveCollision);
+
+                tracked.SetPosition(new Vector3(110, 10, 110));
+                Step(pm, 1);
+                Assert.True(prims[0].ActiveCollision);
+                Assert.False(prims[1].ActiveCollision);
+            });
+        }
+
+        [Fact]
+        public void CompoundBody_HasItsPrimitivesAndGroups_MovesUnderAForce_AndFloatsOnTheWaterPlane()
+        {
+            WithManager(pm =>
+            {
+                PhysicAsset shape = Shape(
+                    Prim(PhysicPrimitiveAsset.Primitive.Box, Vector3.Zero, 2, 1, 4),
+                    Prim(PhysicPrimitiveAsset.Primitive.Sphere, new Vector3(0, 1, 0), 0.5f, 0, 0),
+                    Prim(PhysicPrimitiveAsset.Primitive.Capsule, new Vector3(0, 0, 2), 1, 0.3f, 0));
+                PhysicMultiObject boat = pm.CreatePhysicObject(1, false, Archetype("DynamicProp", "Ship"), shape, Matrix.Identity, Vector3.Zero, "boat", true);
+                PhysicMultiObject ship = pm.CreateDummyPhysicObject(2, Archetype("Ship", ""), Vector3.One, Vector3.Zero, Matrix.Identity, new Vector3(0, 0, 10), "ship");
+                Assert.Equal(3, boat.Skin.NumPrimitives);
+                Assert.Equal((int)PhysicGroup.DynamicProp, boat.GroupCollision);
+                Assert.Contains(ship.Skin, boat.Skin.IgnoreSkins);
+
+                boat.EnableWaterPlane = true;
+                boat.Body.AddWorldForce(new Vector3(60 * boat.Body.Mass, 0, 0));
+                Step(pm, 2);
+                Assert.Equal(1f, boat.Velocity.X, 0.01f);
+                Assert.Contains(boat.Collisions, col => col.ObjectCollide == null && col.WaterDepth == 0.5f && col.Normal == Vector3.Up);
+            });
+        }
+
+        [Fact]
+        public void StaticMesh_StopsAFallingBox()
+        {
+            PhysicStaticMeshAsset mesh = new PhysicStaticMeshAsset();
+            mesh.VertexList.AddRange(new[] { new Vector3(-5, 0, -5), new Vector3(5, 0, -5), new Vector3(5, 0, 5), new Vector3(-5, 0, 5) });
+            mesh.IndexList.Add(new TriangleVertexIndicesAsset(0, 1, 2));
+            mesh.IndexList.Add(new TriangleVertexIndicesAsset(0, 2, 3));
+            WithManager(pm =>
+            {
+                TriangleMeshObject ground = pm.CreateStaticMesh(-1, PhysicGroup.StaticMesh, PhysicGroup.None, Matrix.CreateTranslation(0, 1, 0), mesh);
+                PhysicMultiObject box = Dummy(pm, 1, Vector3.One, new Vector3(0, 3, 0));
+                Step(pm, 60);
+                Assert.True(ground.Body.Immovable);
+                Assert.Equal(1.5f, box.Position.Y, 0.05f);
+            });
         }
     }
 }

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Build.Assets.Geometry;
+using Build.Assets.Physic;
 
 namespace Core.Tests
 {
@@ -59,6 +62,51 @@ namespace Core.Tests
         {
             for (int i = 0; i < 16; i++)
                 w.Write(m[i]);
+        }
+
+        static readonly string[] PhysicAssetReaders = {
+            Of<PhysicAssetContentReader>(), Of<ListReader<PhysicHeightMapAsset>>(),
+            Of<PhysicHeightMapAssetContentReader>(), Mg("BoundingBoxReader"), Of<ArrayReader<float>>(),
+            Mg("SingleReader"), Of<ListReader<PhysicFloorAsset>>(), Of<PhysicFloorAssetContentReader>(),
+            Of<ListReader<Triangle>>(), Of<TriangleAssetContentReader>(), Of<ArrayReader<Vector3>>(),
+            Mg("Vector3Reader"), Mg("PlaneReader"), Of<ListReader<PhysicPrimitiveAsset>>(),
+            Of<PhysicPrimitiveAssetContentReader>(), Of<ListReader<PhysicStaticMeshAsset>>(),
+            Of<PhysicStaticMeshAssetContentReader>() };
+
+        /// <summary>A level's physics (static meshes left out) as its .xnb.</summary>
+        public static void Write(string path, PhysicAsset asset)
+        {
+            Write(path, PhysicAssetReaders, w =>
+            {
+                w.Obj(2); w.Write(asset.HeightMaps.Count);
+                foreach (PhysicHeightMapAsset map in asset.HeightMaps)
+                {
+                    w.Obj(3); w.Write(map.Name); w.Write(map.Width); w.Write(map.Height);
+                    w.Write(map.Position); w.Write(map.Scale);
+                    w.Obj(4); w.Write(map.BoundingBox.Min); w.Write(map.BoundingBox.Max);
+                    w.Obj(5); w.Write((uint)map.Heights.Length);
+                    foreach (float h in map.Heights) w.Write(h);
+                }
+                w.Obj(7); w.Write(asset.Floors.Count);
+                foreach (PhysicFloorAsset floor in asset.Floors)
+                {
+                    w.Obj(8); w.Obj(9); w.Write(floor.FloorTriangles.Count);
+                    foreach (Triangle t in floor.FloorTriangles)
+                    {
+                        w.Obj(10); w.Obj(11); w.Write(3u);
+                        foreach (Vector3 v in t.Vertex) w.Write(v);
+                        w.Obj(13); w.Write(t.Plane.Normal); w.Write(t.Plane.D);
+                    }
+                    w.Obj(4); w.Write(floor.Bounds.Min); w.Write(floor.Bounds.Max);
+                }
+                w.Obj(14); w.Write(asset.Volumes.Count);
+                foreach (PhysicPrimitiveAsset prim in asset.Volumes)
+                {
+                    w.Obj(15); w.Write(prim.Name); w.Write((int)prim.Type); w.Write(prim.Transform);
+                    w.Write(prim.Distance1); w.Write(prim.Distance2); w.Write(prim.Distance3); w.Write(prim.MaterialParams);
+                }
+                w.Obj(16); w.Write(0);
+            });
         }
     }
 }

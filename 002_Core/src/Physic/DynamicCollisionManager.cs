@@ -112,9 +112,8 @@ namespace Core.Physic
             int idxPrim = 0;
             int cnt = 0;
 
-            // primitives is indexed with idxPrim alongside volumes, so both lists must have the
-            // same order and at least as many primitives as volumes.
-            foreach (PhysicPrimitiveAsset primAsset in volumes)
+            // primitives holds one object per volume of a known type, in the order of volumes.
+            foreach (PhysicObject primitive in primitives)
             {
                 ContainmentType contType;
                 bool added = false;
@@ -149,11 +148,10 @@ namespace Core.Physic
                     float distMax = float.MaxValue;
                     for (int v = 0; v < _vols.Count; v++)
                     {
-                        // This is the half extent of the box, not its center, and it is compared
-                        // with the sphere center.
-                        Vector3 halfSize = (_vols[v].Max - _vols[v].Min) * 0.5f;
-                        halfSize.Y = 0.0f;
-                        float dist = Vector3.DistanceSquared(halfSize, bounSph.Center);
+                        // The centre of the box on the ground plane.
+                        Vector3 center = (_vols[v].Max + _vols[v].Min) * 0.5f;
+                        center.Y = 0.0f;
+                        float dist = Vector3.DistanceSquared(center, bounSph.Center);
                         if (dist < distMax)
                         {
                             distMax = dist;

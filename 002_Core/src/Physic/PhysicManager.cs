@@ -266,7 +266,7 @@ namespace Core.Physic
                     box.Distance2 = 1.0f;
                     box.Distance3 = 1.0f;
                     box.MaterialParams = new Vector3(0.0f, 1.0f, 1.0f);
-                    box.Transform = Matrix.CreateTranslation(position);
+                    box.Transform = Matrix.Identity;
 
                     dummy.Volumes.Add(box);
 
@@ -309,7 +309,7 @@ namespace Core.Physic
             box.Distance2 = size.Y;
             box.Distance3 = size.Z;
             box.MaterialParams = material;
-            box.Transform = Matrix.CreateTranslation(position);
+            box.Transform = Matrix.Identity;
 
             dummy.Volumes.Add(box);
 
@@ -401,9 +401,9 @@ namespace Core.Physic
             // All
             foreach (PhysicObject item in _allPhysicObjects)
             {
-                // Checks whether the new body is active, not the item's body; an inactive newcomer
-                // therefore never ignores existing objects, though they may still ignore it.
-                if (pobj.Body.IsActive)
+                // Only active items are ignored by the newcomer; inactive ones, such as level
+                // primitives, still collide with it.
+                if (item.Body.IsActive)
                 {
                     int itemgroup = item.GroupCollision;
                     // The groups are bitmasks: the new object ignores an item when any bit of the
@@ -768,10 +768,12 @@ namespace Core.Physic
                             float height = 0.0f;
                             hmShape.GetHeightAndNormal(ref height, ref vNormal, pos);
 
-                            // Unlike the triangle path, this returns the offset of the point above
-                            // the heightmap rather than an absolute height, and it ignores
-                            // fSnapDistance.
-                            outval = pos.Y - height;
+                            // Like the triangle path: the height of the floor, within the snap
+                            // distance.
+                            if (System.Math.Abs(height - pos.Y) < fSnapDistance)
+                            {
+                                outval = height;
+                            }
                             break;
                         }
                     }
@@ -941,9 +943,9 @@ namespace Core.Physic
 
         public bool GetHeightmapBoundingBox(int i, out BoundingBox bbox)
         {
-            // Throws when i is out of range, and always returns false.
+            // Throws when i is out of range.
             bbox = _heightmapsBoundings[i];
-            return false;
+            return true;
         }
 
         public string GetHeightmapName(int i)
@@ -977,6 +979,11 @@ namespace Core.Physic
             if ((obj.GroupCollision & (int)ArchetypePhysic.PhysicGroup.Box) == 0)
             {
                 _updatePhysicObjects.Add(obj);
+                // Moving objects switch on the collision of the level primitives around them.
+                if (!obj.Body.Immovable)
+                {
+                    _dynamicCollisions.AddDynamicObject(obj, 0.0f);
+                }
                 // Dictionary.Add throws if the skin's internal id is already registered, so the
                 // same object must not be added twice.
                 _physicObjectsMap.Add(obj.Skin.InternalID, obj);

@@ -511,7 +511,7 @@ namespace Core.Physic.Controllers
                 turn = _movements.IsDown(out inputstate);
                 _movements.IsDown(out inputstate);
 
-                _physHeli.Lift(turn * upPerSec * inputstate, false);
+                _physHeli.Lift(turn * downPerSec * inputstate, false);
             }
             // Stabilisation strength scales with EffectiveSuspend; at zero suspension no
             // corrective impulse is applied.

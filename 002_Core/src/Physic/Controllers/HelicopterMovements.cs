@@ -398,7 +398,7 @@ namespace Core.Physic.Controllers
             time = _lastTimeStrafe;
             float strafe;
             if (_bUseMainRotor)
-                strafe = _valueForward * ((float)Math.Sin(MathHelper.ToRadians(_valueMainRotorAngX)));
+                strafe = _valueStrafe * ((float)Math.Sin(MathHelper.ToRadians(_valueMainRotorAngX)));
             else
                 strafe = _valueStrafe;
 
@@ -912,13 +912,9 @@ namespace Core.Physic.Controllers
             public void Update(GameTime time)
             {
                 float timeInterval, timeRev, invG, revolutionAcc, revolutionDecc, revRange, revMax, revMaxFront, revMaxBack, revMinFront;
-                // Milliseconds is only the millisecond component of the elapsed time, so a frame
-                // of one second or longer contributes just its remainder.
-                timeInterval = time.ElapsedGameTime.Milliseconds;
-                // Always 1 whenever the frame's millisecond component is non-zero; when it is zero
-                // the division gives NaN, which then spreads into the revolution and throttle
-                // values.
-                timeRev = time.ElapsedGameTime.Milliseconds / timeInterval;
+                // The frame's length in frames of 1/60 s: 1 at 60 fps, 0 for an empty frame.
+                timeInterval = 1000f / 60f;
+                timeRev = (float)time.ElapsedGameTime.TotalMilliseconds / timeInterval;
 
                 UpdateFailures(timeRev);
                 

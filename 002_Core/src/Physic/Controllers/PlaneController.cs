@@ -85,7 +85,7 @@ namespace Core.Physic.Controllers
                 // obtient sa vitesse
                 float fVelociSquared = vVelocity.LengthSquared();
 
-                Vector3 vForward = Vector3.UnitX;
+                Vector3 vForward = Vector3.UnitZ;
                 Vector3 vFaceDir = Vector3Extension.RotateY(vForward, av_Angles.Y);
                 Vector3 vMoveDir = vVelocity;
                 // Below a squared speed of 0.01 the vector is left unnormalized, which avoids

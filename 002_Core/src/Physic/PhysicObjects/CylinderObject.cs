@@ -22,7 +22,7 @@ namespace Core.Physic.PhysicObjects
                 throw new ArgumentException("Radius must be at least half length");
             }
 
-            Capsule cm = new Capsule(position, orientation, radius, length - 2 * radius);
+            Capsule cm = new Capsule(Vector3.Zero, Matrix.Identity, radius, length - 2 * radius);
             // Each box has a side of diameter/√2, so its diagonal spans the full diameter; with
             // radius 1, sidelen is about 1.414.
             float sidelen = (2 * radius) / (float)Math.Sqrt(2);
@@ -52,9 +52,8 @@ namespace Core.Physic.PhysicObjects
             float inertia_zy = inertia_yx;
             body.SetBodyInertia(inertiaX, inertia_yx, inertia_zy);
 
-            // The given orientation is not used here; the body is always placed rotated 90° about
-            // X.
-            body.MoveTo(position, Matrix.CreateRotationX(MathHelper.PiOver2));
+            // Turned 90° about X so that the cylinder stands upright, then by the given orientation.
+            body.MoveTo(position, Matrix.CreateRotationX(MathHelper.PiOver2) * orientation);
             body.EnableBody();
 
             // Scale is radius, radius, half-length, which fits a model that spans -1..1 on each

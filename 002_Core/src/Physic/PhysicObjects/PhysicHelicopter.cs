@@ -80,6 +80,14 @@ namespace Core.Physic.PhysicObjects
                 // Here mass is an absolute value, not a density.
                 SetMass(_helicopterParams.Mass, false);
 
+                // A chain from earlier parameters goes first.
+                if (_chain != null)
+                {
+                    PhysicManager.Instance.RemoveObject(_chain);
+                    _chain.Clear();
+                    _chain = null;
+                }
+
                 if (_helicopterParams.HaveChain)
                 {
                     // The chain collides with everything except these groups, so it does not snag
@@ -88,7 +96,7 @@ namespace Core.Physic.PhysicObjects
                         ~(PhysicGroup.DroppedObject | PhysicGroup.Water| PhysicGroup.Character |PhysicGroup.Helicopter | PhysicGroup.StaticIgnore | PhysicGroup.PlayerObject);
 
                     // Each assignment with HaveChain set builds and registers a fresh chain of 7
-                    // links at the current position.
+                    // links at the current position, in place of the earlier one.
                     _chain = PhysicManager.Instance.CreateChain(7, PhysicGroup.HelicopterObject, ignore, this, value.ChainDistance, Position);
                     PhysicManager.Instance.AddPhysicObject(_chain);
                 }

@@ -273,9 +273,9 @@ namespace Core.Physic.PhysicObjects
         private void AddBox(Matrix xform, Vector3 pos, Vector3 scale, Vector3 material, String name)
         {
 
-            // The box is placed by its corner, so half the size is subtracted to centre it on pos;
-            // a size of (2,2,2) at the origin starts at (-1,-1,-1).
-            Vector3 rpos = pos - scale * 0.5f;
+            // The box is placed by its corner, so half the size, rotated, is subtracted to centre it
+            // on pos; a size of (2,2,2) at the origin starts at (-1,-1,-1).
+            Vector3 rpos = pos - Vector3.Transform(scale * 0.5f, xform);
             Box box = new Box(rpos, xform, scale);
             _physNames[Skin.NumPrimitives] = new StringBuilder(GetPhysName(name));
             // The offset is half the size, moving the corner-based primitive position back to its

@@ -47,6 +47,9 @@ namespace Core.Physic.PhysicObjects
             
             PhysicFloorAssetList list = physicInfo.Floors;
             int count = list.Count;
+            // The ship's deck: its first floor.
+            if (count > 0)
+                _floor = list[0];
             Skin.callbackFn += new CollisionCallbackFn(OnCollision);
         }
  

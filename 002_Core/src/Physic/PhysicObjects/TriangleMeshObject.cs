@@ -49,6 +49,7 @@ namespace Core.Physic.PhysicObjects
       // Immovable keeps the mesh fixed, so collisions never move it.
       Body.Immovable = true;
       this.Body.SetActive();
+      JigLibX.Physics.PhysicsSystem.CurrentPhysicsSystem.CollisionSystem.AddCollisionSkin(Skin);
     }
     
     public TriangleMeshObject(int id, 
@@ -69,8 +70,7 @@ namespace Core.Physic.PhysicObjects
       Body.AllowFreezing = true;
       Body.SetDeactivationTime(5);
       Body.Immovable = true;
-      // This path registers the skin with the collision system directly, while the model path
-      // leaves that step out.
+      // Both paths register the skin with the collision system directly.
       JigLibX.Physics.PhysicsSystem.CurrentPhysicsSystem.CollisionSystem.AddCollisionSkin(Skin);
     }
 
