@@ -294,5 +294,133 @@ namespace Core.Tests
                 Assert.Equal(1.5f, box.Position.Y, 0.05f);
             });
         }
+
+        /// <summary>The game's input for a helicopter: throttle and turn set by the test.</summary>
+        class Pilot : HelicopterMovements
+        {
+            public Pilot() : base(true)
+            {
+                ControllerActive = ControllerType.GTA4;
+                AdjustPower = 1;
+                AdjustVerticalPower = 1;
+                SpinPower = 1;
+                MaxAltitude = 500;
+            }
+
+            public void Set(float throttle, float turn)
+            {
+                _bThrottle = true;
+                _valueThrottle = throttle;
+                _bTurnRight = turn != 0;
+                _valueTurn = turn;
+            }
+        }
+
+        [Fact]
+        public void Helicopter_RisesWithThrottle_TurnsWithTheTurnValue_AndTowsAChain()
+        {
+            WithManager(pm =>
+            {
+                PhysicHelicopter heli = pm.CreateHelicopter(1, Archetype("Helicopter", ""), Shape(Prim(PhysicPrimitiveAsset.Primitive.Box, Vector3.Zero, 2, 1, 4)), Matrix.Identity, new Vector3(0, 20, 0));
+                PhysicHelicopter.MainParams param = new PhysicHelicopter.MainParams();
+                param.Mass = 1000;
+                param.MaxSpeed = 30;
+                param.AdjustPower = 1;
+                param.HaveChain = true;
+                param.ChainDistance = 1;
+                heli.HelicopterParams = param;
+                heli.HelicopterParams = param;
+                Assert.Same(heli.GetChain, pm.GetObjectById(0));
+                Pilot pilot = new Pilot();
+                heli.CreateController(pilot).SetControlMode(true);
+                heli.DropChain(true);
+
+                pilot.Set(1, 0);
+                Step(pm, 120, pilot.Update);
+                Assert.True(heli.Position.Y > 21);
+                Vector3 tail;
+                Assert.True(heli.GetChain.LastLinkPosition(out tail));
+                Assert.InRange(heli.Position.Y - tail.Y, 5, 8);
+
+                pilot.Set(0, 1);
+                Vector3 angles = Vector3.Zero;
+                Step(pm, 30, pilot.Update);
+                heli.GetEulerAngles(ref angles);
+                Assert.True(Math.Abs(angles.Y) > 0.2f);
+            });
+        }
+
+        class Route : PlaneMoveSensor
+        {
+            public override void Update(GameTime time) { }
+        }
+
+        [Fact]
+        public void Plane_GoesTowardItsDestination()
+        {
+            WithManager(pm =>
+            {
+                PhysicPlane plane = pm.CreatePlane(1, Archetype("Plane", ""), Shape(Prim(PhysicPrimitiveAsset.Primitive.Box, Vector3.Zero, 4, 1, 2)), Matrix.Identity, new Vector3(0, 50, 0));
+                Route route = new Route();
+                plane.CreateController(route);
+                route.Goto(new Vector3(200, 60, 0), 10, 1);
+                Step(pm, 240);
+                Assert.True(plane.Position.X > 20);
+                Assert.True(plane.Velocity.X > Math.Abs(plane.Velocity.Z));
+                Assert.True(plane.Position.Y > 50);
+            });
+        }
+
+        [Fact]
+        public void Ship_SteersTowardItsWaypoint_AndBrakes()
+        {
+            WithManager(pm =>
+            {
+                PhysicAsset hull = Shape(Prim(PhysicPrimitiveAsset.Primitive.Box, Vector3.Zero, 2, 1, 6));
+                hull.Floors.Add(new PhysicFloorAsset(0, new BoundingBox()));
+                ShipObject ship = pm.CreateShip(1, Archetype("Ship", ""), hull, Matrix.Identity, Vector3.Zero);
+                ShipObject.MainParams param = new ShipObject.MainParams();
+                param.Mass = 1000;
+                param.MaxSpeed = 10;
+                ship.ShipParams = param;
+                ShipMovements route = new ShipMovements();
+                route.SetPoints(new Vector3(100, 0, 100), 1, new Vector3(100, 0, 300), 1);
+                ship.CreateController(route);
+                Assert.Same(hull.Floors[0], ship.Floor);
+
+                Step(pm, 300);
+                Assert.True(ship.Position.X > 2 && ship.Position.Z > 20);
+                float speed = ship.Velocity.Length();
+                route.Breaking = true;
+                Step(pm, 60);
+                Assert.True(ship.Velocity.Length() < speed * 0.8f);
+            });
+        }
+
+        [Fact]
+        public void BoxController_HoldsUpright_SetsAVelocityOnce_AndFollows()
+        {
+            WithManager(pm =>
+            {
+                PhysicMultiObject crate = pm.CreatePhysicObject(1, false, Archetype("DynamicProp", ""), Shape(Prim(PhysicPrimitiveAsset.Primitive.Box, Vector3.Zero, 3, 3, 3)),
+                                                                Matrix.CreateRotationZ(0.4f), new Vector3(0, -1, 0), "crate", true);
+                BoxController control = new BoxController(crate, true);
+                crate.CreateController(control);
+                Vector3 angles = Vector3.Zero;
+                Step(pm, 60);
+                crate.GetEulerAngles(ref angles);
+                Assert.InRange(Math.Abs(angles.Z), 0, 0.1f);
+
+                control.SetVelocity(new Vector3(0, 0, 3));
+                Step(pm, 1);
+                Assert.Equal(3f, crate.Velocity.Z, 0.1f);
+
+                control.Standing = true;
+                control.FollowEnable = true;
+                control.FollowTo = new Vector3(5, -1, 0);
+                Step(pm, 120);
+                Assert.Equal(5f, crate.Position.X, 0.5f);
+            });
+        }
     }
 }

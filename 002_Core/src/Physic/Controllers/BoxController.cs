@@ -189,9 +189,9 @@ namespace Core.Physic.Controllers
                         // Skips negligible corrections to avoid jitter near upright.
                         if (vResult.LengthSquared() > 0.01f)
                         {
-                            // Swapping the X and Z components and negating one maps the PID output
-                            // onto the impulse axes that reduce the tilt.
-                            _physObj.Body.ApplyWorldAngImpulse(new Vector3(vResult.Z, 0.0f, -vResult.X));
+                            // The PID works on the pitch and roll angles themselves, so its output
+                            // turns about the same axes to reduce the tilt.
+                            _physObj.Body.ApplyWorldAngImpulse(new Vector3(vResult.X, 0.0f, vResult.Z));
                         }
                     }
                 }
