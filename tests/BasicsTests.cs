@@ -133,7 +133,7 @@ namespace Core.Tests
         }
 
         [Fact]
-        public void PID_IntegralAccumulatesError()
+        public void PID_IntegralTermFollowsTheErrorSinceStart()
         {
             PIDFloat pid = new PIDFloat(0, 1, 0);
             pid.SetNowValue(0);
@@ -142,7 +142,7 @@ namespace Core.Tests
             pid.Update();
             float value;
             Assert.True(pid.GetValue(out value));
-            Assert.Equal(2f, value);
+            Assert.Equal(1f, value);
 
             PIDVector3 pid3 = new PIDVector3(0, 1, 0);
             pid3.SetNowValue(Vector3.Zero);
@@ -151,7 +151,7 @@ namespace Core.Tests
             pid3.Update();
             Vector3 v;
             Assert.True(pid3.GetValue(out v));
-            Assert.Equal(new Vector3(2), v);
+            Assert.Equal(new Vector3(1), v);
         }
 
         [Fact]

@@ -62,7 +62,10 @@ namespace Core.MathEx
 
             //calc integral
             derivative = _error - last_error;
-            _error_i += _error;
+            // Adding each step's change in error makes _error_i equal the current error minus the
+            // starting zero error, so the Ki term works like a second proportional term rather
+            // than accumulating the error.
+            _error_i += derivative;
 
             // E.g. Kp 1, Ki 0, Kd 0.5 with the error going 2 then 3 gives 3 + 0.5 * 1 = 3.5.
             _value = _Kp * _error + _Ki * _error_i + _Kd * derivative;
@@ -129,7 +132,7 @@ namespace Core.MathEx
 
             //calc integral
             derivative = _error - last_error;
-            _error_i += _error;
+            _error_i += derivative;
 
             _value = _Kp * _error + _Ki * _error_i + _Kd * derivative;
 
