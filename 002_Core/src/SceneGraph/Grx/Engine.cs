@@ -163,8 +163,10 @@ namespace Core.SceneGraph.Grx
             _bloomPostProcess.LoadContent();
             LoadShaders();
             _primitiveDraw.LoadGraphicsContent(_contentManager);
-            // The debug font is registered with id 0, matching DbgFontIdHigh.
-            LoadFont("art\\fonts\\myriadProSmall.texture", 0);
+            // The debug font is registered with id 0, matching DbgFontIdHigh, once: LoadContent
+            // runs again after the device is recreated.
+            if (_fontsManager.GetTextureFont(0) == null)
+                LoadFont("art\\fonts\\myriadProSmall.texture", 0);
 
             foreach (StandardModel model in _standardModels.Values)
             {

@@ -136,10 +136,7 @@ namespace Core.SceneGraph.Helpers
                 _debugLineFx.Dispose();
                 _debugLineFx = null;
             }
-            // Sets _lines to null as well, so calling LoadGraphicsContent again does not restore
-            // line drawing.
             _iNumLines = 0;
-            _lines = null;
         }
         
         // ---------------------------------------------------------------------
