@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Core.SceneGraph;
+using Core.SceneGraph.Grx;
 using Xunit;
 
 namespace Core.Tests
@@ -14,6 +16,8 @@ namespace Core.Tests
     {
         readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
         readonly Thread _thread;
+
+        bool _bEngine;
 
         public Game Game { get; private set; }
         public GraphicsDeviceManager Graphics { get; private set; }
@@ -28,6 +32,26 @@ namespace Core.Tests
                 Game = new Game();
                 Graphics = new GraphicsDeviceManager(Game);
                 Game.RunOneFrame();
+            });
+        }
+
+        /// <summary>
+        /// Initialises the engine (runtime mode) and the scene (water passes on) once on this Game,
+        /// as the start program does; adding the scene component loads the engine's content from
+        /// the Content folder that Content/Content.targets writes next to the test assembly.
+        /// </summary>
+        public void EnsureEngine()
+        {
+            Run(() =>
+            {
+                if (_bEngine)
+                    return;
+                Engine.Initialize(Game, Game.GraphicsDevice, "Content", true, true);
+                GrxScene.GrxSceneConfig config = new GrxScene.GrxSceneConfig();
+                config.EnableWaterEffects = true;
+                config.WaterRenderTargetSize = 128;
+                GrxScene.Initialize(Game, 0, 0, Game.GraphicsDevice, config, false);
+                _bEngine = true;
             });
         }
 
