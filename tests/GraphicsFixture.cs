@@ -31,6 +31,20 @@ namespace Core.Tests
             });
         }
 
+        /// <summary>
+        /// Initialises the engine once on this Game, content root "Content", loading no content.
+        /// Call it inside Run.
+        /// </summary>
+        public void InitEngine()
+        {
+            if (_bEngine)
+                return;
+            Core.SceneGraph.Grx.Engine.Initialize(Game, Game.GraphicsDevice, "Content", false, true);
+            _bEngine = true;
+        }
+
+        bool _bEngine;
+
         /// <summary>Runs the action on the graphics thread and rethrows what it throws.</summary>
         public void Run(Action action)
         {

@@ -192,7 +192,7 @@ namespace Core.SceneGraph.Grx.PS
             if (IsDisposed || !IsSomethingVisible)
                 return;
 
-            if (_bDirty || _vertexBuffer.IsContentLost)
+            if (_bDirty)
             {
                 _vertexBuffer.SetData<ParticleVertex>(_particles);
                 _bDirty = false;

@@ -17,8 +17,7 @@ namespace Core.SceneGraph.Grx.Widgets
     public class Widget
     {
         /// <summary>
-        /// Shared by every widget. Clear() sets it to null for all widgets at once, not just this
-        /// one.
+        /// Shared by every widget.
         /// </summary>
         private static WidgetManager _manager;
 
