@@ -29,6 +29,22 @@ namespace Core.Tests
         }
     }
 
+    public class InstanceTests
+    {
+        [Fact]
+        public void PlaneTestsFindAnInstanceAwayFromTheOrigin()
+        {
+            Instance dummy = Engine.CreateDummy();
+            dummy.SetXForm(Matrix.CreateTranslation(100, 0, 0));
+            dummy.UpdateWorld();
+            dummy.UpdateBound();
+            Plane[] around = { new Plane(Vector3.UnitX, -99), new Plane(-Vector3.UnitX, 101) };
+            Assert.Equal(PlaneIntersectionType.Front, dummy.Test(around));
+            Plane[] beside = { new Plane(Vector3.UnitX, -199), new Plane(-Vector3.UnitX, 201) };
+            Assert.Equal(PlaneIntersectionType.Back, dummy.Test(beside));
+        }
+    }
+
     public class HelpersTests
     {
         static void AssertShape(VertexTypePositionUnlightVertex[] v, ushort[] indices, Vector3 min, Vector3 max)
