@@ -11,7 +11,7 @@ using Core.SceneGraph.Helpers;
 
 namespace Core.Tests
 {
-    public class CameraTests
+    public class SceneGraphTests
     {
         [Fact]
         public void ProjectionViewAndFrustumAgree()
@@ -27,10 +27,7 @@ namespace Core.Tests
             Assert.Equal(ContainmentType.Disjoint, frustum.Contains(new Vector3(0, 0, 20)));
             Assert.Equal(ContainmentType.Disjoint, frustum.Contains(new Vector3(0, 0, -200)));
         }
-    }
 
-    public class InstanceTests
-    {
         [Fact]
         public void PlaneTestsFindAnInstanceAwayFromTheOrigin()
         {
@@ -43,10 +40,7 @@ namespace Core.Tests
             Plane[] beside = { new Plane(Vector3.UnitX, -199), new Plane(-Vector3.UnitX, 201) };
             Assert.Equal(PlaneIntersectionType.Back, dummy.Test(beside));
         }
-    }
 
-    public class HelpersTests
-    {
         static void AssertShape(VertexTypePositionUnlightVertex[] v, ushort[] indices, Vector3 min, Vector3 max)
         {
             BoundingBox box = BoundingBox.CreateFromPoints(v.Select(p => p.Pos));
