@@ -139,6 +139,30 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void ParticlesEmitWhilePlayingAndRetireAfterTheirLife()
+        {
+            _gfx.Run(() =>
+            {
+                _gfx.InitEngine();
+                Matrix at = Matrix.Identity;
+                InstanceParticleEmitter emitter = Engine.CreateParticleEmitter("art/particles/particles", ref at, 20f);
+                emitter.Update(100);
+                Assert.False(emitter.IsSomethingVisible);
+                emitter.Playing = true;
+                emitter.Update(100);
+                Assert.True(emitter.IsSomethingVisible);
+                emitter.Playing = false;
+                emitter.Update(1000);
+                Assert.False(emitter.IsSomethingVisible);
+                emitter.Playing = true;
+                emitter.Update(100);
+                emitter.HardStop();
+                Assert.False(emitter.IsSomethingVisible);
+                Engine.RemoveParticleEmitter(emitter);
+            });
+        }
+
+        [Fact]
         public void WidgetsKeepWorkingAfterFadingResetAndClear()
         {
             _gfx.Run(() =>

@@ -166,7 +166,7 @@ namespace Core.SceneGraph.Grx.Data
                     }
                 }
 
-                this.ib = new IndexBuffer(_gdevice, typeof(short), (myWidth - 1) * (myHeight - 1) * 6, BufferUsage.WriteOnly);
+                this.ib = new IndexBuffer(_gdevice, IndexElementSize.SixteenBits, (myWidth - 1) * (myHeight - 1) * 6, BufferUsage.WriteOnly);
                 this.ib.SetData<short>(indices);
             }
         }

@@ -65,7 +65,7 @@ namespace Core.SceneGraph.Grx.Glow
                 indices[quad * 6 + 4] = (ushort)(quad * 4 + 3);
                 indices[quad * 6 + 5] = (ushort)(quad * 4);
 
-                _indexBuffer = new IndexBuffer(_gdevice, typeof(ushort), indices.Length, BufferUsage.WriteOnly);
+                _indexBuffer = new IndexBuffer(_gdevice, IndexElementSize.SixteenBits, indices.Length, BufferUsage.WriteOnly);
                 _indexBuffer.SetData<ushort>(indices);
 
                 CommitToVertexBuffer();

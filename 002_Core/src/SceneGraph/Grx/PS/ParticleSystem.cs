@@ -102,7 +102,7 @@ namespace Core.SceneGraph.Grx.PS
                 indices[i * 6 + 4] = (ushort)(i * 4 + 2);
                 indices[i * 6 + 5] = (ushort)(i * 4 + 3);
             }
-            _indexBuffer = new IndexBuffer(_gdevice, typeof(ushort), indices.Length, BufferUsage.WriteOnly);
+            _indexBuffer = new IndexBuffer(_gdevice, IndexElementSize.SixteenBits, indices.Length, BufferUsage.WriteOnly);
             _indexBuffer.SetData<ushort>(indices);
 
             _firstActive = _firstFree = 0;
