@@ -52,7 +52,7 @@ namespace Core.Tests
                 Assert.Equal(first, Frame());
 
                 Engine.End();
-                Engine.Initialize(_gfx.Game, _gfx.Game.GraphicsDevice, "Content", true, true);
+                Engine.Initialize(_gfx.Game, _gfx.Game.GraphicsDevice, "Content", false, true);
                 Engine.LoadContent();
                 Assert.Equal(first, Frame());
             });

@@ -17,8 +17,6 @@ namespace Core.Tests
         readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
         readonly Thread _thread;
 
-        bool _bEngine;
-
         public Game Game { get; private set; }
         public GraphicsDeviceManager Graphics { get; private set; }
 
@@ -36,7 +34,22 @@ namespace Core.Tests
         }
 
         /// <summary>
-        /// Initialises the engine (runtime mode) and the scene (water passes on) once on this Game,
+        /// Initialises the engine once on this Game, content root "Content", loading no content.
+        /// Call it inside Run.
+        /// </summary>
+        public void InitEngine()
+        {
+            if (_bEngine)
+                return;
+            Engine.Initialize(Game, Game.GraphicsDevice, "Content", false, true);
+            _bEngine = true;
+        }
+
+        bool _bEngine;
+        bool _bScene;
+
+        /// <summary>
+        /// Initialises the engine (InitEngine) and the scene (water passes on) once on this Game,
         /// as the start program does; adding the scene component loads the engine's content from
         /// the Content folder that Content/Content.targets writes next to the test assembly.
         /// </summary>
@@ -44,14 +57,14 @@ namespace Core.Tests
         {
             Run(() =>
             {
-                if (_bEngine)
+                InitEngine();
+                if (_bScene)
                     return;
-                Engine.Initialize(Game, Game.GraphicsDevice, "Content", true, true);
                 GrxScene.GrxSceneConfig config = new GrxScene.GrxSceneConfig();
                 config.EnableWaterEffects = true;
                 config.WaterRenderTargetSize = 128;
                 GrxScene.Initialize(Game, 0, 0, Game.GraphicsDevice, config, false);
-                _bEngine = true;
+                _bScene = true;
             });
         }
 
