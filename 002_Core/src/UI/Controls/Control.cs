@@ -31,7 +31,7 @@ namespace Core.UI.Controls
         }
 
         /// <summary>
-        /// Hides the widget, with a fade when asked; it stays registered until the next Build.
+        /// Hides the widget, with a fade when asked; the widget leaves Widgets2D once hidden.
         /// </summary>
         public virtual void Reset(bool bFade)
         {

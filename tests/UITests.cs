@@ -1,0 +1,77 @@
+using System;
+using System.Linq;
+using Core.SceneGraph.Grx;
+using Core.UI;
+using Core.UI.Controls;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Xunit;
+
+namespace Core.Tests
+{
+    [Collection("Graphics")]
+    public class UITests
+    {
+        readonly GraphicsFixture _gfx;
+
+        public UITests(GraphicsFixture gfx)
+        {
+            _gfx = gfx;
+        }
+
+        /// <summary>Draws Widgets2D into a 4x4 target cleared black; true when anything shows.</summary>
+        static bool DrawWidgets(GraphicsDevice device)
+        {
+            using (RenderTarget2D target = new RenderTarget2D(device, 4, 4))
+            {
+                device.SetRenderTarget(target);
+                device.Clear(Color.Black);
+                Engine.Widgets2D.Draw();
+                device.SetRenderTarget(null);
+                Color[] pixels = new Color[16];
+                target.GetData(pixels);
+                return pixels.Any(c => c != Color.Black);
+            }
+        }
+
+        [Fact]
+        public void ControlsDrawThroughWidgets2DUntilDestroyed()
+        {
+            _gfx.Run(() =>
+            {
+                GraphicsDevice device = _gfx.Game.GraphicsDevice;
+                Engine.Initialize(_gfx.Game, device, "Content", false, false);
+                Engine.LoadFont("art\\fonts\\myriadProSmall.texture", 0);
+                // Only the "on" look (icon resource 0) of the state button exists.
+                Engine.Widgets2D.AddIconResource(0, "art\\fonts\\myriadProSmall.texture");
+                Engine.Widgets2D.AddTexture(5, "art/screens/blank");
+                ControlMgr mgr = new ControlMgr();
+                mgr.AddControlTable(new[] { "A", "B" });
+
+                Canvas canvas = mgr.CreateCanvas(5, 0, 0, 4, 4, false);
+                Assert.True(DrawWidgets(device));
+                mgr.DestroyControl(canvas, false);
+                Assert.False(DrawWidgets(device));
+
+                Button button = mgr.CreateButton(Button.ButtonType.StateButton, 0, 1, true);
+                button.SetText("ok", 0, Vector4.One, 0, 0);
+                button.ChangeText("go");
+                button.SetStatus(Button.ButtonStatus.OnStatus);
+                Label label = mgr.CreateLabel(0.5f, false);
+                label.SetText("hola", 0, Vector4.One);
+                label.SetText("adios");
+                Picture picture = mgr.CreatePicture(0, 0, 0, false);
+                Assert.Equal(new[] { 1, 1, 1, 0 }, new[] { mgr.Buttons, mgr.Labels, mgr.Pictures, mgr.Canvases });
+                Engine.Widgets2D.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(200)));
+                Assert.True(DrawWidgets(device));
+
+                mgr.DestroyControl(button, false);
+                mgr.DestroyControl(label, false);
+                mgr.DestroyControl(picture, false);
+                Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { mgr.Buttons, mgr.Labels, mgr.Pictures, mgr.Canvases });
+                Assert.False(DrawWidgets(device));
+                Engine.End();
+            });
+        }
+    }
+}
