@@ -41,6 +41,8 @@ namespace Core.Tests
                 Assert.True(Math.Abs(seen.X) < 1e-3f && Math.Abs(seen.Y) < 1e-3f && seen.Z < 0, seen.ToString());
                 Assert.True(cam.Position.Length() > 0.1f);
                 Assert.True(Vector3.Distance(Vector3.Normalize(cam.Position), Vector3.Normalize(target)) < 1e-3f, cam.Position.ToString());
+                mgr.RemoveControl(1);
+                mgr.RemoveControl(2);
             });
         }
     }
