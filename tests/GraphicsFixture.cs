@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Core.SceneGraph;
+using Core.SceneGraph.Grx;
 using Xunit;
 
 namespace Core.Tests
@@ -28,6 +30,41 @@ namespace Core.Tests
                 Game = new Game();
                 Graphics = new GraphicsDeviceManager(Game);
                 Game.RunOneFrame();
+            });
+        }
+
+        /// <summary>
+        /// Initialises the engine once on this Game, content root "Content", loading no content.
+        /// Call it inside Run.
+        /// </summary>
+        public void InitEngine()
+        {
+            if (_bEngine)
+                return;
+            Engine.Initialize(Game, Game.GraphicsDevice, "Content", false, true);
+            _bEngine = true;
+        }
+
+        bool _bEngine;
+        bool _bScene;
+
+        /// <summary>
+        /// Initialises the engine (InitEngine) and the scene (water passes on) once on this Game,
+        /// as the start program does; adding the scene component loads the engine's content from
+        /// the Content folder that Content/Content.targets writes next to the test assembly.
+        /// </summary>
+        public void EnsureEngine()
+        {
+            Run(() =>
+            {
+                InitEngine();
+                if (_bScene)
+                    return;
+                GrxScene.GrxSceneConfig config = new GrxScene.GrxSceneConfig();
+                config.EnableWaterEffects = true;
+                config.WaterRenderTargetSize = 128;
+                GrxScene.Initialize(Game, 0, 0, Game.GraphicsDevice, config, false);
+                _bScene = true;
             });
         }
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
-using Core.SceneGraph.Grx;
 using Xunit;
 
 namespace Core.Tests
@@ -29,11 +28,7 @@ namespace Core.Tests
         [Fact]
         public void NestedChunksCloseWriteXmlAndDumpALineEach()
         {
-            _gfx.Run(() =>
-            {
-                Engine.Initialize(_gfx.Game, _gfx.Game.GraphicsDevice, "Content", false, false);
-                Engine.LoadFont("art\\fonts\\myriadProSmall.texture", 0);
-            });
+            _gfx.EnsureEngine();
             Probe p = new Probe();
             p.Init(50);
             p.Begin();

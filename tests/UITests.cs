@@ -37,11 +37,11 @@ namespace Core.Tests
         [Fact]
         public void ControlsDrawThroughWidgets2DUntilDestroyed()
         {
+            _gfx.EnsureEngine();
             _gfx.Run(() =>
             {
                 GraphicsDevice device = _gfx.Game.GraphicsDevice;
-                Engine.Initialize(_gfx.Game, device, "Content", false, false);
-                Engine.LoadFont("art\\fonts\\myriadProSmall.texture", 0);
+                Engine.Widgets2D.ClearWidgets();
                 // Only the "on" look (icon resource 0) of the state button exists.
                 Engine.Widgets2D.AddIconResource(0, "art\\fonts\\myriadProSmall.texture");
                 Engine.Widgets2D.AddTexture(5, "art/screens/blank");
@@ -70,7 +70,6 @@ namespace Core.Tests
                 mgr.DestroyControl(picture, false);
                 Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { mgr.Buttons, mgr.Labels, mgr.Pictures, mgr.Canvases });
                 Assert.False(DrawWidgets(device));
-                Engine.End();
             });
         }
     }

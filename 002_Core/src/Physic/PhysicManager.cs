@@ -163,9 +163,10 @@ namespace Core.Physic
 
             // Releases every registered object and empties both lists; heightmaps, floors and the
             // skin-id map are left as they are.
-            for (int i = 0; i < _allPhysicObjects.Count; i++)
+            // A copy is walked, since an object's Clear removes it from the list.
+            foreach (PhysicObject obj in _allPhysicObjects.ToArray())
             {
-                _allPhysicObjects[i].Clear();
+                obj.Clear();
             }
 
             _allPhysicObjects.Clear();
@@ -485,7 +486,7 @@ namespace Core.Physic
             TriangleMeshObject tri = new TriangleMeshObject(id, iGroup, iIgnoreGroup, model, Matrix.Identity, material);
             // This ignore set is applied in place of the iIgnoreGroup argument given to the
             // constructor.
-            AddIgnoreGroups(tri, ArchetypePhysic.PhysicGroup.Box | ArchetypePhysic.PhysicGroup.Chain | ArchetypePhysic.PhysicGroup.Plane | ArchetypePhysic.PhysicGroup.StaticMesh);
+            AddIgnoreGroups(tri, ArchetypePhysic.PhysicGroup.Box | ArchetypePhysic.PhysicGroup.Chains | ArchetypePhysic.PhysicGroup.Plane | ArchetypePhysic.PhysicGroup.StaticMesh);
             AddPhysicObject(tri);
             return tri;
         }
@@ -1013,7 +1014,7 @@ namespace Core.Physic
                 switch (volume.Type)
                 {
                     case PhysicPrimitiveAsset.Primitive.Box:
-                        volume.GetBox(ref matrix, ref vec);
+                        volume.GetBox(out matrix, out vec);
                         Matrix bxTransform = matrix;
                         bxTransform.Translation = Vector3.Zero;
                         // Rotation and translation are passed separately; the translation is
@@ -1047,7 +1048,7 @@ namespace Core.Physic
                         break;
                     case PhysicPrimitiveAsset.Primitive.Capsule:
                         float length = 0.0f, radio = 0.0f;
-                        volume.GetCapsule(ref matrix, ref length, ref radio);
+                        volume.GetCapsule(out matrix, out length, out radio);
                         Matrix capMat = matrix;
                         capMat.Translation = Vector3.Zero;
                         CapsuleObject capO = new CapsuleObject(-1, iGroup, iIgnroe, radio, length, capMat, matrix.Translation, mat);
@@ -1073,7 +1074,7 @@ namespace Core.Physic
                         break;
                     case PhysicPrimitiveAsset.Primitive.Sphere:
                         float radious = 0.0f;
-                        volume.GetSphere(ref matrix, ref radious);
+                        volume.GetSphere(out matrix, out radious);
                         Matrix spTransform = matrix;
                         spTransform.Translation = Vector3.Zero;
                         SphereObject spO = new SphereObject(-1, iGroup, iIgnroe, radious, spTransform, matrix.Translation, mat, PrimitiveProperties.MassTypeEnum.Density, 10.0f);
@@ -1099,7 +1100,7 @@ namespace Core.Physic
                         break;
                     case PhysicPrimitiveAsset.Primitive.Cylinder:
                         float height = 0.0f, radius = 0.0f;
-                        volume.GetCylinder(ref matrix, ref radius, ref height);
+                        volume.GetCylinder(out matrix, out radius, out height);
                         Matrix cyTransform = matrix;
                         cyTransform.Translation = Vector3.Zero;
                         CylinderObject cyO = new CylinderObject(-1, iGroup, iIgnroe, height, radius, cyTransform, matrix.Translation, mat);
@@ -1133,7 +1134,7 @@ namespace Core.Physic
         {
             foreach (PhysicStaticMeshAsset m in smeshes)
             {
-                CreateStaticMesh(-1, ArchetypePhysic.PhysicGroup.StaticMesh, ArchetypePhysic.PhysicGroup.Box | ArchetypePhysic.PhysicGroup.Chain | ArchetypePhysic.PhysicGroup.Plane | ArchetypePhysic.PhysicGroup.StaticMesh, matrix, m);
+                CreateStaticMesh(-1, ArchetypePhysic.PhysicGroup.StaticMesh, ArchetypePhysic.PhysicGroup.Box | ArchetypePhysic.PhysicGroup.Chains | ArchetypePhysic.PhysicGroup.Plane | ArchetypePhysic.PhysicGroup.StaticMesh, matrix, m);
             }
         }
 
@@ -1145,7 +1146,7 @@ namespace Core.Physic
                 string propName = String.Empty;
                 HeightmapObject hm = new HeightmapObject(-1, ArchetypePhysic.PhysicGroup.Character, ArchetypePhysic.PhysicGroup.Character | ArchetypePhysic.PhysicGroup.StaticMesh, base.Game, hmap, propName, Vector3.Zero);
 
-                AddIgnoreGroups(hm, ArchetypePhysic.PhysicGroup.Box | ArchetypePhysic.PhysicGroup.Chain | ArchetypePhysic.PhysicGroup.Plane);
+                AddIgnoreGroups(hm, ArchetypePhysic.PhysicGroup.Box | ArchetypePhysic.PhysicGroup.Chains | ArchetypePhysic.PhysicGroup.Plane);
                 hm.Immovable = true;
                 hm.Body.SetInactive();
 
