@@ -18,8 +18,9 @@ namespace Build.Content
     class ContentBuilder
     {
         #region Effect source format
-        // Header lines: "param Name Type [Count]" (float, float2, float3, float4, float4x4, texture)
-        // and "technique Name"; then a "[vertex]" and/or a "[pixel]" section of GLSL. Numeric
+        // Header lines: "param Name Type [Count]" (bool, float, float2, float3, float4, float4x4, texture)
+        // and "technique Name" (several: each gets its own pass, built with "#define Name"); then
+        // a "[vertex]" and/or a "[pixel]" section of GLSL. Numeric
         // parameters share one constant buffer (vs_uniforms_vec4 / ps_uniforms_vec4) and reach the
         // GLSL as macros (arrays as Name(i)); a matrix is used as "v * Matrix" (rows are XNA rows).
         // Textures are pixel-shader samplers, slots in declaration order. Vertex inputs are
@@ -102,7 +103,8 @@ namespace Build.Content
         {
             List<Param> parameters = new List<Param>();
             Dictionary<string, string> stages = new Dictionary<string, string>();
-            string technique = "Technique1", stage = null;
+            List<string> techniques = new List<string>();
+            string stage = null;
             int registers = 0;
             foreach (string line in text.Split('\n'))
             {
@@ -115,13 +117,14 @@ namespace Build.Content
                 else if (stage != null)
                     stages[stage] += line + "\n";
                 else if (words.Length > 1 && words[0] == "technique")
-                    technique = words[1];
+                    techniques.Add(words[1]);
                 else if (words.Length > 2 && words[0] == "param")
                 {
                     Param p = new Param { Name = words[1], Count = words.Length > 3 ? int.Parse(words[3]) : 0, Type = 3, Rows = 1, Cols = 1 };
                     switch (words[2])
                     {
                         case "float": p.Class = 0; break;
+                        case "bool": p.Class = 0; p.Type = 1; break;
                         case "float4x4": p.Class = 2; p.Rows = 4; p.Cols = 4; break;
                         case "texture": p.Class = 3; p.Type = 7; p.Rows = 0; p.Cols = 0; break;
                         default: p.Class = 1; p.Cols = words[2][5] - '0'; break;
@@ -131,6 +134,9 @@ namespace Build.Content
                     parameters.Add(p);
                 }
             }
+
+            if (techniques.Count == 0)
+                techniques.Add("Technique1");
 
             using (MemoryStream ms = new MemoryStream())
             using (BinaryWriter w = new BinaryWriter(ms))
@@ -158,25 +164,29 @@ namespace Build.Content
                     }
                 }
 
-                w.Write(order.Count);
-                foreach (string s in order)
-                    WriteShader(w, s == "vertex", stages[s], parameters, registers, order.IndexOf(s));
+                w.Write(order.Count * techniques.Count);
+                foreach (string t in techniques)
+                    foreach (string s in order)
+                        WriteShader(w, s == "vertex", "#define " + t + "\n" + stages[s], parameters, registers, order.IndexOf(s));
 
                 w.Write(parameters.Count);
                 foreach (Param p in parameters)
                     WriteParameter(w, p.Class, p.Type, p.Name, p.Rows, p.Cols, p.Count);
 
-                w.Write(1);
-                w.Write(technique);
-                w.Write(0);
-                w.Write(1);
-                w.Write("Pass1");
-                w.Write(0);
-                w.Write(order.IndexOf("vertex"));
-                w.Write(order.IndexOf("pixel"));
-                w.Write(false);
-                w.Write(false);
-                w.Write(false);
+                w.Write(techniques.Count);
+                for (int t = 0; t < techniques.Count; t++)
+                {
+                    w.Write(techniques[t]);
+                    w.Write(0);
+                    w.Write(1);
+                    w.Write("Pass1");
+                    w.Write(0);
+                    w.Write(order.Contains("vertex") ? t * order.Count + order.IndexOf("vertex") : -1);
+                    w.Write(order.Contains("pixel") ? t * order.Count + order.IndexOf("pixel") : -1);
+                    w.Write(false);
+                    w.Write(false);
+                    w.Write(false);
+                }
                 w.Write(Encoding.ASCII.GetBytes("MGFX"));
                 return ms.ToArray();
             }
@@ -252,7 +262,7 @@ namespace Build.Content
             for (int i = 0; i < count; i++)
                 WriteParameter(w, cls, type, "", rows, cols, 0);
             w.Write(0);
-            if (count == 0 && type == 3)
+            if (count == 0 && (type == 3 || type == 1))
                 w.Write(new byte[rows * cols * 4]);
         }
 

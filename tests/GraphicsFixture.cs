@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Core.SceneGraph;
+using Core.SceneGraph.Grx;
 using Xunit;
 
 namespace Core.Tests
@@ -39,11 +41,34 @@ namespace Core.Tests
         {
             if (_bEngine)
                 return;
-            Core.SceneGraph.Grx.Engine.Initialize(Game, Game.GraphicsDevice, "Content", false, true);
+            Engine.Initialize(Game, Game.GraphicsDevice, "Content", false, true);
             _bEngine = true;
         }
 
         bool _bEngine;
+        bool _bScene;
+
+        /// <summary>
+        /// Initialises the engine (InitEngine) and the scene (water passes on) once on this Game,
+        /// as the start program does; adding the scene component loads the engine's content from
+        /// the Content folder that Content/Content.targets writes next to the test assembly.
+        /// </summary>
+        public void EnsureEngine()
+        {
+            Run(() =>
+            {
+                InitEngine();
+                if (_bScene)
+                    return;
+                GrxScene.GrxSceneConfig config = new GrxScene.GrxSceneConfig();
+                config.EnableWaterEffects = true;
+                config.WaterRenderTargetSize = 128;
+                config.EnableShadowEffects = true;
+                config.ShadowRenderTargetSize = 128;
+                GrxScene.Initialize(Game, 0, 0, Game.GraphicsDevice, config, false);
+                _bScene = true;
+            });
+        }
 
         /// <summary>Runs the action on the graphics thread and rethrows what it throws.</summary>
         public void Run(Action action)

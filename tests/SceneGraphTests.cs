@@ -73,6 +73,7 @@ namespace Core.Tests
         public SceneGraphGpuTests(GraphicsFixture gfx)
         {
             _gfx = gfx;
+            _gfx.EnsureEngine();
         }
 
         [Fact]
@@ -80,7 +81,6 @@ namespace Core.Tests
         {
             _gfx.Run(() =>
             {
-                _gfx.InitEngine();
                 GraphicsDevice device = _gfx.Game.GraphicsDevice;
                 CustomModel box = CustomModel.FromBoundingBox(device, new BoundingBox(-Vector3.One, new Vector3(1, 2, 3)), Vector4.One);
                 Assert.Equal(1, box.NumSections);
@@ -120,7 +120,6 @@ namespace Core.Tests
         {
             _gfx.Run(() =>
             {
-                _gfx.InitEngine();
                 string dir = Path.Combine(AppContext.BaseDirectory, "Content", "tests");
                 Directory.CreateDirectory(dir);
                 using (Texture2D white = new Texture2D(_gfx.Game.GraphicsDevice, 1, 1))
@@ -143,7 +142,6 @@ namespace Core.Tests
         {
             _gfx.Run(() =>
             {
-                _gfx.InitEngine();
                 Matrix at = Matrix.Identity;
                 InstanceParticleEmitter emitter = Engine.CreateParticleEmitter("art/particles/particles", ref at, 20f);
                 emitter.Update(100);
@@ -167,7 +165,6 @@ namespace Core.Tests
         {
             _gfx.Run(() =>
             {
-                _gfx.InitEngine();
                 WidgetManager manager = Engine.Widgets2D;
                 Widget fading = new Widget(0, 0, 1, 1, Widget.DrawingType.Opaque);
                 manager.AddWidget(fading);

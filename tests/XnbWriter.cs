@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Build.Assets.Grx;
+using Build.Assets.Nemesis;
 
 namespace Core.Tests
 {
@@ -11,7 +15,8 @@ namespace Core.Tests
     /// for MonoGame's internal ones. A generic reader needs the reader of its element in the list.
     /// The first reader reads the root object; a nested object read with ReadObject is written as
     /// Obj(its reader's 1-based index, 0 for null) followed by its data; value types inside lists
-    /// and arrays are written without an index.
+    /// and arrays are written without an index. Shared resources (counted by shared) follow the root
+    /// object in the body, each as Obj(reader) and its data.
     /// </summary>
     public static class XnbWriter
     {
@@ -19,7 +24,7 @@ namespace Core.Tests
 
         public static string Mg(string reader) { return "Microsoft.Xna.Framework.Content." + reader; }
 
-        public static void Write(string path, string[] readers, Action<BinaryWriter> body)
+        public static void Write(string path, string[] readers, Action<BinaryWriter> body, int shared = 0)
         {
             MemoryStream data = new MemoryStream();
             BinaryWriter w = new BinaryWriter(data);
@@ -29,7 +34,7 @@ namespace Core.Tests
                 w.Write(reader);
                 w.Write(0);     // reader version
             }
-            w.Write7BitEncodedInt(0);   // shared resources
+            w.Write7BitEncodedInt(shared);
             w.Obj(1);
             body(w);
             w.Flush();
@@ -40,6 +45,122 @@ namespace Core.Tests
                 file.Write((int)data.Length + 10);
                 file.Write(data.ToArray());
             }
+        }
+
+        /// <summary>
+        /// A Model: a cube of half size 1 about the origin, one bone "root", one mesh with one part
+        /// drawn by the effect at effectPath (relative to the model), no culling (two-sided
+        /// material), and a ModelDataExtra Tag. A skinned cube binds every vertex to joint "root".
+        /// </summary>
+        public static void Cube(string path, string effectPath, bool skinned)
+        {
+            string[] readers = { Mg("ModelReader"), Mg("StringReader"), Mg("VertexBufferReader"), Mg("IndexBufferReader"),
+                Mg("ExternalReferenceReader"), Of<ModelDataExtraReader>(), Of<SkinningDataReader>(), Of<ListReader<Joint>>(),
+                Of<ReflectiveReader<Joint>>(), Of<MaterialInfoReader>(), Of<ListReader<int>>(), Mg("Int32Reader"),
+                Mg("QuaternionReader"), Mg("Vector3Reader"), Mg("MatrixReader"), Mg("VertexDeclarationReader") };
+            Write(path, readers, w =>
+            {
+                w.Write(1u); w.Str(2, "root"); w.Write(Matrix.Identity);
+                w.Write((byte)0); w.Write(0u);
+                w.Write(1); w.Str(2, "cube"); w.Write((byte)1); w.Write(Vector3.Zero); w.Write((float)Math.Sqrt(3)); w.Obj(0);
+                w.Write(1); w.Write(0); w.Write(8); w.Write(0); w.Write(12); w.Obj(0);
+                w.Obj(1); w.Obj(2); w.Obj(3);
+                w.Write((byte)1);
+
+                w.Obj(6);
+                if (skinned)
+                {
+                    w.Obj(7); w.Obj(8); w.Write(1);
+                    w.Str(2, "root"); w.Write(-1); w.Write(Quaternion.Identity); w.Write(Vector3.Zero);
+                    w.Write(Quaternion.Identity); w.Write(Vector3.Zero); w.Write(Matrix.Identity);
+                }
+                else
+                    w.Obj(0);
+                w.Obj(10); w.Obj(11); w.Write(1); w.Write(0); w.Obj(11); w.Write(1); w.Write(MaterialInfo.TwoSided);
+                w.Obj(0); w.Obj(0);
+
+                // Vertex buffer: position and normal, plus blend indices and weights when skinned.
+                w.Obj(3); w.Write(skinned ? 56 : 24); w.Write(skinned ? 4 : 2);
+                w.Write(0); w.Write((int)VertexElementFormat.Vector3); w.Write((int)VertexElementUsage.Position); w.Write(0);
+                w.Write(12); w.Write((int)VertexElementFormat.Vector3); w.Write((int)VertexElementUsage.Normal); w.Write(0);
+                if (skinned)
+                {
+                    w.Write(24); w.Write((int)VertexElementFormat.Vector4); w.Write((int)VertexElementUsage.BlendIndices); w.Write(0);
+                    w.Write(40); w.Write((int)VertexElementFormat.Vector4); w.Write((int)VertexElementUsage.BlendWeight); w.Write(0);
+                }
+                w.Write(8u);
+                for (int i = 0; i < 8; i++)
+                {
+                    Vector3 corner = new Vector3((i & 1) * 2 - 1, (i & 2) - 1, (i & 4) / 2 - 1);
+                    w.Write(corner); w.Write(corner / (float)Math.Sqrt(3));
+                    if (skinned)
+                    {
+                        w.Write(Vector4.Zero); w.Write(Vector4.UnitX);
+                    }
+                }
+                w.Obj(4); w.Write(true); w.Write(72);
+                foreach (char c in "026064137175015054237276013032457476")
+                    w.Write((ushort)(c - '0'));
+                w.Obj(5); w.Write(effectPath);
+            }, 3);
+        }
+
+        /// <summary>
+        /// An AnimAsset of duration ms at 30 fps whose channel for joint "root" and whose locator
+        /// both move linearly from the origin to move.
+        /// </summary>
+        public static void Anim(string path, int duration, Vector3 move)
+        {
+            Write(path, new[] { Of<AnimAssetReader>() }, w =>
+            {
+                w.Write("anim"); w.Write(duration); w.Write(30f);
+                w.Write(1); w.Write(Quaternion.Identity); w.Write(Vector3.Zero);
+                w.Write(1); w.Write(true);
+                w.Write(true);
+                for (int c = 0; c < 2; c++)
+                {
+                    w.Write(2);
+                    w.Write(0); w.Write(Quaternion.Identity); w.Write(Vector3.Zero);
+                    w.Write(duration); w.Write(Quaternion.Identity); w.Write(move);
+                    if (c == 0)
+                    {
+                        w.Write(1); w.Write("root");
+                    }
+                }
+            });
+        }
+
+        /// <summary>
+        /// An AssetMap2 of one zone holding an instance of model at each position, with fill, key
+        /// and the given static lights (colour, position and range).
+        /// </summary>
+        public static void Map(string path, string model, Vector3[] positions, Vector4[] lights)
+        {
+            string[] readers = { Of<AssetMap2ContentReader>(), Of<ReflectiveReader<Light>>(), Of<EnumReader<LightType>>(),
+                Mg("Int32Reader"), Mg("StringReader"), Mg("Vector4Reader"), Mg("Vector3Reader"), Mg("Vector2Reader"),
+                Mg("BooleanReader"), Of<ListReader<Light>>(), Of<ListReader<AssetMap2.Instance.AffectLight>>(),
+                Of<ReflectiveReader<AssetMap2.Instance.AffectLight>>(), Of<ListReader<int[]>>(), Of<ArrayReader<int>>() };
+            Write(path, readers, w =>
+            {
+                Action<Vector3, float> light = (position, range) =>
+                {
+                    w.Obj(2); w.Write((int)LightType.Omni); w.Str(5, "light"); w.Write(Vector4.One); w.Write(position);
+                    w.Write(Vector3.Down); w.Write(new Vector2(0, range)); w.Write(new Vector2(0, range * range));
+                    w.Write(Vector2.Zero); w.Write(false);
+                };
+                w.Write(1);
+                light(Vector3.Zero, 0);
+                light(Vector3.Zero, 0);
+                w.Obj(10); w.Write(lights.Length);
+                foreach (Vector4 l in lights)
+                    light(new Vector3(l.X, l.Y, l.Z), l.W);
+                w.Write("zone"); w.Write(0); w.Write(positions.Length);
+                foreach (Vector3 position in positions)
+                {
+                    w.Write(model); w.Write(Matrix.CreateTranslation(position)); w.Write(Vector3.One);
+                    w.Obj(11); w.Write(0);
+                }
+            });
         }
 
         public static void Obj(this BinaryWriter w, int reader) { w.Write7BitEncodedInt(reader); }
