@@ -200,6 +200,7 @@ namespace Core.Tests
             _gfx.Run(() =>
             {
                 Assert.True(SceneMap.LoadMap("tests/map"));
+                Assert.True(Engine.SomethingPreloading());
                 while (Engine.SomethingPreloading())
                 {
                     Engine.OnEndDraw();
@@ -230,6 +231,10 @@ namespace Core.Tests
         {
             _gfx.Run(() =>
             {
+                Engine.PreLoadModelAnimation("tests/walk");
+                Engine.OnEndDraw();
+                Engine.Update(new GameTime());
+                Assert.False(Engine.SomethingPreloading());
                 float seconds, fps;
                 Matrix rot;
                 Vector3 offset;

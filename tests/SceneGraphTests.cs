@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 using Core.SceneGraph.Grx;
@@ -77,7 +78,7 @@ namespace Core.Tests
         }
 
         [Fact]
-        public void CustomModelFromBoundsBuildsLineSections()
+        public void CustomModelFromBoundsBuildsAndDrawsLineSections()
         {
             _gfx.Run(() =>
             {
@@ -91,6 +92,26 @@ namespace Core.Tests
                 CustomModel sphere = CustomModel.FromBoundingSphere(device, Vector4.One, 2f, 3);
                 Assert.Equal(4 * 3 * 3 + 2, sphere.GetVertexCount(0));
                 Assert.Equal(new BoundingBox(new Vector3(-2), new Vector3(2)), sphere.BBox);
+
+                RenderDataContext context = new RenderDataContext();
+                context.ViewMatrix = Matrix.CreateLookAt(new Vector3(0, 0, 10), Vector3.Zero, Vector3.Up);
+                context.ProjectionMatrix = Matrix.CreatePerspectiveFieldOfView(1f, 1f, 1f, 100f);
+                context.ViewProjectionMatrix = context.ViewMatrix * context.ProjectionMatrix;
+                Matrix world = Matrix.Identity;
+                foreach (CustomModel model in new[] { box, sphere })
+                {
+                    model.Upload(device, new ContentManager(_gfx.Game.Services, "Content"));
+                    using (RenderTarget2D target = new RenderTarget2D(device, 32, 32))
+                    {
+                        device.SetRenderTarget(target);
+                        device.Clear(Color.Black);
+                        model.Draw(ref world, context, new[] { new InstanceParams(false, 0) }, 0);
+                        device.SetRenderTarget(null);
+                        Color[] pixels = new Color[32 * 32];
+                        target.GetData(pixels);
+                        Assert.Contains(pixels, p => p != Color.Black);
+                    }
+                }
             });
         }
 
