@@ -63,6 +63,8 @@ namespace Core.Tests
                 GrxScene.GrxSceneConfig config = new GrxScene.GrxSceneConfig();
                 config.EnableWaterEffects = true;
                 config.WaterRenderTargetSize = 128;
+                config.EnableShadowEffects = true;
+                config.ShadowRenderTargetSize = 128;
                 GrxScene.Initialize(Game, 0, 0, Game.GraphicsDevice, config, false);
                 _bScene = true;
             });

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 using Core.SceneGraph.Grx;
@@ -73,14 +74,14 @@ namespace Core.Tests
         public SceneGraphGpuTests(GraphicsFixture gfx)
         {
             _gfx = gfx;
+            _gfx.EnsureEngine();
         }
 
         [Fact]
-        public void CustomModelFromBoundsBuildsLineSections()
+        public void CustomModelFromBoundsBuildsAndDrawsLineSections()
         {
             _gfx.Run(() =>
             {
-                _gfx.InitEngine();
                 GraphicsDevice device = _gfx.Game.GraphicsDevice;
                 CustomModel box = CustomModel.FromBoundingBox(device, new BoundingBox(-Vector3.One, new Vector3(1, 2, 3)), Vector4.One);
                 Assert.Equal(1, box.NumSections);
@@ -91,6 +92,26 @@ namespace Core.Tests
                 CustomModel sphere = CustomModel.FromBoundingSphere(device, Vector4.One, 2f, 3);
                 Assert.Equal(4 * 3 * 3 + 2, sphere.GetVertexCount(0));
                 Assert.Equal(new BoundingBox(new Vector3(-2), new Vector3(2)), sphere.BBox);
+
+                RenderDataContext context = new RenderDataContext();
+                context.ViewMatrix = Matrix.CreateLookAt(new Vector3(0, 0, 10), Vector3.Zero, Vector3.Up);
+                context.ProjectionMatrix = Matrix.CreatePerspectiveFieldOfView(1f, 1f, 1f, 100f);
+                context.ViewProjectionMatrix = context.ViewMatrix * context.ProjectionMatrix;
+                Matrix world = Matrix.Identity;
+                foreach (CustomModel model in new[] { box, sphere })
+                {
+                    model.Upload(device, new ContentManager(_gfx.Game.Services, "Content"));
+                    using (RenderTarget2D target = new RenderTarget2D(device, 32, 32))
+                    {
+                        device.SetRenderTarget(target);
+                        device.Clear(Color.Black);
+                        model.Draw(ref world, context, new[] { new InstanceParams(false, 0) }, 0);
+                        device.SetRenderTarget(null);
+                        Color[] pixels = new Color[32 * 32];
+                        target.GetData(pixels);
+                        Assert.Contains(pixels, p => p != Color.Black);
+                    }
+                }
             });
         }
 
@@ -120,7 +141,6 @@ namespace Core.Tests
         {
             _gfx.Run(() =>
             {
-                _gfx.InitEngine();
                 string dir = Path.Combine(AppContext.BaseDirectory, "Content", "tests");
                 Directory.CreateDirectory(dir);
                 using (Texture2D white = new Texture2D(_gfx.Game.GraphicsDevice, 1, 1))
@@ -143,7 +163,6 @@ namespace Core.Tests
         {
             _gfx.Run(() =>
             {
-                _gfx.InitEngine();
                 Matrix at = Matrix.Identity;
                 InstanceParticleEmitter emitter = Engine.CreateParticleEmitter("art/particles/particles", ref at, 20f);
                 emitter.Update(100);
@@ -167,7 +186,6 @@ namespace Core.Tests
         {
             _gfx.Run(() =>
             {
-                _gfx.InitEngine();
                 WidgetManager manager = Engine.Widgets2D;
                 Widget fading = new Widget(0, 0, 1, 1, Widget.DrawingType.Opaque);
                 manager.AddWidget(fading);
