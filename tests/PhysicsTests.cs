@@ -285,14 +285,18 @@ namespace Core.Tests
             mesh.VertexList.AddRange(new[] { new Vector3(-5, 0, -5), new Vector3(5, 0, -5), new Vector3(5, 0, 5), new Vector3(-5, 0, 5) });
             mesh.IndexList.Add(new TriangleVertexIndicesAsset(0, 1, 2));
             mesh.IndexList.Add(new TriangleVertexIndicesAsset(0, 2, 3));
-            WithManager(pm =>
+            XnbWriter.Cube(Path.Combine(_dir, "rock.xnb"), Path.GetRelativePath(_dir, Path.Combine(AppContext.BaseDirectory, "Content", "shaders", "model")), false);
+            _gfx.Run(() => WithManager(pm =>
             {
-                TriangleMeshObject ground = pm.CreateStaticMesh(-1, PhysicGroup.StaticMesh, PhysicGroup.None, Matrix.CreateTranslation(0, 1, 0), mesh);
-                PhysicMultiObject box = Dummy(pm, 1, Vector3.One, new Vector3(0, 3, 0));
-                Step(pm, 60);
-                Assert.True(ground.Body.Immovable);
+                TriangleMeshObject ground = pm.CreateStaticMesh(-1, PhysicGroup.StaticMesh, PhysicGroup.None, Matrix.CreateTranslation(20, 1, 0), mesh);
+                TriangleMeshObject rock = pm.CreateStaticMesh(-1, PhysicGroup.StaticMesh, PhysicGroup.None, Path.Combine(Path.GetFileName(_dir), "rock"), Vector3.Zero);
+                PhysicMultiObject box = Dummy(pm, 1, Vector3.One, new Vector3(20, 3, 0));
+                PhysicMultiObject onRock = Dummy(pm, 2, Vector3.One, new Vector3(0, 4, 0));
+                Step(pm, 90);
+                Assert.True(ground.Body.Immovable && rock.Body.Immovable);
                 Assert.Equal(1.5f, box.Position.Y, 0.05f);
-            });
+                Assert.Equal(1.5f, onRock.Position.Y, 0.05f);
+            }));
         }
 
         /// <summary>The game's input for a helicopter: throttle and turn set by the test.</summary>

@@ -91,7 +91,9 @@ namespace Core.Physic.PhysicObjects
           // so they point into the shared vertex list.
           int i = vertices.Count;
           Vector3[] finalVertices = new Vector3[part.NumVertices];
-          part.VertexBuffer.GetData(finalVertices);
+          // The position is the first element of each vertex, one vertex stride apart.
+          int stride = part.VertexBuffer.VertexDeclaration.VertexStride;
+          part.VertexBuffer.GetData(part.VertexOffset * stride, finalVertices, 0, part.NumVertices, stride);
 
           for (int n = 0; n != finalVertices.Length; n++)
           {
