@@ -69,7 +69,8 @@ namespace Start
                 PhysicManager.Instance.Load(_physicAsset);
             }
 
-            Engine.FadeInScreen(1000, 0);
+            // Black at once, and the fade in starts once the map is in (Update).
+            Engine.FadeOutScreen(1);
         }
 
         protected override void Update(GameTime gameTime)
@@ -83,6 +84,11 @@ namespace Start
             if (_mapStep >= 0 && SceneMap.Load(_mapStep++))
             {
                 _mapStep = -1;
+            }
+
+            if (_mapStep < 0 && Engine.IsFadeBlack())
+            {
+                Engine.FadeInScreen(1000, 0);
             }
 
             GrxScene.CurrentCamera.View = CameraManager.Instance().GetMatrixView();

@@ -1,5 +1,14 @@
+using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using Core.SceneGraph;
+using Core.SceneGraph.Grx;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Start;
 using Xunit;
 
 namespace Core.Tests
@@ -10,12 +19,49 @@ namespace Core.Tests
         public void Start_RunsFramesAndExitsByItself()
         {
             ProcessStartInfo info = new ProcessStartInfo("dotnet", "Game.dll");
-            info.WorkingDirectory = Path.GetDirectoryName(typeof(StartTests).Assembly.Location);
+            info.WorkingDirectory = AppContext.BaseDirectory;
             info.Environment["START_FRAMES"] = "90";
             using (Process game = Process.Start(info))
             {
                 Assert.True(game.WaitForExit(60000), "the start program did not exit");
                 Assert.Equal(0, game.ExitCode);
+            }
+        }
+
+        [Fact]
+        public void Start_WithMap_FadesInLoadsItAndMovesTheCameraWithKeys()
+        {
+            string dir = Path.Combine(AppContext.BaseDirectory, "Content", "start");
+            Directory.CreateDirectory(dir);
+            XnbWriter.Cube(Path.Combine(dir, "box.xnb"), "../shaders/model", false);
+            XnbWriter.Map(Path.Combine(dir, "map.xnb"), "start/box", new[] { Vector3.Zero }, new Vector4[0]);
+
+            using (StartGame game = new StartGame(new[] { "start/map" }))
+            {
+                bool black = false;
+                for (int i = 0; i < 300 && (!black || Engine.IsFading() || Engine.IsFadeBlack()); i++)
+                {
+                    game.RunOneFrame();
+                    black |= Engine.IsFadeBlack();
+                }
+                Assert.True(black);
+                Assert.False(Engine.IsFading());
+                Assert.False(Engine.IsFadeBlack());
+                Assert.Single(SceneMap.Models);
+                List<Instance> hits = new List<Instance>();
+                Viewport view = game.GraphicsDevice.Viewport;
+                Assert.True(GrxScene.TestXY(view.Width / 2, view.Height / 2, FlagsObject.Visible, ref hits));
+
+                Matrix before = GrxScene.CurrentCamera.View;
+                List<Keys> keys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                keys.Add(Keys.W);
+                for (int i = 0; i < 10; i++)
+                    game.RunOneFrame();
+                keys.Remove(Keys.W);
+                Assert.NotEqual(before, GrxScene.CurrentCamera.View);
+
+                game.Exit();
+                game.RunOneFrame();
             }
         }
     }
