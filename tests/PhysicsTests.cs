@@ -225,6 +225,10 @@ namespace Core.Tests
                 Assert.Null(pm.GetObjectById(-1));
                 Step(pm, 30);
                 Assert.True(dropped.Position.Y < 0);
+
+                pm.Load(path);
+                Step(pm, 5);
+                Assert.Equal(1, pm.GetNumHeightMaps());
             });
         }
 

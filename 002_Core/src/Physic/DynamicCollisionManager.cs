@@ -81,6 +81,11 @@ namespace Core.Physic
                                         List<PhysicPrimitiveAsset> volumes,
                                         List<PhysicObject> primitives)
         {
+            // The volumes of an earlier level go, and with them what the objects were inside.
+            _vols.Clear();
+            foreach (DynamicItem item in _items)
+                item.InsideOf.Clear();
+
             // Añadimos los volumenes de los heightmaps
             _physics = new List<List<PhysicObject>>(heightmaps.Count);
             // Filled only after the primitives have been sorted into volumes, because each array's
