@@ -108,13 +108,7 @@ namespace Start
 
         protected override void OnExiting(object sender, ExitingEventArgs args)
         {
-            // The physics worker thread ends with the game, so the process can exit; the step it
-            // may be running finishes before the objects are released.
-            PhysicManager.Instance.AbortProcess();
-            while (!PhysicManager.Instance.ProcessHasEnd)
-            {
-                System.Threading.Thread.Sleep(0);
-            }
+            // The physics worker thread ends with the game, so the process can exit.
             PhysicManager.Instance.Clear();
 
             base.OnExiting(sender, args);

@@ -155,11 +155,12 @@ namespace Core.Physic
         public void Clear()
         {
             // First: Finish the main proccess.
-            _dynamicCollisions.Clear();
             // Setting both flags stops the worker thread and prevents Update from waiting on it
-            // again.
+            // again; the step it may be running ends before anything is released.
             _bExitProcess = true;
+            _processThread.Join();
             _bEndProcess = true;
+            _dynamicCollisions.Clear();
 
             // Releases every registered object and empties both lists; heightmaps, floors and the
             // skin-id map are left as they are.
