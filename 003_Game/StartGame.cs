@@ -27,6 +27,8 @@ namespace Start
         public StartGame(string[] args)
         {
             _graphics = new GraphicsDeviceManager(this);
+            // The engine's content and the game's (level physics) share one folder.
+            Content.RootDirectory = "Content";
             _mapAsset = args.Length > 0 ? args[0] : null;
             _physicAsset = args.Length > 1 ? args[1] : null;
             _mapStep = -1;

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using Build.Assets.Physic;
+using Core.Physic;
 using Core.SceneGraph;
 using Core.SceneGraph.Grx;
 using Microsoft.Xna.Framework;
@@ -29,14 +31,17 @@ namespace Core.Tests
         }
 
         [Fact]
-        public void Start_WithMap_FadesInLoadsItAndMovesTheCameraWithKeys()
+        public void Start_WithMapAndLevel_FadesInLoadsThemAndMovesTheCameraWithKeys()
         {
             string dir = Path.Combine(AppContext.BaseDirectory, "Content", "start");
             Directory.CreateDirectory(dir);
             XnbWriter.Cube(Path.Combine(dir, "box.xnb"), "../shaders/model", false);
             XnbWriter.Map(Path.Combine(dir, "map.xnb"), "start/box", new[] { Vector3.Zero }, new Vector4[0]);
+            PhysicAsset level = new PhysicAsset();
+            level.HeightMaps.Add(new PhysicHeightMapAsset("island", 2, 2, new float[4]));
+            XnbWriter.Write(Path.Combine(dir, "level.xnb"), level);
 
-            using (StartGame game = new StartGame(new[] { "start/map" }))
+            using (StartGame game = new StartGame(new[] { "start/map", "start/level" }))
             {
                 bool black = false;
                 for (int i = 0; i < 300 && (!black || Engine.IsFading() || Engine.IsFadeBlack()); i++)
@@ -48,6 +53,7 @@ namespace Core.Tests
                 Assert.False(Engine.IsFading());
                 Assert.False(Engine.IsFadeBlack());
                 Assert.Single(SceneMap.Models);
+                Assert.Equal("island", PhysicManager.Instance.GetHeightmapName(0));
                 List<Instance> hits = new List<Instance>();
                 Viewport view = game.GraphicsDevice.Viewport;
                 Assert.True(GrxScene.TestXY(view.Width / 2, view.Height / 2, FlagsObject.Visible, ref hits));
