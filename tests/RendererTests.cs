@@ -323,7 +323,7 @@ namespace Core.Tests
         }
 
         [Fact]
-        public void WidgetsDrawIconsByStateTexturesAndTextThenFadeAway()
+        public void WidgetsDrawIconsByStateTexturesTextAndPressThenFadeAway()
         {
             _gfx.Run(() =>
             {
@@ -346,15 +346,19 @@ namespace Core.Tests
                     int width = device.PresentationParameters.BackBufferWidth;
                     Color[] all = new Color[width * device.PresentationParameters.BackBufferHeight];
                     device.GetBackBufferData(all);
-                    return new[] { all[12 * width + 12], all[11 * width + 111], all[12 * width + 121] };
+                    return new[] { all[12 * width + 12], all[11 * width + 111], all[12 * width + 121], all[18 * width + 16] };
                 };
-                Assert.Equal(new[] { Color.Red, Color.Blue, Color.White }, draw(250));
+                Assert.Equal(new[] { Color.Red, Color.Blue, Color.White, Color.Red }, draw(250));
                 widget.Status = Widget.WidgetStatus.On;
                 Assert.Equal(Color.Lime, draw(250)[0]);
+                // The press effect shrinks the icon for a frame, then brings it back.
+                widget.StartPressEffect();
+                Assert.Equal(Color.Black, draw(16)[3]);
+                Assert.Equal(Color.Lime, draw(16)[3]);
 
                 widget.Reset(true);
                 draw(100);
-                Assert.Equal(new[] { Color.Black, Color.Black, Color.Black }, draw(150));
+                Assert.Equal(new[] { Color.Black, Color.Black, Color.Black, Color.Black }, draw(150));
                 Assert.Null(widget.Text);
             });
         }
