@@ -358,6 +358,31 @@ namespace Core.Tests
             });
         }
 
+        [Fact]
+        public void Helicopter_InArcadeMode_RisesWithThrottle_AndHoldsItsHeightWhenCentred()
+        {
+            WithManager(pm =>
+            {
+                PhysicHelicopter heli = pm.CreateHelicopter(1, Archetype("Helicopter", ""), Shape(Prim(PhysicPrimitiveAsset.Primitive.Box, Vector3.Zero, 2, 1, 4)), Matrix.Identity, new Vector3(0, 20, 0));
+                PhysicHelicopter.MainParams param = new PhysicHelicopter.MainParams();
+                param.Mass = 1000;
+                param.MaxSpeed = 30;
+                param.AdjustPower = 1;
+                heli.HelicopterParams = param;
+                Pilot pilot = new Pilot();
+                heli.CreateController(pilot).SetControlMode(false);
+
+                pilot.Set(1, 0);
+                Step(pm, 120, pilot.Update);
+                float climb = heli.Velocity.Y;
+                Assert.True(heli.Position.Y > 21 && climb > 1);
+                // A centred throttle keeps the height it has: the climb dies away.
+                pilot.Set(0, 0);
+                Step(pm, 120, pilot.Update);
+                Assert.InRange(heli.Velocity.Y, -0.3f * climb, 0.3f * climb);
+            });
+        }
+
         class Route : PlaneMoveSensor
         {
             public override void Update(GameTime time) { }
