@@ -324,20 +324,27 @@ namespace Core.Tests
             }
         }
 
+        /// <summary>A 1000 kg helicopter at height 20, with a tow chain when asked.</summary>
+        PhysicHelicopter Helicopter(PhysicManager pm, bool chain)
+        {
+            PhysicHelicopter heli = pm.CreateHelicopter(1, Archetype("Helicopter", ""), Shape(Prim(PhysicPrimitiveAsset.Primitive.Box, Vector3.Zero, 2, 1, 4)), Matrix.Identity, new Vector3(0, 20, 0));
+            PhysicHelicopter.MainParams param = new PhysicHelicopter.MainParams();
+            param.Mass = 1000;
+            param.MaxSpeed = 30;
+            param.AdjustPower = 1;
+            param.HaveChain = chain;
+            param.ChainDistance = 1;
+            heli.HelicopterParams = param;
+            return heli;
+        }
+
         [Fact]
         public void Helicopter_RisesWithThrottle_TurnsWithTheTurnValue_AndTowsAChain()
         {
             WithManager(pm =>
             {
-                PhysicHelicopter heli = pm.CreateHelicopter(1, Archetype("Helicopter", ""), Shape(Prim(PhysicPrimitiveAsset.Primitive.Box, Vector3.Zero, 2, 1, 4)), Matrix.Identity, new Vector3(0, 20, 0));
-                PhysicHelicopter.MainParams param = new PhysicHelicopter.MainParams();
-                param.Mass = 1000;
-                param.MaxSpeed = 30;
-                param.AdjustPower = 1;
-                param.HaveChain = true;
-                param.ChainDistance = 1;
-                heli.HelicopterParams = param;
-                heli.HelicopterParams = param;
+                PhysicHelicopter heli = Helicopter(pm, true);
+                heli.HelicopterParams = heli.HelicopterParams;
                 Assert.Same(heli.GetChain, pm.GetObjectById(0));
                 Pilot pilot = new Pilot();
                 heli.CreateController(pilot).SetControlMode(true);
@@ -363,12 +370,7 @@ namespace Core.Tests
         {
             WithManager(pm =>
             {
-                PhysicHelicopter heli = pm.CreateHelicopter(1, Archetype("Helicopter", ""), Shape(Prim(PhysicPrimitiveAsset.Primitive.Box, Vector3.Zero, 2, 1, 4)), Matrix.Identity, new Vector3(0, 20, 0));
-                PhysicHelicopter.MainParams param = new PhysicHelicopter.MainParams();
-                param.Mass = 1000;
-                param.MaxSpeed = 30;
-                param.AdjustPower = 1;
-                heli.HelicopterParams = param;
+                PhysicHelicopter heli = Helicopter(pm, false);
                 Pilot pilot = new Pilot();
                 heli.CreateController(pilot).SetControlMode(false);
 
