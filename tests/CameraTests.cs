@@ -30,6 +30,9 @@ namespace Core.Tests
                 mgr.SelectCamera(2);
                 mgr.SelectNextCamera();
                 Assert.Equal(1, mgr.Active);
+                // An unknown id keeps the active camera, and its keys.
+                mgr.SelectCamera(99);
+                Assert.Equal(1, mgr.Active);
 
                 GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(100));
                 mgr.Update(frame);

@@ -212,6 +212,11 @@ namespace Core.Tests
                 Assert.True(SceneMap.Load(1));
                 List<InstanceXNAModel> models = new List<InstanceXNAModel>(SceneMap.Models);
                 Assert.Equal(new Vector3(30, 0, -20), models[1].Position);
+                // Drawn where the map puts it, not at the origin.
+                Look(new Vector3(60, 0, 0), new Vector3(60, 0, -20));
+                Color empty = Frame();
+                Look(new Vector3(30, 0, 0), new Vector3(30, 0, -20));
+                Assert.NotEqual(empty, Frame());
                 Assert.NotNull(models[0].MeshParams[0].Parameters[(int)InstanceParams.ShaderParams.LightmapTexture_Tex2D].GetValueTexture2D());
                 Assert.True(SceneMap.IsLoaded());
 
@@ -333,7 +338,7 @@ namespace Core.Tests
                 manager.AddTexture(8, "art/screens/blank");
                 Widget widget = new Widget(10, 10, 1, 1, Widget.DrawingType.Opaque);
                 widget.AddTwoStateIcon(7, "A", 0, 0, 7, "B", 0, 0, new Vector4(1, 0, 0, 1), new Vector4(0, 1, 0, 1), 0, 0, 0);
-                widget.AddTexture(8, 0, 0, new Vector4(0, 0, 1, 1), 0);
+                widget.AddTexture(8, 30, 0, new Vector4(0, 0, 1, 1), 0);
                 widget.AddText(0, " A", 100, 0, Vector4.One, 0);
                 manager.AddWidget(widget);
 
@@ -346,7 +351,7 @@ namespace Core.Tests
                     int width = device.PresentationParameters.BackBufferWidth;
                     Color[] all = new Color[width * device.PresentationParameters.BackBufferHeight];
                     device.GetBackBufferData(all);
-                    return new[] { all[12 * width + 12], all[11 * width + 111], all[12 * width + 121], all[18 * width + 16] };
+                    return new[] { all[12 * width + 12], all[11 * width + 41], all[12 * width + 121], all[18 * width + 16] };
                 };
                 Assert.Equal(new[] { Color.Red, Color.Blue, Color.White, Color.Red }, draw(250));
                 widget.Status = Widget.WidgetStatus.On;
@@ -356,8 +361,10 @@ namespace Core.Tests
                 Assert.Equal(Color.Black, draw(16)[3]);
                 Assert.Equal(Color.Lime, draw(16)[3]);
 
+                // Halfway through the fade-out the icon is drawn at half its colour.
                 widget.Reset(true);
-                draw(100);
+                Color half = draw(100)[0];
+                Assert.True(half.R == 0 && Math.Abs(half.G - 128) < 16, half.ToString());
                 Assert.Equal(new[] { Color.Black, Color.Black, Color.Black, Color.Black }, draw(150));
                 Assert.Null(widget.Text);
             });

@@ -19,8 +19,8 @@ namespace Core.Tests
             _gfx = gfx;
         }
 
-        /// <summary>Draws Widgets2D into a 4x4 target cleared black; true when anything shows.</summary>
-        static bool DrawWidgets(GraphicsDevice device)
+        /// <summary>Draws Widgets2D into a 4x4 target cleared black; gives its brightest pixel.</summary>
+        static Color DrawWidgets(GraphicsDevice device)
         {
             using (RenderTarget2D target = new RenderTarget2D(device, 4, 4))
             {
@@ -30,7 +30,7 @@ namespace Core.Tests
                 device.SetRenderTarget(null);
                 Color[] pixels = new Color[16];
                 target.GetData(pixels);
-                return pixels.Any(c => c != Color.Black);
+                return pixels.OrderBy(c => c.R + c.G + c.B).Last();
             }
         }
 
@@ -49,27 +49,32 @@ namespace Core.Tests
                 mgr.AddControlTable(new[] { "A", "B" });
 
                 Canvas canvas = mgr.CreateCanvas(5, 0, 0, 4, 4, false);
-                Assert.True(DrawWidgets(device));
+                Assert.NotEqual(Color.Black, DrawWidgets(device));
                 mgr.DestroyControl(canvas, false);
-                Assert.False(DrawWidgets(device));
+                Assert.Equal(Color.Black, DrawWidgets(device));
+
+                // 100 ms into its 200 ms fade-in, green text shows at half its colour.
+                Label label = mgr.CreateLabel(0.5f, false);
+                label.SetText("hola", 0, new Vector4(0, 1, 0, 1));
+                Engine.Widgets2D.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(100)));
+                Color dim = DrawWidgets(device);
+                Assert.True(Math.Abs(dim.G - 128) < 16, dim.ToString());
 
                 Button button = mgr.CreateButton(Button.ButtonType.StateButton, 0, 1, true);
                 button.SetText("ok", 0, Vector4.One, 0, 0);
                 button.ChangeText("go");
                 button.SetStatus(Button.ButtonStatus.OnStatus);
-                Label label = mgr.CreateLabel(0.5f, false);
-                label.SetText("hola", 0, Vector4.One);
                 label.SetText("adios");
                 Picture picture = mgr.CreatePicture(0, 0, 0, false);
                 Assert.Equal(new[] { 1, 1, 1, 0 }, new[] { mgr.Buttons, mgr.Labels, mgr.Pictures, mgr.Canvases });
                 Engine.Widgets2D.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(200)));
-                Assert.True(DrawWidgets(device));
+                Assert.NotEqual(Color.Black, DrawWidgets(device));
 
                 mgr.DestroyControl(button, false);
                 mgr.DestroyControl(label, false);
                 mgr.DestroyControl(picture, false);
                 Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { mgr.Buttons, mgr.Labels, mgr.Pictures, mgr.Canvases });
-                Assert.False(DrawWidgets(device));
+                Assert.Equal(Color.Black, DrawWidgets(device));
             });
         }
     }

@@ -36,7 +36,7 @@ namespace Core.Tests
             string dir = Path.Combine(AppContext.BaseDirectory, "Content", "start");
             Directory.CreateDirectory(dir);
             XnbWriter.Cube(Path.Combine(dir, "box.xnb"), "../shaders/model", false);
-            XnbWriter.Map(Path.Combine(dir, "map.xnb"), "start/box", new[] { Vector3.Zero }, new Vector4[0]);
+            XnbWriter.Map(Path.Combine(dir, "map.xnb"), "start/box", new[] { Vector3.Zero, new Vector3(8, 0, 0) }, new Vector4[0]);
             PhysicAsset level = new PhysicAsset();
             level.HeightMaps.Add(new PhysicHeightMapAsset("island", 2, 2, new float[4]));
             XnbWriter.Write(Path.Combine(dir, "level.xnb"), level);
@@ -52,11 +52,21 @@ namespace Core.Tests
                 Assert.True(black);
                 Assert.False(Engine.IsFading());
                 Assert.False(Engine.IsFadeBlack());
-                Assert.Single(SceneMap.Models);
+                Assert.Equal(2, SceneMap.Models.Count);
                 Assert.Equal("island", PhysicManager.Instance.GetHeightmapName(0));
                 List<Instance> hits = new List<Instance>();
                 Viewport view = game.GraphicsDevice.Viewport;
                 Assert.True(GrxScene.TestXY(view.Width / 2, view.Height / 2, FlagsObject.Visible, ref hits));
+                // The second cube is drawn where the map puts it: its place differs from the
+                // empty one opposite.
+                Func<float, Color> pixel = x =>
+                {
+                    Vector3 at = view.Project(new Vector3(x, 0, 0), GrxScene.CurrentCamera.Projection, GrxScene.CurrentCamera.View, Matrix.Identity);
+                    Color[] seen = new Color[1];
+                    game.GraphicsDevice.GetBackBufferData(new Rectangle((int)at.X, (int)at.Y, 1, 1), seen, 0, 1);
+                    return seen[0];
+                };
+                Assert.NotEqual(pixel(-8), pixel(8));
 
                 Matrix before = GrxScene.CurrentCamera.View;
                 List<Keys> keys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);

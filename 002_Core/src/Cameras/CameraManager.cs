@@ -81,13 +81,13 @@ namespace Core.Cameras
 
         public void SelectCamera(Int32 id)
         {
-            if (_gameControls.m_cameraActive != null)
-            {
-                _gameControls.m_cameraActive.OnDeactivate();
-            }
             ICamera ctrl;
             if (_gameControls.m_uiControls.TryGetValue(id, out ctrl))
             {
+                if (_gameControls.m_cameraActive != null)
+                {
+                    _gameControls.m_cameraActive.OnDeactivate();
+                }
                 _gameControls.m_idActive = id;
                 _gameControls.m_cameraActive = ctrl;
                 _gameControls.m_cameraActive.OnActivate();

@@ -100,6 +100,7 @@ namespace Core.SceneGraph
 
                             instance.SetXForm(u.XForm);
                             instance.SetScale(ref u.Scale);
+                            instance.UpdateWorld();
 
                             // Add Keys Light.
                             if (u.Lights.Count > 0)

@@ -573,9 +573,8 @@ namespace Core.SceneGraph.Grx.Widgets
                 foreach(TextureSection tex in _textures)
                 {
                     resource = _manager.GetTexture(tex.idTexture);
-                    // Textures are placed using the text offset, so they line up with the label.
-                    pos.X = posBase.X + _messageOffset.X;
-                    pos.Y = posBase.Y + _messageOffset.Y;
+                    pos.X = posBase.X + tex.Offset.X;
+                    pos.Y = posBase.Y + tex.Offset.Y;
 
                     if (_bEnable)
                     {
@@ -586,8 +585,8 @@ namespace Core.SceneGraph.Grx.Widgets
                         color = Color.Gray;
                     }
 
-                    // Only the alpha channel is replaced, so the tint keeps its colour.
-                    color.A = (byte)(_fAlpha * 255 * _fAlphaVisible);
+                    // The tint is premultiplied by the alpha, as BlendState.AlphaBlend expects.
+                    color = Color.FromNonPremultiplied(color.R, color.G, color.B, (int)(_fAlpha * 255 * _fAlphaVisible));
                     spb.Draw(resource, pos, tex.Source, color, 0, Vector2.Zero, _vScaleIcon, SpriteEffects.None, tex.Depth);
                 }
 
@@ -609,7 +608,7 @@ namespace Core.SceneGraph.Grx.Widgets
                             color = Color.Gray;
                         }
 
-                        color.A = (byte)(_fAlpha * 255 * _fAlphaVisible);
+                        color = Color.FromNonPremultiplied(color.R, color.G, color.B, (int)(_fAlpha * 255 * _fAlphaVisible));
                         spb.DrawString(idTexFont.SpriteFont, _message, textPosition, color, 0.0f, Vector2.Zero, 1f, SpriteEffects.None, _messageDepth);                       
                     }
                 } 
@@ -633,7 +632,7 @@ namespace Core.SceneGraph.Grx.Widgets
                 if (_bEnable)
                 {
                     c = new Color(icon.Colors[status]);
-                    c.A = (byte)(255 * fAlpha);
+                    c = Color.FromNonPremultiplied(c.R, c.G, c.B, (int)(255 * fAlpha));
                 }
                 else
                 {

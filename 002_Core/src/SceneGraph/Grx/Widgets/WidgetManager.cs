@@ -242,8 +242,7 @@ namespace Core.SceneGraph.Grx.Widgets
                     RenderStates.WidgetsOpaqueDepthState, RasterizerState.CullNone);
                 foreach (Widget widget in _opaqueWidgets)
                 {
-                    if (widget.Visible)
-                        widget.Draw(_spb);
+                    widget.Draw(_spb);
                 }
                 _spb.End();
             }
@@ -255,8 +254,7 @@ namespace Core.SceneGraph.Grx.Widgets
 
                 foreach (Widget widget in _traslucentWidgets)
                 {
-                    if (widget.Visible)
-                        widget.Draw(_spb);
+                    widget.Draw(_spb);
                 }
                 _spb.End();
             }
