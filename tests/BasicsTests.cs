@@ -114,6 +114,7 @@ namespace Core.Tests
             Assert.Equal(MathHelper.PiOver2, dir.GetAngleY(), 4);
             Assert.Equal(5.9f - MathHelper.TwoPi, 0.1f.GetNearestDiffAngle02PI(6.0f), 4);
             Assert.Equal(2f, 4f.SqrtAprox(), 1);
+            Assert.Equal(4f, MathExtension.SqrtAprox(16), 1);
             Assert.Equal(3 * MathHelper.PiOver2, MathExtension.NormalizeRadian02Pi(-MathHelper.PiOver2), 4);
 
             float x, y, z;

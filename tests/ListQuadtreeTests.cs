@@ -31,15 +31,22 @@ namespace Core.Tests
             Quadtree far = new Quadtree(new Vector3(100, 0, 0), new Vector3(108, 0, 8), 2);
             Triangle crossing = Tri(101, 1, 107, 1, 101, 7);
             far.Insert(crossing);
-            ListQuadtree list = new ListQuadtree(2);
+            // Edges longer than 1 reach no leaf beyond their ends.
+            Quadtree wide = new Quadtree(new Vector3(200, 0, 0), new Vector3(216, 0, 16), 2);
+            Triangle corner = Tri(208.5f, 8.5f, 211.5f, 8.5f, 208.5f, 11.5f);
+            wide.Insert(corner);
+            ListQuadtree list = new ListQuadtree(3);
             list.AddQuadtree(near);
             list.AddQuadtree(far);
+            list.AddQuadtree(wide);
 
             Assert.Equal(new[] { small, big }, Test(list, 1, 1));
             Assert.Equal(new[] { big }, Test(list, 5, 5));
             Assert.Equal(new[] { crossing }, Test(list, 105, 3));
             Assert.Null(Test(list, 107, 7));
             Assert.Null(Test(list, 50, 50));
+            Assert.Equal(new[] { corner }, Test(list, 210, 10));
+            Assert.Null(Test(list, 214, 10));
 
             near.Remove(new List<Triangle> { small });
             Assert.Equal(new[] { big }, Test(list, 1, 1));

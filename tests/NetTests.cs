@@ -44,7 +44,7 @@ namespace Core.Tests
             Assert.False(NetworkManager.HaveServerSession());
 
             // The manager joins another host, sends to it, and hears the end when the host leaves.
-            NetworkSession host = NetworkSession.Create(NetworkSessionType.SystemLink, 1, 4);
+            NetworkSession host = NetworkSession.Create(NetworkSessionType.SystemLink, 1, 2);
             Assert.Equal(1, NetworkManager.SearchSessions());
             string hostTag;
             int lag, gamers;
@@ -56,12 +56,17 @@ namespace Core.Tests
             NetworkManager.EndSessionEvent = () => ended = true;
             mgr.Update(new GameTime());
             Assert.Equal(2, host.AllGamers.Count);
+            // A session for two takes no third gamer.
+            Assert.Throws<NetworkSessionJoinException>(() => NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, 1, null)[0]));
             host.LocalGamers[0].ReceiveData(reader, out sender);
             Assert.Equal("Escribiendo una cadena desde local hacia el server", reader.ReadString());
             host.Dispose();
             mgr.Update(new GameTime());
             Assert.True(ended);
             Assert.False(NetworkManager.HaveJoinSession());
+            // The listing of the ended session is refused too.
+            Assert.Throws<NetworkSessionJoinException>(() => NetworkManager.JoinSession(0));
+            Assert.False(NetworkManager.HaveServerSession());
         }
     }
 }

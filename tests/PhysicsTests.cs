@@ -221,6 +221,7 @@ namespace Core.Tests
                 Assert.Equal(0.5f, dropped.Position.Y, 0.05f);
 
                 pm.Unload();
+                Assert.Null(pm.GetFloor(new Vector3(3, 5.5f, 3), 2, PhysicManager.FloorSearch.Both, out normal));
                 Assert.Equal(0, pm.GetNumHeightMaps());
                 Assert.Null(pm.GetObjectById(-1));
                 Step(pm, 30);
@@ -279,6 +280,14 @@ namespace Core.Tests
                 Step(pm, 2);
                 Assert.Equal(1f, boat.Velocity.X, 0.01f);
                 Assert.Contains(boat.Collisions, col => col.ObjectCollide == null && col.WaterDepth == 0.5f && col.Normal == Vector3.Up);
+
+                // A box part turned 90 degrees about Z, held at y 0.2: its four lower corners are 0.1 under water.
+                PhysicPrimitiveAsset turned = Prim(PhysicPrimitiveAsset.Primitive.Box, Vector3.Zero, 0.6f, 1.5f, 3);
+                turned.Transform = Matrix.CreateRotationZ(MathHelper.PiOver2);
+                PhysicMultiObject hull = pm.CreatePhysicObject(3, false, new ArchetypePhysic(), Shape(turned), Matrix.Identity, new Vector3(20, 0.2f, 0), "hull", true);
+                hull.EnableWaterPlane = true;
+                Step(pm, 1);
+                Assert.Equal(4, hull.Collisions.FindAll(col => col.ObjectCollide == null && Math.Abs(col.WaterDepth - 0.1f) < 1e-4f).Count);
             });
         }
 

@@ -141,16 +141,11 @@ namespace JigLibX.Geometry
         {
         }
 
-        public List<Vector3> Vertices { get; private set; }
-        public List<TriangleVertexIndices> Indices { get; private set; }
-
         /// <summary>
         /// The last two values set up a search grid in the engine; bounds need none.
         /// </summary>
         public void CreateMesh(List<Vector3> vertices, List<TriangleVertexIndices> indices, int maxTrianglesPerCell, float minCellSize)
         {
-            Vertices = vertices;
-            Indices = indices;
             BoundingBox box = vertices.Count > 0 ? BoundingBox.CreateFromPoints(vertices) : new BoundingBox();
             _min = box.Min;
             _max = box.Max;

@@ -7,7 +7,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 {
     public class Gamer
     {
-        static readonly ReadOnlyCollection<SignedInGamer> s_signedIn =
+        static readonly ReadOnlyCollection<SignedInGamer> _signedIn =
             new ReadOnlyCollection<SignedInGamer>(new SignedInGamer[] { new SignedInGamer(Environment.UserName) });
 
         public string Gamertag { get; private set; }
@@ -19,7 +19,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public static ReadOnlyCollection<SignedInGamer> SignedInGamers
         {
-            get { return s_signedIn; }
+            get { return _signedIn; }
         }
     }
 

@@ -1,6 +1,6 @@
 // Stand-in: XNA's system-link networking (Microsoft.Xna.Framework.Net) has no MonoGame counterpart.
 // Sessions live within this process: those that Create opens are what Find lists, Join adds a gamer
-// to one, data sent by a gamer reaches the others in order, and the host's Dispose ends the session
+// to one that is still open and has room, data sent by a gamer reaches the others in order, and the host's Dispose ends the session
 // for every member. Each NetworkSession is one machine's view; remote gamers are copies of the real
 // ones. Events are raised in Update, as XNA does.
 using System;
@@ -39,32 +39,32 @@ namespace Microsoft.Xna.Framework.Net
 
     public class NetworkGamer : Gamer
     {
-        internal LocalNetworkGamer Real;
+        internal LocalNetworkGamer _real;
 
         internal NetworkGamer(string gamertag, bool isHost, LocalNetworkGamer real)
             : base(gamertag)
         {
             IsHost = isHost;
-            Real = real ?? (LocalNetworkGamer)this;
+            _real = real ?? (LocalNetworkGamer)this;
         }
 
         public bool IsHost { get; private set; }
 
         public bool IsLocal
         {
-            get { return Real == this; }
+            get { return _real == this; }
         }
     }
 
     public class LocalNetworkGamer : NetworkGamer
     {
         readonly Queue<KeyValuePair<byte[], LocalNetworkGamer>> _inbox = new Queue<KeyValuePair<byte[], LocalNetworkGamer>>();
-        internal readonly NetworkSession Session;
+        internal readonly NetworkSession _session;
 
         internal LocalNetworkGamer(string gamertag, bool isHost, NetworkSession session)
             : base(gamertag, isHost, null)
         {
-            Session = session;
+            _session = session;
         }
 
         public bool IsDataAvailable
@@ -75,8 +75,8 @@ namespace Microsoft.Xna.Framework.Net
         /// <summary>Sends what the writer holds to every other gamer, then empties the writer.</summary>
         public void SendData(PacketWriter data, SendDataOptions options)
         {
-            foreach (NetworkGamer gamer in Session.AllGamers)
-                if (gamer.Real != this)
+            foreach (NetworkGamer gamer in _session.AllGamers)
+                if (gamer._real != this)
                     SendData(data, options, gamer, false);
             data.BaseStream.SetLength(0);
         }
@@ -89,7 +89,7 @@ namespace Microsoft.Xna.Framework.Net
         void SendData(PacketWriter data, SendDataOptions options, NetworkGamer recipient, bool clear)
         {
             data.Flush();
-            recipient.Real._inbox.Enqueue(new KeyValuePair<byte[], LocalNetworkGamer>(((MemoryStream)data.BaseStream).ToArray(), this));
+            recipient._real._inbox.Enqueue(new KeyValuePair<byte[], LocalNetworkGamer>(((MemoryStream)data.BaseStream).ToArray(), this));
             if (clear)
                 data.BaseStream.SetLength(0);
         }
@@ -102,7 +102,7 @@ namespace Microsoft.Xna.Framework.Net
             stream.SetLength(0);
             stream.Write(packet.Key, 0, packet.Key.Length);
             stream.Position = 0;
-            sender = Session.Find(packet.Value);
+            sender = _session.Find(packet.Value);
             return packet.Key.Length;
         }
     }
@@ -115,6 +115,14 @@ namespace Microsoft.Xna.Framework.Net
         }
 
         public NetworkGamer Gamer { get; private set; }
+    }
+
+    public class NetworkSessionJoinException : Exception
+    {
+        internal NetworkSessionJoinException(string message)
+            : base(message)
+        {
+        }
     }
 
     public class NetworkSessionEndedEventArgs : EventArgs
@@ -138,17 +146,18 @@ namespace Microsoft.Xna.Framework.Net
 
     public class AvailableNetworkSession
     {
-        internal readonly List<NetworkSession> Members = new List<NetworkSession>();
+        internal readonly List<NetworkSession> _members = new List<NetworkSession>();
+        internal int _maxGamers;
         readonly QualityOfService _qos = new QualityOfService();
 
         public string HostGamertag
         {
-            get { return Members[0].Host.Gamertag; }
+            get { return _members[0].Host.Gamertag; }
         }
 
         public int CurrentGamerCount
         {
-            get { return Members[0].AllGamers.Count; }
+            get { return _members[0].AllGamers.Count; }
         }
 
         public QualityOfService QualityOfService
@@ -167,7 +176,7 @@ namespace Microsoft.Xna.Framework.Net
 
     public class NetworkSession : IDisposable
     {
-        static readonly List<AvailableNetworkSession> s_open = new List<AvailableNetworkSession>();
+        static readonly List<AvailableNetworkSession> _open = new List<AvailableNetworkSession>();
 
         readonly AvailableNetworkSession _shared;
         readonly List<NetworkGamer> _all = new List<NetworkGamer>();
@@ -180,10 +189,10 @@ namespace Microsoft.Xna.Framework.Net
         NetworkSession(AvailableNetworkSession shared, int maxLocalGamers)
         {
             _shared = shared;
-            bool host = shared.Members.Count == 0;
+            bool host = shared._members.Count == 0;
             for (int i = 0; i < Math.Min(maxLocalGamers, Gamer.SignedInGamers.Count); i++)
                 _local.Add(new LocalNetworkGamer(Gamer.SignedInGamers[i].Gamertag, host && i == 0, this));
-            foreach (NetworkSession member in shared.Members)
+            foreach (NetworkSession member in shared._members)
             {
                 foreach (LocalNetworkGamer gamer in member._local)
                     Add(gamer);
@@ -192,37 +201,43 @@ namespace Microsoft.Xna.Framework.Net
             }
             foreach (LocalNetworkGamer mine in _local)
                 Add(mine);
-            shared.Members.Add(this);
+            shared._members.Add(this);
         }
 
         public static NetworkSession Create(NetworkSessionType sessionType, int maxLocalGamers, int maxGamers)
         {
             AvailableNetworkSession shared = new AvailableNetworkSession();
-            s_open.Add(shared);
+            shared._maxGamers = maxGamers;
+            _open.Add(shared);
             return new NetworkSession(shared, maxLocalGamers);
         }
 
         public static AvailableNetworkSessionCollection Find(NetworkSessionType sessionType, int maxLocalGamers,
             NetworkSessionProperties searchProperties)
         {
-            return new AvailableNetworkSessionCollection(s_open.ToArray());
+            return new AvailableNetworkSessionCollection(_open.ToArray());
         }
 
+        /// <summary>Refuses a session that has ended since it was listed, or that is full.</summary>
         public static NetworkSession Join(AvailableNetworkSession availableSession)
         {
+            if (!_open.Contains(availableSession))
+                throw new NetworkSessionJoinException("The session has ended.");
+            if (availableSession.CurrentGamerCount >= availableSession._maxGamers)
+                throw new NetworkSessionJoinException("The session is full.");
             return new NetworkSession(availableSession, 1);
         }
 
         void Add(LocalNetworkGamer real)
         {
-            NetworkGamer gamer = real.Session == this ? real : new NetworkGamer(real.Gamertag, real.IsHost, real);
+            NetworkGamer gamer = real._session == this ? real : new NetworkGamer(real.Gamertag, real.IsHost, real);
             _all.Add(gamer);
             _events.Enqueue(() => { if (GamerJoined != null) GamerJoined(this, new GamerJoinedEventArgs(gamer)); });
         }
 
         internal NetworkGamer Find(LocalNetworkGamer real)
         {
-            return _all.Find(g => g.Real == real);
+            return _all.Find(g => g._real == real);
         }
 
         public bool IsHost
@@ -255,17 +270,17 @@ namespace Microsoft.Xna.Framework.Net
         /// <summary>Leaves the session; the host's leaving ends it for all the others.</summary>
         public void Dispose()
         {
-            _shared.Members.Remove(this);
+            _shared._members.Remove(this);
             if (IsHost)
             {
-                s_open.Remove(_shared);
-                foreach (NetworkSession member in _shared.Members)
+                _open.Remove(_shared);
+                foreach (NetworkSession member in _shared._members)
                     member._events.Enqueue(() => { if (member.SessionEnded != null)
                         member.SessionEnded(member, new NetworkSessionEndedEventArgs(NetworkSessionEndReason.HostEndedSession)); });
             }
             else
-                foreach (NetworkSession member in _shared.Members)
-                    member._all.RemoveAll(g => _local.Contains(g.Real));
+                foreach (NetworkSession member in _shared._members)
+                    member._all.RemoveAll(g => _local.Contains(g._real));
         }
     }
 }

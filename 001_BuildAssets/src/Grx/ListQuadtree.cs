@@ -188,9 +188,9 @@ namespace Build.Assets.Grx
                     float? f;
                     _nodes[i]._limits.Intersects(ref ray, out f);
 
-                    // The hit counts only between the edge's two ends: distance from 0 up to the
-                    // edge length.
-                    intersect = f.HasValue && f >= 0.0f && f <= (vSeg).Length();
+                    // The ray's direction is the whole edge, so the hit distance is in edge
+                    // lengths: it counts only between the edge's two ends, from 0 up to 1.
+                    intersect = f.HasValue && f >= 0.0f && f <= 1.0f;
                 }
                 Vector2 centre = (_nodes[i]._limits.Min + _nodes[i]._limits.Max) * 0.5f;
                 q[i] = intersect || Inside(ref tri, ref centre);

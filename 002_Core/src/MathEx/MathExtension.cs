@@ -26,14 +26,10 @@ namespace Core.MathEx
             return helper.AproxSqrt();
         }
 
-        /// <summary>
-        /// The int is put into the bit pattern as is, not converted to float, so the result is not
-        /// the root of the integer value.
-        /// </summary>
         public static float SqrtAprox(int value)
         {
             AproxSqrtHelper helper = default(AproxSqrtHelper);
-            helper.n = value;
+            helper.x = value;
             return helper.AproxSqrt();
         }
 

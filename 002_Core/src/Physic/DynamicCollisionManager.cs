@@ -114,7 +114,6 @@ namespace Core.Physic
 
             // Buscamos qué objetos están dentro de los volumenes para
             // poder activar o desactivar su colisión
-            int idxPrim = 0;
             int cnt = 0;
 
             // primitives holds one object per volume of a known type, in the order of volumes.
@@ -122,7 +121,7 @@ namespace Core.Physic
             {
                 ContainmentType contType;
                 bool added = false;
-                BoundingSphere bounSph = BoundingSphere.CreateFromBoundingBox(primitives[idxPrim].Body.CollisionSkin.WorldBoundingBox);
+                BoundingSphere bounSph = BoundingSphere.CreateFromBoundingBox(primitive.Body.CollisionSkin.WorldBoundingBox);
                 for (int i = 0; i < _vols.Count; i++)
                 {
                     // A sphere around the primitive's world box is used, so a primitive touching a
@@ -131,12 +130,12 @@ namespace Core.Physic
                     if (contType != ContainmentType.Disjoint)
                     {
                         // New grow of volume taking the first primitive one
-                        _physics[i].Add(primitives[idxPrim]);
+                        _physics[i].Add(primitive);
 
                         // The volume grows to take in the primitive, and later primitives are
                         // tested against the grown box, so the result depends on the order of the
                         // primitives.
-                        _vols[i] = BoundingBox.CreateMerged(_vols[i], primitives[idxPrim].Body.CollisionSkin.WorldBoundingBox);
+                        _vols[i] = BoundingBox.CreateMerged(_vols[i], primitive.Body.CollisionSkin.WorldBoundingBox);
                         added = true;
                         cnt++;
                     }
@@ -167,12 +166,11 @@ namespace Core.Physic
                     // left untracked.
                     if (vIdxMax != -1)
                     {
-                        _physics[vIdxMax].Add(primitives[idxPrim]);
+                        _physics[vIdxMax].Add(primitive);
 
-                        _vols[vIdxMax] = BoundingBox.CreateMerged(_vols[vIdxMax], primitives[idxPrim].Body.CollisionSkin.WorldBoundingBox);
+                        _vols[vIdxMax] = BoundingBox.CreateMerged(_vols[vIdxMax], primitive.Body.CollisionSkin.WorldBoundingBox);
                     }
                 }
-                idxPrim++;
             }
 
             // Configuración inicial OPCIONAL .... 

@@ -209,9 +209,17 @@ namespace Core.Physic
                     hmap.Clear();
                 }
 
-                // Heightmaps are removed from the list here, but their skin-id map entries and the
-                // static floor quadtree are kept.
+                // Heightmaps are removed from the list here, but their skin-id map entries are
+                // kept.
                 _heightmapsLoaded.Clear();
+
+                // The level's floors, the ones Load added with no owner
+                foreach (KeyValuePair<PhysicMultiObject, List<Triangle>> floors in _staticFloorsOwners)
+                {
+                    if (floors.Key == null)
+                        _staticFloors.Remove(floors.Value);
+                }
+                _staticFloorsOwners.RemoveAll(floors => floors.Key == null);
 
                 // Then the primitives
                 foreach (PhysicObject prim in _primitivesLoaded)

@@ -275,12 +275,13 @@ namespace Core.Physic.PhysicObjects
 
             // The box is placed by its corner, so half the size, rotated, is subtracted to centre it
             // on pos; a size of (2,2,2) at the origin starts at (-1,-1,-1).
-            Vector3 rpos = pos - Vector3.Transform(scale * 0.5f, xform);
+            Vector3 half = Vector3.Transform(scale * 0.5f, xform);
+            Vector3 rpos = pos - half;
             Box box = new Box(rpos, xform, scale);
             _physNames[Skin.NumPrimitives] = new StringBuilder(GetPhysName(name));
-            // The offset is half the size, moving the corner-based primitive position back to its
-            // centre for the water test.
-            _offset[Skin.NumPrimitives] = Vector3.One * scale * 0.5f;
+            // The offset is the same rotated half size, moving the corner-based primitive position
+            // back to its centre for the water test.
+            _offset[Skin.NumPrimitives] = half;
             _scales[Skin.NumPrimitives] = scale;
             Skin.AddPrimitive(box, new JigLibX.Collision.MaterialProperties(material.X, material.Y, material.Z));
         }

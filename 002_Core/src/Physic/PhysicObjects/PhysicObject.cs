@@ -52,9 +52,11 @@ namespace Core.Physic.PhysicObjects
             get { return collision; }
         }
 
+        /// <summary>
+        /// Set by BoxObject; nothing reads it back.
+        /// </summary>
         public Vector3 Scale
         {
-            get { return scale; }
             set { scale = value; }
         }
 
