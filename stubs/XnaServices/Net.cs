@@ -1,8 +1,8 @@
 // Stand-in: XNA's system-link networking (Microsoft.Xna.Framework.Net) has no MonoGame counterpart.
 // Sessions live within this process: those that Create opens are what Find lists, Join adds a gamer
-// to one that is still open and has room, data sent by a gamer reaches the others in order, and the host's Dispose ends the session
-// for every member. Each NetworkSession is one machine's view; remote gamers are copies of the real
-// ones. Events are raised in Update, as XNA does.
+// to one that is still open and has room, data sent by a gamer reaches the others in order, and the
+// host's Dispose ends the session for every member. Each NetworkSession is one machine's view;
+// remote gamers are copies of the real ones. Events are raised in Update, as XNA does.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
