@@ -131,6 +131,24 @@ namespace Core.Tests
                 new Vector3(0, -1, 1), new Vector3(0, 1, 1), out pa, out pb, out mua, out mub));
             Assert.Equal(Vector3.Zero, pa);
             Assert.Equal(new Vector3(0, 0, 1), pb);
+            Vector3 hit;
+            Assert.True(Geometry.Intersection_LinePLane(new Vector3(0, -2, 0), new Vector3(0, 2, 0), Vector3.Up, 0, out hit));
+            Assert.Equal(Vector3.Zero, hit);
+
+            // The ref overloads may write over their input.
+            Matrix m = Matrix.CreateScale(2, 1, 4) * Matrix.CreateRotationY(0.3f), basis = Matrix.CreateRotationX(0.4f);
+            Matrix inverse = m, converted = basis;
+            MatrixExtension.Invert33(ref inverse, out inverse);
+            Assert.Equal(MatrixExtension.Invert33(m), inverse);
+            MatrixExtension.ConvertBasis33(ref m, ref converted, out converted);
+            Assert.Equal(MatrixExtension.ConvertBasis33(m, basis), converted);
+
+            // A solid cube of half extents 1 and mass 12 has inertia 8 about each axis.
+            float mass = 12;
+            Vector3 half = Vector3.One;
+            Assert.Equal(8f, MatrixExtension.CreateSolidCuboidInertiaTensor(mass, half).M11, 4);
+            MatrixExtension.CreateSolidCuboidInertiaTensor(ref mass, ref half, out m);
+            Assert.Equal(8f, m.M33, 4);
         }
 
         [Fact]

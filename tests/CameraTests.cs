@@ -26,7 +26,8 @@ namespace Core.Tests
                 Vector3 target = new Vector3(10, 5, 10);
                 FreeCameraControl cam = new FreeCameraControl(Vector3.Zero, target);
                 mgr.AddGameControl(1, cam);
-                mgr.AddGameControl(2, new FreeCameraControl(Vector3.Zero, Vector3.UnitX));
+                FreeCameraControl other = new FreeCameraControl(Vector3.Zero, Vector3.UnitX);
+                mgr.AddGameControl(2, other);
                 mgr.SelectCamera(2);
                 mgr.SelectNextCamera();
                 Assert.Equal(1, mgr.Active);
@@ -44,7 +45,11 @@ namespace Core.Tests
                 Assert.True(Math.Abs(seen.X) < 1e-3f && Math.Abs(seen.Y) < 1e-3f && seen.Z < 0, seen.ToString());
                 Assert.True(cam.Position.Length() > 0.1f);
                 Assert.True(Vector3.Distance(Vector3.Normalize(cam.Position), Vector3.Normalize(target)) < 1e-3f, cam.Position.ToString());
+                // Removing the active camera hands over to the one left.
                 mgr.RemoveControl(1);
+                Assert.Equal(2, mgr.Active);
+                Assert.False(cam.IsEnabled);
+                Assert.True(other.IsEnabled);
                 mgr.RemoveControl(2);
             });
         }

@@ -183,6 +183,10 @@ namespace Core.Tests
             Func<string, object> name = p => typeof(ArchetypePhysic).GetProperty(p, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(archetype);
             Assert.Equal("StaticMesh,Ship", name("IgnoreCollisionNames"));
             Assert.Equal("Helicopter", name("GroupCollisionName"));
+
+            archetype = Archetype("destroypiece", "IgnoreStaticMesh");
+            Assert.Equal(PhysicGroup.DestroyPiece, archetype.GroupCollision);
+            Assert.Equal("Islands,StaticMesh,StaticProp,Ship,Plane,DestroyPiece", name("IgnoreCollisionNames"));
         }
 
         [Fact]

@@ -21,7 +21,15 @@ namespace Build.Assets.Logic
             PhysicGroup.Plane               .ToString(),
             PhysicGroup.Chains              .ToString(),
             PhysicGroup.Human               .ToString(),
-            PhysicGroup.Cargo               .ToString()
+            PhysicGroup.Cargo               .ToString(),
+            PhysicGroup.DestroyPiece        .ToString(),
+            PhysicGroup.Box                 .ToString(),
+            PhysicGroup.Character           .ToString(),
+            PhysicGroup.Water               .ToString(),
+            PhysicGroup.DroppedObject       .ToString(),
+            PhysicGroup.StaticIgnore        .ToString(),
+            PhysicGroup.PlayerObject        .ToString(),
+            PhysicGroup.HelicopterObject    .ToString()
         };
 
         [Flags]

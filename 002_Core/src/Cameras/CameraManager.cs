@@ -50,6 +50,10 @@ namespace Core.Cameras
             {
                 if (_gameControls.m_idActive == id)
                 {
+                    if (_gameControls.m_cameraActive != null)
+                    {
+                        _gameControls.m_cameraActive.OnDeactivate();
+                    }
                     _gameControls.m_cameraActive = null;
                     _gameControls.m_idActive = -1;
                     Dictionary<Int32, ICamera>.Enumerator itor = _gameControls.m_uiControls.GetEnumerator();
@@ -57,6 +61,7 @@ namespace Core.Cameras
                     {
                         _gameControls.m_idActive = itor.Current.Key;
                         _gameControls.m_cameraActive = itor.Current.Value;
+                        _gameControls.m_cameraActive.OnActivate();
                         break;
                     }
                 }

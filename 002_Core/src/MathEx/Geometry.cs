@@ -142,7 +142,7 @@ namespace Core.MathEx
         {
             float s = normal.X * (p0.X - p1.X) + normal.Y * (p0.Y - p1.Y) + normal.Z * (p0.Z - p1.Z);
 
-            if (s < 0.00001f) 
+            if (Math.Abs(s) < 0.00001f) 
             {
                 hit = Vector3.Zero;
                 return false;

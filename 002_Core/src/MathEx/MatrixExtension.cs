@@ -130,18 +130,19 @@ namespace Core.MathEx
             float num7 = num1 * matrix.M33 - num2 * matrix.M23 - num3 * matrix.M33 + num4 * matrix.M23 + num5 * matrix.M32 - num6 * matrix.M22;
             float factor = 1f / num7;
 
-            // Result is written only after every input read is finished. The inputs are kept in
-            // locals, so result may alias matrix here as well.
+            // The input is copied before result is written, so result may alias matrix here as
+            // well.
+            Matrix source = matrix;
             result = new Matrix();
-            result.M11 = (matrix.M22 * matrix.M33 - matrix.M32 * matrix.M23) * factor;
-            result.M12 = -(matrix.M12 * matrix.M33 - matrix.M32 * matrix.M13) * factor;
-            result.M13 = (matrix.M12 * matrix.M23 - matrix.M22 * matrix.M13) * factor;
+            result.M11 = (source.M22 * source.M33 - source.M32 * source.M23) * factor;
+            result.M12 = -(source.M12 * source.M33 - source.M32 * source.M13) * factor;
+            result.M13 = (source.M12 * source.M23 - source.M22 * source.M13) * factor;
             result.M14 = 0;
-            result.M21 = -(matrix.M21 * matrix.M33 - matrix.M31 * matrix.M23) * factor;
-            result.M22 = (matrix.M11 * matrix.M33 - num6) * factor;
-            result.M23 = -(matrix.M11 * matrix.M23 - num5) * factor;
+            result.M21 = -(source.M21 * source.M33 - source.M31 * source.M23) * factor;
+            result.M22 = (source.M11 * source.M33 - num6) * factor;
+            result.M23 = -(source.M11 * source.M23 - num5) * factor;
             result.M24 = 0;
-            result.M31 = (matrix.M21 * matrix.M32 - matrix.M31 * matrix.M22) * factor;
+            result.M31 = (source.M21 * source.M32 - source.M31 * source.M22) * factor;
             result.M32 = -(num2 - num4) * factor;
             result.M33 = (num1 - num3) * factor;
             result.M34 = 0;
@@ -269,7 +270,7 @@ namespace Core.MathEx
         /// </summary>
         static public void ConvertBasis33(ref Matrix matrix1, ref Matrix matrix2, out Matrix result)
         {
-            // All reads of matrix1 and matrix2 finish before result is assigned. This keeps the
+            // matrix1 is read in full and matrix2 copied before result is assigned. This keeps the
             // method correct when result is the same variable as either input.
             float matrix2To1Mat11 = matrix2.M11 * matrix1.M11 + matrix2.M21 * matrix1.M12 + matrix2.M31 * matrix1.M13;
             float matrix2To1Mat21 = matrix2.M11 * matrix1.M21 + matrix2.M21 * matrix1.M22 + matrix2.M31 * matrix1.M23;
@@ -283,21 +284,22 @@ namespace Core.MathEx
             float matrix2To1Mat23 = matrix2.M13 * matrix1.M21 + matrix2.M23 * matrix1.M22 + matrix2.M33 * matrix1.M23;
             float matrix2To1Mat33 = matrix2.M13 * matrix1.M31 + matrix2.M23 * matrix1.M32 + matrix2.M33 * matrix1.M33;
 
+            Matrix basis = matrix2;
             result = new Matrix(); // 清0
 
-            result.M11 = matrix2.M11 * matrix2To1Mat11 + matrix2.M21 * matrix2To1Mat21 + matrix2.M31 * matrix2To1Mat31;
-            result.M21 = matrix2.M12 * matrix2To1Mat11 + matrix2.M22 * matrix2To1Mat21 + matrix2.M32 * matrix2To1Mat31;
-            result.M31 = matrix2.M13 * matrix2To1Mat11 + matrix2.M23 * matrix2To1Mat21 + matrix2.M33 * matrix2To1Mat31;
+            result.M11 = basis.M11 * matrix2To1Mat11 + basis.M21 * matrix2To1Mat21 + basis.M31 * matrix2To1Mat31;
+            result.M21 = basis.M12 * matrix2To1Mat11 + basis.M22 * matrix2To1Mat21 + basis.M32 * matrix2To1Mat31;
+            result.M31 = basis.M13 * matrix2To1Mat11 + basis.M23 * matrix2To1Mat21 + basis.M33 * matrix2To1Mat31;
             result.M41 = 0;
 
-            result.M12 = matrix2To1Mat12 * matrix2.M11 + matrix2To1Mat22 * matrix2.M21 + matrix2To1Mat32 * matrix2.M31;
-            result.M22 = matrix2To1Mat12 * matrix2.M12 + matrix2To1Mat22 * matrix2.M22 + matrix2To1Mat32 * matrix2.M32;
-            result.M32 = matrix2To1Mat12 * matrix2.M13 + matrix2To1Mat22 * matrix2.M23 + matrix2To1Mat32 * matrix2.M33;
+            result.M12 = matrix2To1Mat12 * basis.M11 + matrix2To1Mat22 * basis.M21 + matrix2To1Mat32 * basis.M31;
+            result.M22 = matrix2To1Mat12 * basis.M12 + matrix2To1Mat22 * basis.M22 + matrix2To1Mat32 * basis.M32;
+            result.M32 = matrix2To1Mat12 * basis.M13 + matrix2To1Mat22 * basis.M23 + matrix2To1Mat32 * basis.M33;
             result.M42 = 0;
 
-            result.M13 = matrix2To1Mat13 * matrix2.M11 + matrix2To1Mat23 * matrix2.M21 + matrix2To1Mat33 * matrix2.M31;
-            result.M23 = matrix2To1Mat13 * matrix2.M12 + matrix2To1Mat23 * matrix2.M22 + matrix2To1Mat33 * matrix2.M32;
-            result.M33 = matrix2To1Mat13 * matrix2.M13 + matrix2To1Mat23 * matrix2.M23 + matrix2To1Mat33 * matrix2.M33;
+            result.M13 = matrix2To1Mat13 * basis.M11 + matrix2To1Mat23 * basis.M21 + matrix2To1Mat33 * basis.M31;
+            result.M23 = matrix2To1Mat13 * basis.M12 + matrix2To1Mat23 * basis.M22 + matrix2To1Mat33 * basis.M32;
+            result.M33 = matrix2To1Mat13 * basis.M13 + matrix2To1Mat23 * basis.M23 + matrix2To1Mat33 * basis.M33;
             result.M43 = 0;
 
             result.M14 = 0;
@@ -701,22 +703,22 @@ namespace Core.MathEx
         {
             Matrix result;
 
-            float mass12th = 0.08333333f * mass; // 1/12
+            float massThird = 0.3333333f * mass; // 1/3
             float e00Squared = extents.X * extents.X;
             float e11Squared = extents.Y * extents.Y;
             float e22Squared = extents.Z * extents.Z;
 
-            result.M11 = mass12th * (e11Squared + e22Squared);
+            result.M11 = massThird * (e11Squared + e22Squared);
             result.M12 = 0;
             result.M13 = 0;
             result.M14 = 0;
             result.M21 = 0;
-            result.M22 = mass12th * (e00Squared + e22Squared);
+            result.M22 = massThird * (e00Squared + e22Squared);
             result.M23 = 0;
             result.M24 = 0;
             result.M31 = 0;
             result.M32 = 0;
-            result.M33 = mass12th * (e00Squared + e11Squared);
+            result.M33 = massThird * (e00Squared + e11Squared);
             result.M34 = 0;
             result.M41 = 0;
             result.M42 = 0;
@@ -730,24 +732,24 @@ namespace Core.MathEx
         /// </summary>
         static public void CreateSolidCuboidInertiaTensor(ref float mass, ref Vector3 extents, out Matrix result)
         {
-            float mass12th = 0.08333333f * mass; // 1/12
+            float massThird = 0.3333333f * mass; // 1/3
             // Despite their names, these locals hold the squared extents, not differences.
             float eSquaredDiffX = extents.X * extents.X;
             float eSquaredDiffY = extents.Y * extents.Y;
             float eSquaredDiffZ = extents.Z * extents.Z;
 
             result = new Matrix();
-            result.M11 = mass12th * (eSquaredDiffY + eSquaredDiffZ);
+            result.M11 = massThird * (eSquaredDiffY + eSquaredDiffZ);
             result.M12 = 0;
             result.M13 = 0;
             result.M14 = 0;
             result.M21 = 0;
-            result.M22 = mass12th * (eSquaredDiffX + eSquaredDiffZ);
+            result.M22 = massThird * (eSquaredDiffX + eSquaredDiffZ);
             result.M23 = 0;
             result.M24 = 0;
             result.M31 = 0;
             result.M32 = 0;
-            result.M33 = mass12th * (eSquaredDiffX + eSquaredDiffY);
+            result.M33 = massThird * (eSquaredDiffX + eSquaredDiffY);
             result.M34 = 0;
             result.M41 = 0;
             result.M42 = 0;

@@ -180,7 +180,7 @@ namespace Core.Physic.PhysicObjects
         {
             if (prim is Box)
             {
-                return MatrixExtension.CreateSolidCuboidInertiaTensor(mass, ((Box)prim).SideLengths);
+                return MatrixExtension.CreateSolidCuboidInertiaTensor(mass, ((Box)prim).SideLengths * 0.5f);
             }
             if (prim is Sphere)
             {
