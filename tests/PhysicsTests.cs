@@ -103,6 +103,15 @@ namespace Core.Tests
             return map;
         }
 
+        /// <summary>A floor of one triangle at height y, over x and z from 12 to 18.</summary>
+        static PhysicFloorAsset Deck(float y)
+        {
+            Vector3 a = new Vector3(12, y, 12), b = new Vector3(12, y, 18), c = new Vector3(18, y, 12);
+            PhysicFloorAsset floor = new PhysicFloorAsset(1, new BoundingBox(a, new Vector3(18, y, 18)));
+            floor.FloorTriangles.Add(new Triangle(ref a, ref b, ref c));
+            return floor;
+        }
+
         /// <summary>Writes the level's .xnb and gives the name PhysicManager.Load takes.</summary>
         string LevelFile(PhysicAsset level)
         {
@@ -220,6 +229,14 @@ namespace Core.Tests
                 Step(pm, 60);
                 Assert.Equal(0.5f, dropped.Position.Y, 0.05f);
 
+                // Objects with two decks, fixed and moving: Clear takes every deck away.
+                PhysicAsset decks = Shape(Prim(PhysicPrimitiveAsset.Primitive.Box, Vector3.Zero, 1, 1, 1));
+                decks.Floors.AddRange(new[] { Deck(3), Deck(6) });
+                pm.CreatePhysicObject(2, false, new ArchetypePhysic(), decks, Matrix.Identity, Vector3.Zero, "pier", false).Clear();
+                pm.CreatePhysicObject(3, false, new ArchetypePhysic(), decks, Matrix.Identity, Vector3.Zero, "raft", true).Clear();
+                Assert.Null(pm.GetFloor(new Vector3(13, 6, 13), 1, PhysicManager.FloorSearch.StaticFloor, out normal));
+                Assert.Null(pm.GetFloor(new Vector3(13, 6, 13), 1, PhysicManager.FloorSearch.DynamicFloor, out normal));
+
                 pm.Unload();
                 Assert.Null(pm.GetFloor(new Vector3(3, 5.5f, 3), 2, PhysicManager.FloorSearch.Both, out normal));
                 Assert.Equal(0, pm.GetNumHeightMaps());
@@ -239,9 +256,12 @@ namespace Core.Tests
             PhysicAsset level = Shape(
                 Prim(PhysicPrimitiveAsset.Primitive.None, Vector3.Zero, 0, 0, 0),
                 Prim(PhysicPrimitiveAsset.Primitive.Box, new Vector3(110, 2, 110), 1, 1, 1),
-                Prim(PhysicPrimitiveAsset.Primitive.Box, new Vector3(-5, 2, -5), 2, 2, 2));
+                Prim(PhysicPrimitiveAsset.Primitive.Box, new Vector3(-5, 2, -5), 2, 2, 2),
+                Prim(PhysicPrimitiveAsset.Primitive.Box, new Vector3(22, 2, 22), 1, 1, 1));
             level.HeightMaps.Add(Heightmap("A", new Vector3(100, 0, 100), 10));
             level.HeightMaps.Add(Heightmap("B", Vector3.Zero, 20));
+            // C lies inside B: the box at 22 belongs to both.
+            level.HeightMaps.Add(Heightmap("C", new Vector3(15, 0, 15), 6));
             string path = LevelFile(level);
 
             WithManager(pm =>
@@ -253,10 +273,16 @@ namespace Core.Tests
                 Assert.False(prims[0].ActiveCollision);
                 Assert.True(prims[1].ActiveCollision);
 
+                // Out of C but still in B: the box in both stays on.
+                tracked.SetPosition(new Vector3(5, 10, 5));
+                Step(pm, 1);
+                Assert.True(prims[2].ActiveCollision);
+
                 tracked.SetPosition(new Vector3(110, 10, 110));
                 Step(pm, 1);
                 Assert.True(prims[0].ActiveCollision);
                 Assert.False(prims[1].ActiveCollision);
+                Assert.False(prims[2].ActiveCollision);
             });
         }
 
@@ -391,6 +417,12 @@ namespace Core.Tests
                 pilot.Set(0, 0);
                 Step(pm, 120, pilot.Update);
                 Assert.InRange(heli.Velocity.Y, -0.3f * climb, 0.3f * climb);
+
+                // The older controller pushes it back down from above its 600 ceiling.
+                pilot.ControllerActive = HelicopterMovements.ControllerType.TigerHeli;
+                heli.SetPosition(new Vector3(0, 700, 0));
+                Step(pm, 30, pilot.Update);
+                Assert.True(heli.Velocity.Y < -1);
             });
         }
 

@@ -280,8 +280,9 @@ namespace Core.Physic
                                     {
                                         _activeReferences[vol][j]--;
                                         // Collision is switched off only when the last object
-                                        // inside the volume leaves.
-                                        if (_activeReferences[vol][j] == 0)
+                                        // inside the volume leaves, and no other volume holding
+                                        // the primitive has one inside.
+                                        if (_activeReferences[vol][j] == 0 && !ActiveInOtherVolume(_physics[vol][j]))
                                         {
                                             _physics[vol][j].ActiveCollision = false;
                                         }
@@ -292,6 +293,20 @@ namespace Core.Physic
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Tells if a volume holding the primitive still counts an object inside.
+        /// </summary>
+        bool ActiveInOtherVolume(PhysicObject primitive)
+        {
+            for (int vol = 0; vol < _physics.Count; vol++)
+            {
+                int p = _physics[vol].IndexOf(primitive);
+                if (p != -1 && _activeReferences[vol][p] > 0)
+                    return true;
+            }
+            return false;
         }
     }
 }

@@ -592,27 +592,26 @@ namespace Core.Physic
             // Remove dynamic
             for (int i = 0; i < _dynamicFloors.Count; i++)
             {
-                // Only the first dynamic floor belonging to the object is removed; an object that
-                // registered several keeps the rest.
+                // Every dynamic floor belonging to the object is removed.
                 if (_dynamicFloors[i].Key.Equals(id))
                 {
                     _dynamicFloors.RemoveAt(i);
                     // Removing from both lists at the same index keeps the local and world lists
                     // aligned.
                     _localDynamicFloors.RemoveAt(i);
-                    break;
+                    i--;
                 }
             }
 
             // Remove static
             for (int i = 0; i < _staticFloorsOwners.Count; i++)
             {
-                // Stops after the first owner entry. That entry stays in _staticFloorsOwners, and
-                // any further floor lists of the same owner stay in the quadtree.
+                // The owner has one entry per floor asset; each leaves the quadtree and the list.
                 if (id.Equals(_staticFloorsOwners[i].Key))
                 {
                     _staticFloors.Remove(_staticFloorsOwners[i].Value);
-                    return;
+                    _staticFloorsOwners.RemoveAt(i);
+                    i--;
                 }
             }
         }
@@ -852,7 +851,7 @@ namespace Core.Physic
             // Blocks until the worker thread has finished the previous step, so object updates and
             // floor refreshes below never run while the simulation is integrating; the wait is
             // skipped when no step was started or an exit was requested.
-            while (_bStartProcess && !_bEndProcess && !_bExitProcess)
+            while (!_bEndProcess && !_bExitProcess)
             {
                 Thread.Sleep(0);
             }
@@ -888,12 +887,13 @@ namespace Core.Physic
             while (true)
             {
                 // The worker runs one step per start signal and then raises the end flag, which
-                // releases the wait in Update; it spins with Sleep(0) between signals.
+                // releases the wait in Update; it spins with Sleep(0) between signals. The start
+                // flag is lowered first, so a request Update makes once it sees the end flag stays.
                 if (_bStartProcess)
                 {
                     PhysicProcess();
-                    _bEndProcess = true;
                     _bStartProcess = false;
+                    _bEndProcess = true;
                 }
 
                 // The exit flag ends the thread for good; nothing shown starts it again, so after

@@ -210,7 +210,7 @@ namespace Core.Physic.Controllers
             _followPID.GetValue(out result);
             // Scaled by mass so follow response does not depend on body weight.
             result *=  _physObj.Body.Mass * 30;
-            _physObj.Body.ApplyWorldImpulse(new Vector3(result.X, result.Y, result.Z), Vector3.Zero);
+            _physObj.Body.ApplyBodyWorldImpulse(new Vector3(result.X, result.Y, result.Z), Vector3.Zero);
         }
 
         public void SetVelocity(Vector3 vSpeed)

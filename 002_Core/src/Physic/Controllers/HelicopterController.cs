@@ -137,6 +137,7 @@ namespace Core.Physic.Controllers
             UpdateMotion(dtmsec);
 
             LimitHeight(dt);
+            ApplyForces();
 
             if (_movements.IsLandingMode)
             {
@@ -192,7 +193,7 @@ namespace Core.Physic.Controllers
             {
                 float rebose = _physHeli.Position.Y - maxheight;
                 // The push-down grows linearly with the overshoot: 5 units above 600 gives -500.
-                // It is only stored in ForceWorld; ApplyForces is what applies it.
+                // It is stored in ForceWorld, which ApplyForces applies.
                 _controllerData.ForceWorld.Y = -rebose * 100f;
             }
         }

@@ -266,8 +266,9 @@ namespace Core.Physic.PhysicObjects
             Vector3 scale = new Vector3(radius,radius,length);
             AddBox(xform, pos, scale, material, name);
 
+            // The second box is the first turned 45 degrees about the length axis.
             scale = new Vector3(radius, radius, length);
-            AddBox(xform, pos, scale, material, name);
+            AddBox(Matrix.CreateRotationZ(MathHelper.PiOver4) * xform, pos, scale, material, name);
         }
 
         private void AddBox(Matrix xform, Vector3 pos, Vector3 scale, Vector3 material, String name)
