@@ -132,6 +132,7 @@ namespace Core.Tests
             {
                 Camera camera = GrxScene.CurrentCamera;
                 camera.World = Matrix.Identity;
+                Engine.Primitives.Clear();
                 Engine.Primitives.DrawLine(new Vector3(-5, 0.5f, -10), new Vector3(5, 0.5f, -10), 0xFFFF0000);
                 Vector3 p = _gfx.Game.GraphicsDevice.Viewport.Project(new Vector3(0, 0.5f, -10), camera.Projection, camera.View, Matrix.Identity);
                 Color c = Frame((int)p.X, (int)p.Y);

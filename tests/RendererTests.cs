@@ -109,6 +109,11 @@ namespace Core.Tests
                 {
                     GrxScene.Remove(cube);
                 }
+
+                // After a content reload the in-memory model is taken in again for its key.
+                Engine.UnloadContent();
+                Engine.LoadContent();
+                Assert.Equal(1, Engine.CreateInstanceModel("memory", model, Flags).GetMeshCount());
             });
         }
 
@@ -250,7 +255,7 @@ namespace Core.Tests
                 InstanceXNAModel model = Engine.CreateInstanceModel("tests/skinned", Flags);
                 Engine.LoadModelAnimation("tests/skinned", 1, "tests/walk");
                 Engine.LoadModelAnimation("tests/skinned", 2, "tests/walk");
-                model.EnableAnimationModel(1, 0);
+                model.EnableAnimationModel(1, 1);
                 Animator animator = model.GetAnimator();
                 animator.PlayAnim(0, 1, 1);
                 model.SetXForm(Matrix.CreateTranslation(0, 0, -20));
@@ -283,6 +288,24 @@ namespace Core.Tests
                     Update(900);
                     Assert.True(animator.IsAnimAtEnd(0));
                     Frame();
+
+                    // Far away (level 1) the bones are sampled every other call, with the time of both.
+                    animator.PlayAnim(0, 1, 0);
+                    Matrix root = Matrix.Identity;
+                    Matrix[] bones = model.MeshParams[0].Bones;
+                    animator.Update(0, ref root, ref bones, 0);
+                    animator.Update(250, ref root, ref bones, 1);
+                    animator.Update(250, ref root, ref bones, 1);
+                    Assert.Equal(2f, bones[0].Translation.Z, 3);
+
+                    // A custom rotation mixed in is applied once, also on the calls between samples.
+                    AnimatorCustomRotation custom = animator.CreateCustomBone(0);
+                    custom.ComposeWithAnim = true;
+                    custom.Rotation = Quaternion.CreateFromAxisAngle(Vector3.Up, 0.5f);
+                    animator.Update(0, ref root, ref bones, 0);
+                    Matrix sampled = bones[0];
+                    animator.Update(0, ref root, ref bones, 1);
+                    Assert.Equal(sampled, bones[0]);
                 }
                 finally
                 {
@@ -356,10 +379,11 @@ namespace Core.Tests
                 Assert.Equal(new[] { Color.Red, Color.Blue, Color.White, Color.Red }, draw(250));
                 widget.Status = Widget.WidgetStatus.On;
                 Assert.Equal(Color.Lime, draw(250)[0]);
-                // The press effect shrinks the icon for a frame, then brings it back.
+                // The press effect shrinks the icon, then grows it back.
                 widget.StartPressEffect();
                 Assert.Equal(Color.Black, draw(16)[3]);
-                Assert.Equal(Color.Lime, draw(16)[3]);
+                draw(16);
+                Assert.Equal(Color.Lime, draw(100)[3]);
 
                 // Halfway through the fade-out the icon is drawn at half its colour.
                 widget.Reset(true);

@@ -27,6 +27,15 @@ namespace Core.Tests
             Assert.Equal(ContainmentType.Contains, frustum.Contains(Vector3.Zero));
             Assert.Equal(ContainmentType.Disjoint, frustum.Contains(new Vector3(0, 0, 20)));
             Assert.Equal(ContainmentType.Disjoint, frustum.Contains(new Vector3(0, 0, -200)));
+
+            // A narrower projection set later gives a narrower frustum.
+            camera.SetPerspective(20f, 4f / 3f, 1f, 100f);
+            camera.Frustum(out frustum);
+            Assert.Equal(ContainmentType.Disjoint, frustum.Contains(new Vector3(3, 0, 0)));
+
+            float y = (float)Math.Tan(MathHelper.ToRadians(10f)) * 100f;
+            BoundingBox box = camera.GetBox();
+            Assert.True(Vector3.Distance(new Vector3(-y * 4f / 3f, -y, 1f), box.Min) < 1e-3f && Vector3.Distance(new Vector3(y * 4f / 3f, y, 100f), box.Max) < 1e-3f, box.ToString());
         }
 
         [Fact]
@@ -60,7 +69,9 @@ namespace Core.Tests
             Cone cone = new Cone(4, 1f, 3f);
             AssertShape(cone.CreateConeVertex_PNT(Matrix.Identity), cone.CreateConeIndices_PNT(), new Vector3(-1, 0, -1), new Vector3(1, 3, 1));
             Cylinder cylinder = new Cylinder(4, 1f, 2f);
-            AssertShape(cylinder.CreateCylinderVertex_PNT(Matrix.Identity), cylinder.CreateCylinderIndices_PNT(), new Vector3(-1, 0, -1), new Vector3(1, 2, 1));
+            VertexTypePositionUnlightVertex[] tube = cylinder.CreateCylinderVertex_PNT(Matrix.CreateTranslation(10, 0, 0));
+            AssertShape(tube, cylinder.CreateCylinderIndices_PNT(), new Vector3(9, 0, -1), new Vector3(11, 2, 1));
+            Assert.Equal(tube[0].Normal, tube[1].Normal);
             StripPlane plane = new StripPlane(3, 3);
             AssertShape(plane.CreatePlaneVertex_PNT(1f, 1f, Matrix.Identity), plane.CreateIndices_PNT(), new Vector3(-0.5f, 0, -0.5f), new Vector3(0.5f, 0, 0.5f));
         }

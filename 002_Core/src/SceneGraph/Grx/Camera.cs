@@ -84,6 +84,7 @@ namespace Core.SceneGraph.Grx
             this.farPlane = farp;
             projDirty = true;
             boxDirty = true;
+            _bDirtyFrustum = true;
         }
 
         public void SetOrthogonal( float w, float h, float nearp, float farp )
@@ -95,6 +96,7 @@ namespace Core.SceneGraph.Grx
             this.farPlane = farp;
             projDirty = true;
             boxDirty = true;
+            _bDirtyFrustum = true;
         }
 
         public void SetProjectionType( ProjectionType t )
@@ -102,6 +104,7 @@ namespace Core.SceneGraph.Grx
             type = t;
             projDirty = true;
             boxDirty = true;
+            _bDirtyFrustum = true;
         }
 
         public ProjectionType GetProjectionType()
@@ -114,6 +117,7 @@ namespace Core.SceneGraph.Grx
             width = w;
             projDirty = true;
             boxDirty = true;
+            _bDirtyFrustum = true;
         }
 
         public float GetWidth
@@ -129,6 +133,7 @@ namespace Core.SceneGraph.Grx
             height = h;
             projDirty = true;
             boxDirty = true;
+            _bDirtyFrustum = true;
         }
 
         public float GetHeight
@@ -144,6 +149,7 @@ namespace Core.SceneGraph.Grx
             this.angleOfView = MathHelper.ToRadians( a );
             projDirty = true;
             boxDirty = true;
+            _bDirtyFrustum = true;
         }
 
         public float GetAngleOfView()
@@ -156,6 +162,7 @@ namespace Core.SceneGraph.Grx
             this.aspectRatio = r;
             projDirty = true;
             boxDirty = true;
+            _bDirtyFrustum = true;
         }
 
         public float GetAspectRatio()
@@ -192,7 +199,7 @@ namespace Core.SceneGraph.Grx
 
 		/// <summary>
 		/// FoV reads and writes radians directly, while SetAngleOfView and GetAngleOfView work in
-		/// degrees. Setting it does not mark the box dirty.
+		/// degrees.
 		/// </summary>
 		public float FoV
 		{
@@ -202,6 +209,7 @@ namespace Core.SceneGraph.Grx
             set {
                 angleOfView = value;
                 projDirty = true;
+                boxDirty = true;
                 _bDirtyFrustum = true;
             }
 		}
@@ -288,9 +296,7 @@ namespace Core.SceneGraph.Grx
                     box.Min.Z = nearPlane;
                     box.Max.Z = farPlane;
                     box.Max.Y = scale * farPlane;
-                    // Max.Y ends up negative, so Max.X is negative too and Min.X positive; Min.Y
-                    // is never set in this branch.
-                    box.Max.Y = -box.Max.Y; // Invert the y axis for XNA
+                    box.Min.Y = -box.Max.Y;
                     box.Max.X = box.Max.Y * aspectRatio;
                     box.Min.X = -box.Max.X;
                 }

@@ -157,8 +157,9 @@ namespace Core.SceneGraph.Grx
         public static void LoadContent()
         {
             _fadeWhiteTexture = _contentManager.Load<Texture2D>("art/screens/blank");
-            // Bloom exists only in runtime mode, so this call needs RuntimeMode to be true.
-            _bloomPostProcess.LoadContent();
+            // Bloom exists only in runtime mode.
+            if (_bloomPostProcess != null)
+                _bloomPostProcess.LoadContent();
             LoadShaders();
             _primitiveDraw.LoadGraphicsContent(_contentManager);
             // The debug font is registered with id 0, matching DbgFontIdHigh, once: LoadContent
@@ -210,8 +211,8 @@ namespace Core.SceneGraph.Grx
                 water.Dispose();
 
             _primitiveDraw.UnloadGraphicsContent();
-            // Like LoadContent, this needs runtime mode for the bloom component to exist.
-            _bloomPostProcess.UnloadContent();
+            if (_bloomPostProcess != null)
+                _bloomPostProcess.UnloadContent();
             _backgroundLoader.Unload();
         }
 
@@ -309,12 +310,14 @@ namespace Core.SceneGraph.Grx
             {
                 StandardModel model;
                 // A second call with a known key ignores the passed asset and reuses the first
-                // model.
+                // model; once UnloadContent has disposed it, the passed asset is taken in again.
                 if (!_standarModelsWithoutKey.TryGetValue(key, out model))
                 {
                     model = new StandardModel(GraphicDevice, asset);
                     _standarModelsWithoutKey[key] = model;
                 }
+                else if (model.IsDisposed)
+                    model.ModelAsset = asset;
 
                 InstanceXNAModel instance = new InstanceXNAModel(model, key, ++_currentId, flags);
                 return instance;

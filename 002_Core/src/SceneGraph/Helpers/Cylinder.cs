@@ -38,13 +38,11 @@ namespace Core.SceneGraph.Helpers
                 verts[i].Normal.Normalize();
                 verts[i].UV = Vector2.Zero;
 
-                verts[i + 1].Pos.X = verts[i].Pos.X;
-                // The top vertex takes the transformed bottom X/Z but the untransformed height,
-                // and is transformed again below, so a non-identity xform is applied twice to X/Z.
+                verts[i + 1].Pos.X = pos.X;
                 verts[i + 1].Pos.Y = height;
-                verts[i + 1].Pos.Z = verts[i].Pos.Z;
+                verts[i + 1].Pos.Z = pos.Z;
 
-                verts[i + 1].Normal = Vector3.TransformNormal(verts[i].Pos, xform);
+                verts[i + 1].Normal = Vector3.TransformNormal(pos, xform);
                 verts[i + 1].Normal.Normalize();
                 verts[i + 1].Pos = Vector3.Transform(verts[i + 1].Pos, xform);
                 verts[i + 1].UV = Vector2.Zero;

@@ -76,9 +76,6 @@ namespace Core.SceneGraph.Helpers
         // ---------------------------------------------------------------------
         public void Clear()
         {
-            // Sets _lines to null. Any DrawLine call afterwards throws until the object is
-            // rebuilt, because only the constructor allocates the array.
-            _lines = null;
             _iNumLines = 0;
             _worldTexts.Clear();
         }

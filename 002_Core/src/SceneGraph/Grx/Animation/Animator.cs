@@ -213,12 +213,13 @@ namespace Core.SceneGraph.Grx.Animation
         }
 
         int _iUpdateCountToAnim;
+        int _iTimeToAnim;
 
         /// <summary>
         /// iNearestLevel throttles sampling. With 0 the channels advance every call; with N &gt; 0
-        /// they advance every N+1 calls (2 gives calls 3, 6, 9...). Those calls also pass true to
-        /// end blends at once. World and skin matrices are rebuilt on every call from the last
-        /// results, so rootMatrix changes show immediately.
+        /// they advance every N+1 calls (2 gives calls 3, 6, 9...) by the time of all those calls.
+        /// Those calls also pass true to end blends at once. World and skin matrices are rebuilt
+        /// on every call from the last results, so rootMatrix changes show immediately.
         /// </summary>
         internal void Update(int dtmsec, ref Matrix rootMatrix, ref Matrix [] bones, int iNearestLevel)
         {
@@ -227,6 +228,7 @@ namespace Core.SceneGraph.Grx.Animation
                 bool bUpdate = (iNearestLevel == 0 || !(_iUpdateCountToAnim < iNearestLevel));
                 if (iNearestLevel > 0)
                     _iUpdateCountToAnim ++;
+                _iTimeToAnim += dtmsec;
 
                 if (bUpdate)
                 {
@@ -235,16 +237,17 @@ namespace Core.SceneGraph.Grx.Animation
                     int iVal = 0;
                     foreach (AnimatorChannel iAnimChannel in _animChannels)
                     {
-                        iAnimChannel.Update(dtmsec, ref _boneResults [iVal], (iNearestLevel > 0));
+                        iAnimChannel.Update(_iTimeToAnim, ref _boneResults [iVal], (iNearestLevel > 0));
                         iVal ++;
                     }
+                    _iTimeToAnim = 0;
                 }
                 
                 // AnimBoneResult vs boneIdx
                 for (int x = 0, max = _model.SkinningData().Joints.Count; x < max; x ++)
                     _worldbones [x] = Matrix.Identity;
 
-                ApplyWorldMatrix(ref rootMatrix, _model.IdxParents, ref _boneResults);
+                ApplyWorldMatrix(ref rootMatrix, _model.IdxParents, ref _boneResults, bUpdate);
 
                 // Move to model-space.
                 for (int x = 0; x < _model.IdxParents.Count; x ++)
@@ -264,7 +267,7 @@ namespace Core.SceneGraph.Grx.Animation
         /// Picks for each bone the channel whose result it uses, applies custom rotations, then
         /// chains parent transforms.
         /// </summary>
-        void ApplyWorldMatrix(ref Matrix rootMatrix, IList<int> idxParents, ref AnimBoneResult [] _boneResults)
+        void ApplyWorldMatrix(ref Matrix rootMatrix, IList<int> idxParents, ref AnimBoneResult [] _boneResults, bool bNewResults)
         {
             int numBones = idxParents.Count;
             for(int x = 0; x < numBones; x ++)
@@ -295,11 +298,12 @@ namespace Core.SceneGraph.Grx.Animation
             }
 
             // The custom rotation is composed into every channel's result for its bone, so it
-            // applies whichever channel was chosen. It writes into _boneResults in place.
+            // applies whichever channel was chosen. It writes into _boneResults in place, so only
+            // results the channels have just refreshed take it.
             for (int x = 0; x < _customRotation.Length; x ++)
             {
                 int bone = _customRotation [x].IdxBone;
-                if (bone != -1)
+                if (bone != -1 && bNewResults)
                 {
                     for (int i = 0; i < _boneResults.Length; i ++)
                     {

@@ -488,9 +488,9 @@ namespace Core.SceneGraph.Grx.Widgets
                 }
             }
 
-            // Keeps the scale between the current target and 1, so a large frame time cannot
+            // Keeps the scale between the press low point and 1, so a large frame time cannot
             // overshoot.
-            _fScaleAnim = MathHelper.Clamp(_fScaleAnim, _fPressEffectGoto, 1);
+            _fScaleAnim = MathHelper.Clamp(_fScaleAnim, 0.75f, 1);
         }
        
         private void UpdateVisibleTransition(GameTime time)

@@ -18,6 +18,7 @@ namespace Core.SceneGraph.Grx.Widgets
         SpriteBatch _spb;
         List<KeyValuePair<int, CustomFontTexture>> _iconResources;
         List<KeyValuePair<int, Texture2D>> _textureResources;
+        List<Texture2D> _streamTextures;
 
         List<Widget> _opaqueWidgets;
         List<Widget> _traslucentWidgets;
@@ -37,6 +38,7 @@ namespace Core.SceneGraph.Grx.Widgets
             _traslucentWidgets = new List<Widget>(32);
             _iconResources = new List<KeyValuePair<int, CustomFontTexture>>(8);
             _textureResources = new List<KeyValuePair<int, Texture2D>>(8);
+            _streamTextures = new List<Texture2D>(8);
         }
 
         #endregion
@@ -111,10 +113,12 @@ namespace Core.SceneGraph.Grx.Widgets
         public void AddTexture(int id, Stream textureStream)
         {
             var tex = Texture2D.FromStream(this._gdevice, textureStream);
+            _streamTextures.Add(tex);
             _textureResources.Add(new KeyValuePair<int, Texture2D>(id, tex));
         }
         /// <summary>
-        /// Removes only the first entry with the id; later duplicates stay.
+        /// Removes only the first entry with the id; later duplicates stay. A texture made from a
+        /// stream is disposed; one from the content manager stays in its cache.
         /// </summary>
         public void RemoveTexture(int id)
         {
@@ -122,6 +126,8 @@ namespace Core.SceneGraph.Grx.Widgets
             {
                 if (_textureResources[i].Key == id)
                 {
+                    if (_streamTextures.Remove(_textureResources[i].Value))
+                        _textureResources[i].Value.Dispose();
                     _textureResources.RemoveAt(i);
                     return;
                 }
