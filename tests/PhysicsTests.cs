@@ -500,6 +500,9 @@ namespace Core.Tests
                 control.FollowTo = new Vector3(5, -1, 0);
                 Step(pm, 120);
                 Assert.Equal(5f, crate.Position.X, 0.5f);
+                // The pull goes through the centre, so it does not spin the crate.
+                crate.GetEulerAngles(ref angles);
+                Assert.InRange(Math.Abs(angles.Y), 0, 0.1f);
             });
         }
     }

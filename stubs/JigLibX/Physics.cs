@@ -304,17 +304,20 @@ namespace JigLibX.Physics
         }
 
         /// <summary>
-        /// An impulse at an offset from the centre of mass also turns the body.
+        /// An impulse at a world point away from the centre of mass also turns the body.
         /// </summary>
-        public void ApplyWorldImpulse(Vector3 impulse, Vector3 offset)
+        public void ApplyWorldImpulse(Vector3 impulse, Vector3 point)
         {
             Velocity += impulse / _mass;
-            ApplyWorldAngImpulse(Vector3.Cross(offset, impulse));
+            ApplyWorldAngImpulse(Vector3.Cross(point - Position, impulse));
         }
 
+        /// <summary>
+        /// The same with the point given as an offset from the centre of mass.
+        /// </summary>
         public void ApplyBodyWorldImpulse(Vector3 impulse, Vector3 offset)
         {
-            ApplyWorldImpulse(impulse, offset);
+            ApplyWorldImpulse(impulse, Position + offset);
         }
 
         public void ApplyBodyImpulse(Vector3 impulse)
