@@ -2,6 +2,7 @@ using System;
 using Core.SceneGraph;
 using Core.SceneGraph.Grx;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
@@ -148,9 +149,12 @@ namespace Core.Tests
                 GrxScene.CurrentCamera.World = Matrix.CreateTranslation(0, 50, 0);
                 Color sky = Frame(400, 400);
                 InstanceWater water = Engine.CreateWater("water", "");
+                Assert.False(water.IsDisposed);
                 GrxScene.AddToScene(water);
                 Assert.NotEqual(sky, Frame(400, 400));
                 GrxScene.Remove(water);
+                // A water target of size 0, the config's default, is refused.
+                Assert.ThrowsAny<ArgumentException>(() => Engine.CreateRenderData(64, Shading.ShadingTechnique.ShadingModelVertex, 0, 0, false, SurfaceFormat.Color, DepthFormat.Depth16));
 
                 Vector3 position = new Vector3(0, 50, -200);
                 InstanceGlow glow = Engine.CreateGlow("art/glows/glow", ref position);
@@ -158,6 +162,8 @@ namespace Core.Tests
                 Color lit = Frame();
                 GrxScene.Remove(glow);
                 Engine.RemoveGlow(glow);
+                Assert.True(glow.IsDisposed);
+                Assert.Throws<ContentLoadException>(() => Engine.CreateGlow("art/glows/none", ref position));
                 Assert.True(lit.R > 200 && lit.G > 200 && lit.B > 200, lit.ToString());
                 Assert.NotEqual(lit, Frame());
                 GrxScene.CurrentCamera.World = Matrix.Identity;

@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Core.SceneGraph;
 using Core.SceneGraph.Grx;
 using Core.SceneGraph.Grx.Animation;
+using Core.SceneGraph.Grx.Data;
 using Core.SceneGraph.Grx.Widgets;
 using Xunit;
 
@@ -80,6 +81,10 @@ namespace Core.Tests
                 Model model = new ContentManager(_gfx.Game.Services, "Content").Load<Model>("tests/cube");
                 InstanceXNAModel memory = Engine.CreateInstanceModel("memory", model, Flags);
                 Assert.Equal(1, memory.GetMeshCount());
+                Assert.False(memory.HaveSkeleton);
+                // A parameter the effect lacks is skipped, whatever the value's type.
+                Matrix identity = Matrix.Identity;
+                memory.SetParameter(0, InstanceParams.ShaderParams.Shiny_F1, ref identity);
 
                 Look(Vector3.Zero, -Vector3.UnitZ);
                 GrxScene.SetDefaultMainLights();
@@ -109,6 +114,32 @@ namespace Core.Tests
                 {
                     GrxScene.Remove(cube);
                 }
+
+                // One two-sided mesh in two parts with their own effects: the sides, then the front
+                // and back faces, which alone cover the centre.
+                GraphicsDevice device = _gfx.Game.GraphicsDevice;
+                ModelMeshPart whole = model.Meshes[0].MeshParts[0];
+                List<ModelMeshPart> parts = new List<ModelMeshPart>();
+                foreach (int start in new[] { 0, 24 })
+                    parts.Add(new ModelMeshPart { VertexBuffer = whole.VertexBuffer, IndexBuffer = whole.IndexBuffer, NumVertices = 8, StartIndex = start, PrimitiveCount = start == 0 ? 8 : 4 });
+                ModelMesh mesh = new ModelMesh(device, parts) { Name = "cube", BoundingSphere = model.Meshes[0].BoundingSphere, ParentBone = model.Bones[0] };
+                parts[0].Effect = whole.Effect;
+                parts[1].Effect = whole.Effect.Clone();
+                Model twoParts = new Model(device, new List<ModelBone> { model.Bones[0] }, new List<ModelMesh> { mesh }) { Tag = model.Tag };
+                InstanceXNAModel split = Engine.CreateInstanceModel("split", twoParts, Flags);
+                split.SetXForm(Matrix.CreateTranslation(0, 0, -20));
+                split.UpdateWorld();
+                split.SetParameter(InstanceParams.ShaderParams.Diffuse_V3, new Vector3(1, 0, 0));
+                GrxScene.AddToScene(split);
+                Color front = Frame();
+                GrxScene.Remove(split);
+                Assert.True(front.R > front.G + 50, front.ToString());
+
+                // Setting a model again rebuilds its caches, also for a model with more meshes.
+                StandardModel standard = new StandardModel(device, new ContentManager(_gfx.Game.Services, "Content").Load<Model>("tests/skinned"));
+                standard.Upload(standard.ModelAsset);
+                Assert.Equal(new[] { -1 }, standard.IdxParents);
+                standard.ModelAsset = new Model(device, new List<ModelBone> { model.Bones[0] }, new List<ModelMesh> { mesh, mesh });
             });
         }
 

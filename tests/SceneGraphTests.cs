@@ -91,6 +91,7 @@ namespace Core.Tests
 
                 CustomModel sphere = CustomModel.FromBoundingSphere(device, Vector4.One, 2f, 3);
                 Assert.Equal(4 * 3 * 3 + 2, sphere.GetVertexCount(0));
+                Assert.Equal(PrimitiveType.TriangleList, sphere.GetPrimitiveType(0));
                 Assert.Equal(new BoundingBox(new Vector3(-2), new Vector3(2)), sphere.BBox);
 
                 RenderDataContext context = new RenderDataContext();
@@ -177,7 +178,14 @@ namespace Core.Tests
                 emitter.Update(100);
                 emitter.HardStop();
                 Assert.False(emitter.IsSomethingVisible);
+                // A content reload uploads the emitter's system again.
+                Engine.UnloadContent();
+                Engine.LoadContent();
+                emitter.Playing = true;
+                emitter.Update(100);
+                Assert.True(emitter.IsSomethingVisible);
                 Engine.RemoveParticleEmitter(emitter);
+                Assert.True(emitter.IsDisposed);
             });
         }
 

@@ -136,7 +136,7 @@ namespace Core.SceneGraph {
 
              #region Creamos los efectos, solo si están activos...
             // Reflection and refraction targets exist only when water is enabled at construction.
-            // Turning ShowWaterEffects on later leaves them null and Draw will throw.
+            // Without them ShowWaterEffects stays off.
             if (_sceneConfig.EnableWaterEffects) {
                 sizeRenderTarget = sceneConfig.WaterRenderTargetSize;
 
@@ -515,7 +515,7 @@ namespace Core.SceneGraph {
             get { return _sceneConfig.EnableWaterEffects; }
             set 
             {
-                _sceneConfig.EnableWaterEffects = value;
+                _sceneConfig.EnableWaterEffects = value && s_sceneManager._reflection != null;
             }
         }
 

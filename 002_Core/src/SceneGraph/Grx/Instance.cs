@@ -477,7 +477,7 @@ namespace Core.SceneGraph.Grx
 
         public void SetParameter(int idxMesh, InstanceParams.ShaderParams param, ref Matrix value)
         {
-            if (idxMesh != -1)
+            if (idxMesh != -1 && _meshParams[idxMesh].Parameters[(int)param] != null)
             {
                 _meshParams[idxMesh].Parameters[(int)param].SetValue(ref value);
             }

@@ -31,8 +31,8 @@ namespace Core.SceneGraph.Grx
         {
             get
             {
-                // Throws after Dispose, because Dispose sets the glow point to null.
-                return (_glowPoint.IsDisposed);
+                // Dispose sets the glow point to null, which counts as disposed.
+                return (_glowPoint == null || _glowPoint.IsDisposed);
             }
         }
 

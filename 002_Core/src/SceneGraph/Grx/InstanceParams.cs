@@ -116,7 +116,7 @@ namespace Core.SceneGraph.Grx
         }
         public bool DepthWrite
         {
-            get { return (MaterialGroup & 2) != 0; }
+            get { return (MaterialGroup & 2) == 0; }
             set
             {
                 if (value)

@@ -121,10 +121,10 @@ namespace Core.SceneGraph.Grx
         /// </summary>
         public void Dispose()
         {
-            if (particleSystem != null)
+            // The system is kept, so Engine.LoadContent can upload it again.
+            if (!particleSystem.IsDisposed)
             {
                 particleSystem.Dispose();
-                particleSystem = null;
             }
         }
 

@@ -323,7 +323,7 @@ namespace Core.SceneGraph.Grx
         {
             get
             {
-                return (this._model.SkinningData().Joints.Count > 0);
+                return (this._model.SkinningData() != null && this._model.SkinningData().Joints.Count > 0);
             }
         }
 

@@ -139,13 +139,7 @@ namespace Core.SceneGraph.Grx
         internal RenderData( int capacity, Shading.ShadingTechnique shadingType, GraphicsDevice gdevice, int width, int height, bool mipMap, SurfaceFormat surfaceFormat, DepthFormat depthFormat, int iMultisampleCount )
             : this( capacity, shadingType, gdevice )
 		{
-			try
-			{
-				_renderTarget = new RenderTarget2D( gdevice, width, height, mipMap, surfaceFormat, depthFormat, iMultisampleCount, RenderTargetUsage.DiscardContents );
-			}
-			catch ( System.Exception )
-			{
-			}
+			_renderTarget = new RenderTarget2D( gdevice, width, height, mipMap, surfaceFormat, depthFormat, iMultisampleCount, RenderTargetUsage.DiscardContents );
 		}
 
 		public void Reset()
@@ -223,7 +217,7 @@ namespace Core.SceneGraph.Grx
             context.ViewProjectionMatrix = context.ViewMatrix * projection;
             context.ViewProjectionFarMatrix = context.ViewMatrix * projectionFar;
 
-            context.CameraPos = -view.Translation;
+            context.CameraPos = context.ViewInvMatrix.Translation;
         }
 
         internal void SetMatrixRenderTarget2(Matrix projection, Matrix view)

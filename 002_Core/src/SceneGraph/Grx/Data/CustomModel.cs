@@ -270,9 +270,8 @@ namespace Core.SceneGraph.Grx.Data
                 colors[i] = color;
             }
 
-            // Submitted as a LineList, so the device reads each consecutive pair of indices as one
-            // line segment.
-            model.AddSection(PrimitiveType.LineList, positions, normals, null, null, colors, null, indices, null, "shaders\\nomaterial", Engine.RuntimeMode);
+            // Submitted as a TriangleList, so the device reads each index triple as one triangle.
+            model.AddSection(PrimitiveType.TriangleList, positions, normals, null, null, colors, null, indices, null, "shaders\\nomaterial", Engine.RuntimeMode);
 
             return model;
         }

@@ -32,7 +32,7 @@ namespace Core.SceneGraph.Grx.Data
         PhysicAsset _physicInfo;
         Nulls _nullList;
 
-        EffectLightingParam[] _meshEffectParams;
+        EffectLightingParam[][] _meshEffectParams;
 
         int _iTimeStampTransforms;
         Matrix[] _transforms;
@@ -116,14 +116,12 @@ namespace Core.SceneGraph.Grx.Data
 
 
         /// <summary>
-        /// Sets _model without rebuilding transforms, effect parameters or technique indices, and
-        /// adds parents to the existing _idxParents list. Those caches must already suit this asset
-        /// before it is drawn.
+        /// Sets _model and rebuilds its transforms, parents, effect parameters and technique
+        /// indices, as the ModelAsset setter does.
         /// </summary>
         public void Upload(Microsoft.Xna.Framework.Graphics.Model asset)
         {
-            _model = asset;
-            UpdateIdxParents();
+            UpdateModel(asset);
         }
 
         #region IdxBoneBinding
@@ -242,17 +240,13 @@ namespace Core.SceneGraph.Grx.Data
         }
 
         /// <summary>
-        /// Only MeshParts[0] supplies the buffers, but the loop runs once per effect. A mesh with
-        /// several parts therefore draws part 0 once per effect, using that effect's technique.
+        /// The loop runs once per effect of the mesh, setting that effect's parameters and drawing
+        /// every part that uses it.
         /// </summary>
         private void DrawMesh(ref Matrix modelMatrix, RenderDataContext context, InstanceParams[] meshParams, int section)
         {
             Variant[] variantsData = meshParams[section].Parameters;
             ModelMesh mesh = _model.Meshes[section];
-            // Parameter handles come from the mesh's first effect and are reused for every effect
-            // of the mesh.
-            EffectLightingParam effectParams = _meshEffectParams[section];
-            ModelMeshPart part = mesh.MeshParts[0];//never use effectparam id
             Matrix finalWorld;
             if (context.UsePreTransform)
             {
@@ -267,6 +261,8 @@ namespace Core.SceneGraph.Grx.Data
             int partCounter = 0;
             foreach (Microsoft.Xna.Framework.Graphics.Effect effect in mesh.Effects)
             {
+                // Parameter handles belong to this effect.
+                EffectLightingParam effectParams = _meshEffectParams[section][partCounter];
                 ShadingTechnique tech;
                 // A per-instance override applies only in the normal shading pass.
                 // ShadingTechniqueCount means no override, so shadow passes always keep the
@@ -429,10 +425,15 @@ namespace Core.SceneGraph.Grx.Data
                 // device.
                 effect.Techniques[idxTec].Passes[0].Apply();
 
-                _gdevice.SetVertexBuffer(part.VertexBuffer);
-                _gdevice.Indices = part.IndexBuffer;
-                _gdevice.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList,
-                    part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
+                foreach (ModelMeshPart part in mesh.MeshParts)
+                {
+                    if (part.Effect != effect)
+                        continue;
+                    _gdevice.SetVertexBuffer(part.VertexBuffer);
+                    _gdevice.Indices = part.IndexBuffer;
+                    _gdevice.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList,
+                        part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
+                }
                 partCounter++;
             }                       
         }
@@ -503,50 +504,54 @@ namespace Core.SceneGraph.Grx.Data
 
         private void UpdateEffectParams()
         {   
-            // The array is created only once. A later model with more meshes than the first would
-            // overflow it.
-            if (_meshEffectParams == null)
+            // The array is created again whenever the model's mesh count differs.
+            if (_meshEffectParams == null || _meshEffectParams.Length != _model.Meshes.Count)
             {
-                _meshEffectParams = new EffectLightingParam[_model.Meshes.Count];
+                _meshEffectParams = new EffectLightingParam[_model.Meshes.Count][];
             }           
             int i = 0;
             foreach (Microsoft.Xna.Framework.Graphics.ModelMesh mesh in _model.Meshes)
             {
-                EffectLightingParam param = new EffectLightingParam();
-                param._epView = mesh.Effects[0].Parameters["View"];
-                param._epProjection = mesh.Effects[0].Parameters["Projection"];
-                param._epWorld = mesh.Effects[0].Parameters["World"];
-                param._epWorldInverseTranspose = mesh.Effects[0].Parameters["WorldInverseTranspose"];
-                param._epWorldViewProjection = mesh.Effects[0].Parameters["WorldViewProjection"];
-                param._epView = mesh.Effects[0].Parameters["View"];
-                param._epViewInverse = mesh.Effects[0].Parameters["ViewInverse"];
-                param._epProjection = mesh.Effects[0].Parameters["Projection"];
-                param._epBones = mesh.Effects[0].Parameters["Bones"];
-                param._epAmbientLightColor = mesh.Effects[0].Parameters["AmbientLightColor"];                
-                param._epMaterialAmbientColor = mesh.Effects[0].Parameters["MaterialAmbientColor"];
-                param._epMaterialDiffuseColor = mesh.Effects[0].Parameters["MaterialDiffuseColor"];
-                param._ept_diff = mesh.Effects[0].Parameters["t_diff"];
-                param._ept_lightmap = mesh.Effects[0].Parameters["t_lightmap"];
-                param._ept_normal = mesh.Effects[0].Parameters["t_normal"];
-                param._ept_spec = mesh.Effects[0].Parameters["t_spec"];
-                param._epAlpha = mesh.Effects[0].Parameters["Alpha"];
-                param._epSelfIllum = mesh.Effects[0].Parameters["SelfIllum"];
-                param._epFogBase = mesh.Effects[0].Parameters["FogBase"];
-                param._epFogNear = mesh.Effects[0].Parameters["FogNear"];
-                param._epFogFar = mesh.Effects[0].Parameters["FogFar"];
-                param._epClipPlane = mesh.Effects[0].Parameters["ClipPlane"];
+                // One set of parameter handles per effect of the mesh.
+                _meshEffectParams[i] = new EffectLightingParam[mesh.Effects.Count];
+                for (int e = 0; e < mesh.Effects.Count; ++e)
+                {
+                    EffectLightingParam param = new EffectLightingParam();
+                    param._epView = mesh.Effects[e].Parameters["View"];
+                    param._epProjection = mesh.Effects[e].Parameters["Projection"];
+                    param._epWorld = mesh.Effects[e].Parameters["World"];
+                    param._epWorldInverseTranspose = mesh.Effects[e].Parameters["WorldInverseTranspose"];
+                    param._epWorldViewProjection = mesh.Effects[e].Parameters["WorldViewProjection"];
+                    param._epView = mesh.Effects[e].Parameters["View"];
+                    param._epViewInverse = mesh.Effects[e].Parameters["ViewInverse"];
+                    param._epProjection = mesh.Effects[e].Parameters["Projection"];
+                    param._epBones = mesh.Effects[e].Parameters["Bones"];
+                    param._epAmbientLightColor = mesh.Effects[e].Parameters["AmbientLightColor"];                
+                    param._epMaterialAmbientColor = mesh.Effects[e].Parameters["MaterialAmbientColor"];
+                    param._epMaterialDiffuseColor = mesh.Effects[e].Parameters["MaterialDiffuseColor"];
+                    param._ept_diff = mesh.Effects[e].Parameters["t_diff"];
+                    param._ept_lightmap = mesh.Effects[e].Parameters["t_lightmap"];
+                    param._ept_normal = mesh.Effects[e].Parameters["t_normal"];
+                    param._ept_spec = mesh.Effects[e].Parameters["t_spec"];
+                    param._epAlpha = mesh.Effects[e].Parameters["Alpha"];
+                    param._epSelfIllum = mesh.Effects[e].Parameters["SelfIllum"];
+                    param._epFogBase = mesh.Effects[e].Parameters["FogBase"];
+                    param._epFogNear = mesh.Effects[e].Parameters["FogNear"];
+                    param._epFogFar = mesh.Effects[e].Parameters["FogFar"];
+                    param._epClipPlane = mesh.Effects[e].Parameters["ClipPlane"];
 
-                param._epLightColor1 = mesh.Effects[0].Parameters["LightColor1"];
-                param._epLightDirection1 = mesh.Effects[0].Parameters["LightDirection1"];
+                    param._epLightColor1 = mesh.Effects[e].Parameters["LightColor1"];
+                    param._epLightDirection1 = mesh.Effects[e].Parameters["LightDirection1"];
 
-                param._epLightColor2 = mesh.Effects[0].Parameters["LightColor2"];
-                param._epLightDirection2 = mesh.Effects[0].Parameters["LightDirection2"];
+                    param._epLightColor2 = mesh.Effects[e].Parameters["LightColor2"];
+                    param._epLightDirection2 = mesh.Effects[e].Parameters["LightDirection2"];
 
-                param._epSM0Matrix = mesh.Effects[0].Parameters["ShadowTextureMatrix0"];
-                param._epsm0 = mesh.Effects[0].Parameters["t_sm0"];
-                param._epLightViewProjection = mesh.Effects[0].Parameters["g_mLightProjectionView"];
+                    param._epSM0Matrix = mesh.Effects[e].Parameters["ShadowTextureMatrix0"];
+                    param._epsm0 = mesh.Effects[e].Parameters["t_sm0"];
+                    param._epLightViewProjection = mesh.Effects[e].Parameters["g_mLightProjectionView"];
                 
-                _meshEffectParams[i] = param;
+                    _meshEffectParams[i][e] = param;
+                }
                 ++i;
             }
         }

@@ -73,11 +73,17 @@ namespace Core.SceneGraph.Grx.Data
         }
         public bool IsDisposed
         {
-            get { return _asset == null; }
+            get { return vb == null || vb.IsDisposed; }
         }
         public void Dispose()
         {
             _asset = null;
+            if (vb != null)
+            {
+                vb.Dispose();
+                ib.Dispose();
+                _vdecl.Dispose();
+            }
         }
         public int NumVertices
         {

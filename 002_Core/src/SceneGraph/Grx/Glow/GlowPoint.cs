@@ -35,44 +35,36 @@ namespace Core.SceneGraph.Grx.Glow
 
         public void Upload(ContentManager content)
         {
-            // Any load failure is swallowed, leaving buffers or effect null; IsDisposed and
-            // Dispose then throw.
-            try
-            {
-                _settings = content.Load<GlowSettings>(_settingsName);
+            _settings = content.Load<GlowSettings>(_settingsName);
 
-                _patch = new GlowVertex[4];
-                _patch[0].Position = new Vector3(1f, -1f, 0f);
-                _patch[0].UV = new Vector2(0f, 0f);
-                _patch[1].Position = new Vector3(-1f, -1f, 0f);
-                _patch[1].UV = new Vector2(0f, 1f);
-                _patch[2].Position = new Vector3(-1f, 1f, 0f);
-                _patch[2].UV = new Vector2(1f, 1f);
-                _patch[3].Position = new Vector3(1f, 1f, 0f);
-                _patch[3].UV = new Vector2(1f, 0f);
+            _patch = new GlowVertex[4];
+            _patch[0].Position = new Vector3(1f, -1f, 0f);
+            _patch[0].UV = new Vector2(0f, 0f);
+            _patch[1].Position = new Vector3(-1f, -1f, 0f);
+            _patch[1].UV = new Vector2(0f, 1f);
+            _patch[2].Position = new Vector3(-1f, 1f, 0f);
+            _patch[2].UV = new Vector2(1f, 1f);
+            _patch[3].Position = new Vector3(1f, 1f, 0f);
+            _patch[3].UV = new Vector2(1f, 0f);
 
-                LoadParticleEffect(content);
+            LoadParticleEffect(content);
 
-                _vertexBuffer = new DynamicVertexBuffer(_gdevice, GlowVertex.VertexDeclaration, 4, BufferUsage.WriteOnly);
+            _vertexBuffer = new DynamicVertexBuffer(_gdevice, GlowVertex.VertexDeclaration, 4, BufferUsage.WriteOnly);
 
-                // Two triangles 0-1-2 and 2-3-0 cover the four-corner quad.
-                ushort[] indices = new ushort[6];
-                int quad = 0;
-                indices[quad * 6] = (ushort)(quad * 4);
-                indices[quad * 6 + 1] = (ushort)(quad * 4 + 1);
-                indices[quad * 6 + 2] = (ushort)(quad * 4 + 2);
-                indices[quad * 6 + 3] = (ushort)(quad * 4 + 2);
-                indices[quad * 6 + 4] = (ushort)(quad * 4 + 3);
-                indices[quad * 6 + 5] = (ushort)(quad * 4);
+            // Two triangles 0-1-2 and 2-3-0 cover the four-corner quad.
+            ushort[] indices = new ushort[6];
+            int quad = 0;
+            indices[quad * 6] = (ushort)(quad * 4);
+            indices[quad * 6 + 1] = (ushort)(quad * 4 + 1);
+            indices[quad * 6 + 2] = (ushort)(quad * 4 + 2);
+            indices[quad * 6 + 3] = (ushort)(quad * 4 + 2);
+            indices[quad * 6 + 4] = (ushort)(quad * 4 + 3);
+            indices[quad * 6 + 5] = (ushort)(quad * 4);
 
-                _indexBuffer = new IndexBuffer(_gdevice, IndexElementSize.SixteenBits, indices.Length, BufferUsage.WriteOnly);
-                _indexBuffer.SetData<ushort>(indices);
+            _indexBuffer = new IndexBuffer(_gdevice, IndexElementSize.SixteenBits, indices.Length, BufferUsage.WriteOnly);
+            _indexBuffer.SetData<ushort>(indices);
 
-                CommitToVertexBuffer();
-            }
-            catch (Exception)
-            {
-            }
+            CommitToVertexBuffer();
         }
 
         public bool IsDisposed
@@ -95,6 +87,7 @@ namespace Core.SceneGraph.Grx.Glow
         public void Dispose()
         {
             _patch = null;
+            _indexBuffer.Dispose();
             _indexBuffer = null;
             _vertexBuffer.Dispose();
             _vertexBuffer = null;
