@@ -50,7 +50,6 @@ namespace Core.SceneGraph.Grx.Data
         private string _assetpath;
         private float _totalTime;
 
-        private WaterAsset _asset;
         private BoundingBox _bbox;
         private BoundingSphere _bsphere;
 
@@ -77,7 +76,6 @@ namespace Core.SceneGraph.Grx.Data
         }
         public void Dispose()
         {
-            _asset = null;
             if (vb != null)
             {
                 vb.Dispose();
