@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
-using System.IO;
 
 namespace Build.Assets.Grx
 {
@@ -81,25 +80,25 @@ namespace Build.Assets.Grx
     {
         protected override AnimAsset Read(ContentReader input, AnimAsset existingInstance)
         {
-            string animName = ((BinaryReader)input).ReadString();
-            int duration = ((BinaryReader)input).ReadInt32();
-            float fps = ((BinaryReader)input).ReadSingle();
+            string animName = input.ReadString();
+            int duration = input.ReadInt32();
+            float fps = input.ReadSingle();
 
             BaseFrameSkel baseFrame = ReadBaseFrame(input);
             bool[] bModifiedChannels = ReadModifiedFlagChannels(input);
 
             // The locator keys are present only when this flag is true; otherwise the locator
             // channel stays null.
-            bool bHasLocatorChannel = ((BinaryReader)input).ReadBoolean();
+            bool bHasLocatorChannel = input.ReadBoolean();
 
             AnimationChannel locatorChannel = null;
             if (bHasLocatorChannel)
             {
-                int numKeyLoc = ((BinaryReader)input).ReadInt32();
+                int numKeyLoc = input.ReadInt32();
                 List<Keyframe> keyFramesLoc = new List<Keyframe>(numKeyLoc);
                 for (int j = 0; j < numKeyLoc; j++)
                 {
-                    int time = ((BinaryReader)input).ReadInt32();
+                    int time = input.ReadInt32();
                     Quaternion rot = input.ReadQuaternion();
                     Vector3 pos = input.ReadVector3();
 
@@ -113,17 +112,17 @@ namespace Build.Assets.Grx
 
 
             // This count is used both to size the channel list and to bound the loop.
-            int numChannels = ((BinaryReader)input).ReadInt32();
+            int numChannels = input.ReadInt32();
             AnimAsset anim = new AnimAsset(animName, duration, numChannels, baseFrame, bModifiedChannels, locatorChannel, fps);
 
             for (int i = 0; i < numChannels; i++)
             {
-                string boneName = ((BinaryReader)input).ReadString();
-                int numKeyframes = ((BinaryReader)input).ReadInt32();
+                string boneName = input.ReadString();
+                int numKeyframes = input.ReadInt32();
                 List<Keyframe> keyFrames = new List<Keyframe>(numKeyframes);
                 for (int j = 0; j < numKeyframes; j++)
                 {
-                    int time = ((BinaryReader)input).ReadInt32();
+                    int time = input.ReadInt32();
                     Quaternion rot = input.ReadQuaternion();
                     Vector3 pos = input.ReadVector3();
 
@@ -144,11 +143,11 @@ namespace Build.Assets.Grx
         /// </summary>
         private bool[] ReadModifiedFlagChannels(ContentReader input)
         {
-            int numChannels = ((BinaryReader)input).ReadInt32();
+            int numChannels = input.ReadInt32();
             bool[] mod = new bool[numChannels];
             for (int i = 0; i < numChannels; i++)
             {
-                mod[i] = ((BinaryReader)input).ReadBoolean();
+                mod[i] = input.ReadBoolean();
             }
             return mod;
         }
@@ -158,7 +157,7 @@ namespace Build.Assets.Grx
         /// </summary>
         private BaseFrameSkel ReadBaseFrame(ContentReader input)
         {
-            int numJoints = ((BinaryReader)input).ReadInt32();
+            int numJoints = input.ReadInt32();
             BaseFrameSkel skel = new BaseFrameSkel(numJoints);
             for (int i = 0; i < numJoints; i++)
             {
