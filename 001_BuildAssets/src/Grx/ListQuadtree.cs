@@ -335,8 +335,7 @@ namespace Build.Assets.Grx
 
         public List<Triangle> Test(ref Vector2 pos)
         {
-            List<Triangle> tris = _root.Test(ref pos);
-            return tris;
+            return _root.Test(ref pos);
         }
 
         public Vector2 MinBound { get { return _root.Limits.Min; } }

@@ -132,7 +132,7 @@ namespace Build.Assets.Nemesis
 		private void ReadZone(AssetMap2 asset, ContentReader input, AssetMap2.Zone zone)
 		{
 			// REad header
-			String tmpString = input.ReadString();
+			String name = input.ReadString();
 			int numzones = input.ReadInt32();
 			int numinstances = input.ReadInt32();
 

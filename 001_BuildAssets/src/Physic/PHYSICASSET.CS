@@ -17,10 +17,10 @@ namespace Build.Assets.Physic
 		
 		public PhysicAsset()
 		{
-			_heightMaps = new List<PhysicHeightMapAsset>(); ;
-			_floors = new List<PhysicFloorAsset>(); ;
-			_volumes = new List<PhysicPrimitiveAsset>(); ;
-			_staticMeshes = new List<PhysicStaticMeshAsset>(); ;
+			_heightMaps = new List<PhysicHeightMapAsset>();
+			_floors = new List<PhysicFloorAsset>();
+			_volumes = new List<PhysicPrimitiveAsset>();
+			_staticMeshes = new List<PhysicStaticMeshAsset>();
 		}
 		public List<PhysicHeightMapAsset> HeightMaps { get { return _heightMaps; } set { _heightMaps = value; } }
 		public List<PhysicFloorAsset> Floors { get { return _floors; } set { _floors = value; } }
