@@ -24,8 +24,7 @@ namespace Core
             int i = directory.LastIndexOf('\\');
             if (i >= 0)
             {
-                string str = directory.Substring(0, i);
-                return str;
+                return directory.Substring(0, i);
             }
             return directory;
 

@@ -41,11 +41,11 @@ namespace Core
         {
             // Plain substring search, so a name that also appears inside an earlier parameter
             // matches there first.
-            int kk = parameters.IndexOf(name);
-            if (kk != -1)
+            int nameIndex = parameters.IndexOf(name);
+            if (nameIndex != -1)
             {
                 // Hay parámetro
-                int pos = parameters.IndexOf(' ', kk);
+                int pos = parameters.IndexOf(' ', nameIndex);
                 if (pos != -1)
                 {
                     string result = string.Empty;
@@ -94,8 +94,7 @@ namespace Core
             int lastIndexBar = directory.LastIndexOf('\\');
             if (lastIndexBar >= 0)
             {
-                string stringEx = directory.Substring(0, lastIndexBar);
-                return stringEx;
+                return directory.Substring(0, lastIndexBar);
             }
             return directory;
         }

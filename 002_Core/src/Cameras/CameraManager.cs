@@ -152,9 +152,7 @@ namespace Core.Cameras
 #else
             timeElapsed = (int)time.ElapsedGameTime.TotalMilliseconds;
 #endif
-            Dictionary<Int32, ICamera>.ValueCollection list = m_uiControls.Values;
-
-            foreach (ICamera item in list)
+            foreach (ICamera item in m_uiControls.Values)
             {
                 item.Update(timeElapsed);
             }

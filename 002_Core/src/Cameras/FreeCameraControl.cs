@@ -216,31 +216,29 @@ namespace Core.Cameras
 
             // Asin of the Y part gives the angle above the horizontal plane; the heading turns
             // the camera's -Z toward the target.
-            float fYaw = (float)Math.Asin(vDir.Y);
-            float fPitch = (float)Math.Atan2(-vDir.X, -vDir.Z);
+            float fPitch = (float)Math.Asin(vDir.Y);
+            float fYaw = (float)Math.Atan2(-vDir.X, -vDir.Z);
 
-            fAngX = fPitch;
-            fAngY = fYaw;
+            fAngX = fYaw;
+            fAngY = fPitch;
             Position = pos;
         }
 
         // OTHERS /////////////////////////////////////////////////////////////
         // DIRECCION DE MIRADA
-        private void Strafe(float value, ref Vector3 pos)
+        private void Strafe(float value, ref Vector3 dir)
         {
-            pos += value * GetVectorBasisX(QRot);
+            dir += value * GetVectorBasisX(QRot);
         }
 
-        private void Advance(float value, ref Vector3 pos)
+        private void Advance(float value, ref Vector3 dir)
         {
-            Vector3 ret = GetVectorBasisZ(QRot) * value;
-            pos += ret;
+            dir += GetVectorBasisZ(QRot) * value;
         }
 
-        private void Climb(float value, ref Vector3 pos)
+        private void Climb(float value, ref Vector3 dir)
         {
-            Vector3 ret = GetVectorBasisY(QRot) * value;
-            pos += ret;
+            dir += GetVectorBasisY(QRot) * value;
         }
 
         /// <summary>
@@ -251,14 +249,14 @@ namespace Core.Cameras
         {
             float fTy = q.Y + q.Y;
             float fTz = q.Z + q.Z;
-            float fTxy = fTy * q.Y;
-            float fTxz = fTz * q.Z;
-            float fTyy = fTy * q.X;
-            float fTyz = q.W * fTz;
-            float fTzz = fTz * q.X;
-            float fTyw = q.W * fTy;
+            float fTyy = fTy * q.Y;
+            float fTzz = fTz * q.Z;
+            float fTxy = fTy * q.X;
+            float fTwz = q.W * fTz;
+            float fTxz = fTz * q.X;
+            float fTwy = q.W * fTy;
 
-            return new Vector3((1.0f) - (fTxy + fTxz), (fTyy + fTyz), (fTzz - fTyw));
+            return new Vector3((1.0f) - (fTyy + fTzz), (fTxy + fTwz), (fTxz - fTwy));
         }
 
         private Vector3 GetVectorBasisY(Quaternion q)
@@ -267,13 +265,13 @@ namespace Core.Cameras
             float fTy = q.Y + q.Y;
             float fTz = q.Z + q.Z;
             float fTxx = fTx * q.X;
-            float fTyz = fTz * q.Z;
+            float fTzz = fTz * q.Z;
             float fTxy = fTy * q.X;
-            float fTxw = q.W * fTz;
-            float fTzy = fTz * q.Y;
-            float fTzw = q.W * fTx;
+            float fTwz = q.W * fTz;
+            float fTyz = fTz * q.Y;
+            float fTwx = q.W * fTx;
 
-            return new Vector3((fTxy - fTxw), (1.0f) - (fTxx + fTyz), (fTzy + fTzw));
+            return new Vector3((fTxy - fTwz), (1.0f) - (fTxx + fTzz), (fTyz + fTwx));
         }
 
         private Vector3 GetVectorBasisZ(Quaternion q)
@@ -283,12 +281,12 @@ namespace Core.Cameras
             float fTz = q.Z + q.Z;
             float fTxx = fTx * q.X;
             float fTyy = fTy * q.Y;
-            float fTxy = fTz * q.X;
-            float fTxw = q.W * fTy;
-            float fTzy = fTz * q.Y;
-            float fTzw = q.W * fTx;
+            float fTxz = fTz * q.X;
+            float fTwy = q.W * fTy;
+            float fTyz = fTz * q.Y;
+            float fTwx = q.W * fTx;
 
-            return new Vector3(fTxy + fTxw, (fTzy - fTzw), (1.0f) - (fTxx + fTyy));
+            return new Vector3(fTxz + fTwy, (fTyz - fTwx), (1.0f) - (fTxx + fTyy));
         }
 
         /// <summary>

@@ -103,7 +103,7 @@ namespace Core.Input
         {
             // Any MultiKey not listed maps to key code 0 and the Start button, so it still reacts
             // to Start on the pad.
-            k = (Keys)0;
+            k = Keys.None;
             b = Buttons.Start;
             switch (keys)
             {

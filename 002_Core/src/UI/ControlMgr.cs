@@ -51,14 +51,13 @@ namespace Core.UI
             list.Add(Control.ControlType.Label);
             list.Add(Control.ControlType.Canvas);
             list.Add(Control.ControlType.Picture);
-            List<Control.ControlType> list2 = list;
-            int num = 0;
+            int sizeIndex = 0;
             this._ControlCollections = new Dictionary<Control.ControlType, SmartPool<Control>>();
-            foreach (Control.ControlType type in list2)
+            foreach (Control.ControlType type in list)
             {
-                // num walks MaxControls in step with list2, so the list must not hold more types
-                // than MaxControls has sizes.
-                int max = this.MaxControls[num++];
+                // sizeIndex walks MaxControls in step with the list, so the list must not hold
+                // more types than MaxControls has sizes.
+                int max = this.MaxControls[sizeIndex++];
                 SmartPool<Control> pool = new SmartPool<Control>(max);
                 Control[] objects = this.AllocateControls(type, max);
                 pool.AddObjects(objects);

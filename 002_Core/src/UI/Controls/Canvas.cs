@@ -55,8 +55,7 @@ namespace Core.UI.Controls
             _widget = new Widget(0, 0, 0, 1, bOpaque == true ? Widget.DrawingType.Opaque : Widget.DrawingType.Traslucent);
             Engine.Widgets2D.AddWidget(_widget);
             Rectangle rViewSize = new Rectangle(0, 0, nSizeX, nSizeY);
-            System.Nullable<Rectangle> rRect = new System.Nullable<Rectangle>(rViewSize);
-            _widget.AddTexture(idTexture, nOffsetX, nOffsetY, rRect, Color.White.ToVector4(), fDepth);
+            _widget.AddTexture(idTexture, nOffsetX, nOffsetY, rViewSize, Color.White.ToVector4(), fDepth);
         }
 
         /// <summary>
@@ -69,8 +68,7 @@ namespace Core.UI.Controls
             if (section != null)
             {
                 Rectangle rViewSize = new Rectangle(0, 0, nSizeX, nSizeY);
-                System.Nullable<Rectangle> rRect = new System.Nullable<Rectangle>(rViewSize);
-                _widget.AddTexture(idTexture, nOffsetX, nOffsetY, rRect, Color.White.ToVector4(), fDepth);
+                    _widget.AddTexture(idTexture, nOffsetX, nOffsetY, rViewSize, Color.White.ToVector4(), fDepth);
             }
         }
 
