@@ -122,7 +122,7 @@ namespace Core.Physic.Controllers
         /// direction; it is 0 when the stick is centred or the aircraft is still, and negative when
         /// pushing against the motion.
         /// </summary>
-        private float UpdateDirWanted(out Vector3 _vectorDirWanted)
+        private float UpdateDirWanted(out Vector3 dirWanted)
         {
             Vector3 dirForward;
             if (_input.Rotor.Y > 0.02f)
@@ -141,18 +141,18 @@ namespace Core.Physic.Controllers
             else
                 dirSide = Vector3.Zero;
 
-            _vectorDirWanted = dirForward + dirSide;
+            dirWanted = dirForward + dirSide;
 
-            float lengthSq = _vectorDirWanted.LengthSquared();
+            float lengthSq = dirWanted.LengthSquared();
             // Diagonal input (length squared 2) is normalized before rotating into world space, so
             // diagonals are not stronger than straight input.
             if (lengthSq > 0.01f)
             {
-                _vectorDirWanted.Normalize();
+                dirWanted.Normalize();
                 _physicObj.GetXForm(out Matrix wm);
                 // Translation is cleared so only rotation is applied to the direction.
                 wm.Translation = Vector3.Zero;
-                Vector3.Transform(ref _vectorDirWanted, ref wm, out _vectorDirWanted);
+                Vector3.Transform(ref dirWanted, ref wm, out dirWanted);
             }
 
             var velocity = _physicObj.Velocity;
@@ -161,7 +161,7 @@ namespace Core.Physic.Controllers
             if (velocity.LengthSquared() > 0.01f)
                 velocity.Normalize();
 
-            Vector3.Dot(ref _vectorDirWanted, ref velocity, out float dot);
+            Vector3.Dot(ref dirWanted, ref velocity, out float dot);
 
             return dot;
         }
@@ -236,7 +236,7 @@ namespace Core.Physic.Controllers
 
             float fMaxWeight = 1.02f;
             // Zero once |throttle| reaches 0.5; largest (0.01) at zero throttle.
-            float fRealMassFactor = 0.01f * Math.Max(0, (0.5f - (float)Math.Abs(fInputThrottle))) * 2.0f;
+            float fRealMassFactor = 0.01f * Math.Max(0, (0.5f - Math.Abs(fInputThrottle))) * 2.0f;
             float fDeceleratorFactor = fMaxWeight * _fFactorSpeed * _fFactorSpeed * fRealMassFactor;
             // Hover drag grows with lift and fades as speed nears max; the modo squared term makes
             // it 0.16 times as strong in rescue mode.
@@ -246,8 +246,8 @@ namespace Core.Physic.Controllers
 
             float fFactorVelocity = 1 - fRealDestacFactor;
 
-            float factorFlag = 1.0f;
-            float factorFlag2 = 1.0f;
+            float idleDampXZ = 1.0f;
+            float idleDampY = 1.0f;
 
 
             float maxSpeedSq;
@@ -262,15 +262,15 @@ namespace Core.Physic.Controllers
 
 
                     if (!bDirecting)
-                        factorFlag = 0.992f;
+                        idleDampXZ = 0.992f;
 
                     if (MathHelper.Distance(fInputThrottle, 0) < 0.1f)
-                        factorFlag2 = 0.992f;
+                        idleDampY = 0.992f;
 
                 }
             }
 
-            _physicObj.Body.Velocity *= new Vector3(fFactorVelocity * factorFlag, fFactorVelocity * factorFlag2, fFactorVelocity * factorFlag);
+            _physicObj.Body.Velocity *= new Vector3(fFactorVelocity * idleDampXZ, fFactorVelocity * idleDampY, fFactorVelocity * idleDampXZ);
 
             // Deceleration by weakness autonomy in speed
             if (_fSustentation < 0.6f)
@@ -309,8 +309,8 @@ namespace Core.Physic.Controllers
 
                 // Climb damping grows with the larger stick axis, saturating at 2/3 deflection,
                 // minus up to 0.5 at low speed, so gentle hovering climbs are not slowed.
-                float realFactorX = Math.Min(1.0f, Math.Max((float)Math.Abs(_input.Rotor.X),
-                                                            ((float)Math.Abs(_input.Rotor.Y))) * 1.5f);
+                float realFactorX = Math.Min(1.0f, Math.Max(Math.Abs(_input.Rotor.X),
+                                                            (Math.Abs(_input.Rotor.Y))) * 1.5f);
 
                 realFactorX = Math.Max(0, realFactorX - 0.5f * Math.Max(0, 1 - (_fFactorSpeed * 4)));
 
@@ -582,9 +582,9 @@ namespace Core.Physic.Controllers
                 if (_input.CarryCargo || _fSpeed_XZ_Sq > 50.0f * 50.0f)
                 {
                     const float LateralPowerFac = 6.0f;
-                    Vector3 vvv = _physicObj.Velocity;
-                    float af = vvv.GetAngleY();
-                    float dangle = af.GetNearestDiffAngle02PI(_input.Angles.Y);
+                    Vector3 velocity = _physicObj.Velocity;
+                    float velocityYaw = velocity.GetAngleY();
+                    float dangle = velocityYaw.GetNearestDiffAngle02PI(_input.Angles.Y);
 
                     // Strongest when heading and travel direction line up, zero when they are
                     // perpendicular.
@@ -701,7 +701,7 @@ namespace Core.Physic.Controllers
             // Current forward.
             Vector3 vecCur = _physicObj.Body.Velocity;
             vecCur.Y = 0;
-            float vecLen = vecCur.LengthSquared();
+            float speedXZSq = vecCur.LengthSquared();
 
             _fRealRotorValue = 0;
 
@@ -725,10 +725,10 @@ namespace Core.Physic.Controllers
 
             // A sensitive rotor enables nose follow above about 24.5 speed (600 squared) instead
             // of 65.
-            bool bSense = _input.SensitiveRotor && vecLen > VelocityLowSqAtAutoNose;
+            bool bSense = _input.SensitiveRotor && speedXZSq > VelocityLowSqAtAutoNose;
 
             // Check if there's speed enough to go auto mode
-            if (vecLen > VelocitySqAtAutoNose || bSense)
+            if (speedXZSq > VelocitySqAtAutoNose || bSense)
             {
                 _angleNose2Forward = vecFobe.GetNearestDiffAngle02PI(vecTarget);
             }
@@ -738,12 +738,11 @@ namespace Core.Physic.Controllers
                 Vector2 vn = new Vector2(_rotorWanted.X, _rotorWanted.Z);
                 if (vn.LengthSquared() > 0)
                 {
-                    float ipi = 0;
-                    ipi = _rotorWanted.GetAngleY();
+                    float wantedYaw = _rotorWanted.GetAngleY();
 
                     const float Ref = 0.2f;
 
-                    _angleNose2Forward = vecFobe.GetNearestDiffAngle02PI(ipi);
+                    _angleNose2Forward = vecFobe.GetNearestDiffAngle02PI(wantedYaw);
                     // At low speed the nose turn toward the stick direction is limited to ±0.2
                     // rad.
                     _angleNose2Forward = MathHelper.Clamp(_angleNose2Forward, -Ref, Ref);
@@ -756,10 +755,10 @@ namespace Core.Physic.Controllers
             }
 
             float multiplyFactor;
-            if (vecLen <= VelocitySqAtAutoNose && !bSense)
+            if (speedXZSq <= VelocitySqAtAutoNose && !bSense)
             {
                 // Between the low and high thresholds, nose follow scales with positive throttle.
-                if (_input.Throttle > 0 && vecLen > VelocityLowSqAtAutoNose)
+                if (_input.Throttle > 0 && speedXZSq > VelocityLowSqAtAutoNose)
                     multiplyFactor = _input.Throttle;
                 else
                     multiplyFactor = 0;
@@ -880,11 +879,11 @@ namespace Core.Physic.Controllers
             if (pitchWanted < 0)
             {
                 // Pulling back keeps at least 0.25 times the speed factor.
-                _fStrengRotor = Math.Max(0.5f, Math.Max((float)Math.Abs(clampedAuxPitch), (float)Math.Abs(srcAux))) * 0.5f * _fFactorSpeed;
+                _fStrengRotor = Math.Max(0.5f, Math.Max(Math.Abs(clampedAuxPitch), Math.Abs(srcAux))) * 0.5f * _fFactorSpeed;
             }
             else
             {
-                _fStrengRotor = Math.Max((float)Math.Abs(clampedAuxPitch), (float)Math.Abs(srcAux)) * _fFactorSpeed;
+                _fStrengRotor = Math.Max(Math.Abs(clampedAuxPitch), Math.Abs(srcAux)) * _fFactorSpeed;
             }
 
             // Current rotor direction is taken as body up, read next frame by UpdateSpin and here

@@ -709,9 +709,8 @@ namespace Core.Physic.Controllers
                 backZ = 0f;
             }
 
-            Vector3 globalpower = new Vector3(backX, backY, backZ) * returnPower;
             // BodyAngForce is overwritten, not added to.
-            output.BodyAngForce = globalpower;
+            output.BodyAngForce = new Vector3(backX, backY, backZ) * returnPower;
         }
 
         public static void StabilizerActive2(ref PhysicInput input, ref PhysicOutput output, Vector2 xz, float returnPower, float backMultiplier)
@@ -760,8 +759,7 @@ namespace Core.Physic.Controllers
                     backZ = 0f;
                 }
 
-                Vector3 globalpower = new Vector3(backX, backY, backZ) * returnPower;
-                output.BodyAngForce = globalpower;
+                output.BodyAngForce = new Vector3(backX, backY, backZ) * returnPower;
             }
         }
 

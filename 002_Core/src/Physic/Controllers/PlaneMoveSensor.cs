@@ -14,7 +14,7 @@ namespace Core.Physic.Controllers
             _maxVelocity = 0;
 			// Starts arrived with no path, so nothing moves until Goto is called.
 			_arrived = true;
-			_Path = false;
+			_bHavePath = false;
 		}
 		
 		public void Goto( Vector3 nextDestination, float maxVelocity, float maxAngVelocity )
@@ -27,7 +27,7 @@ namespace Core.Physic.Controllers
 			_maxVelocity = maxVelocity;
 			_maxAngVelocity = maxAngVelocity;
 			_arrived = false;
-			_Path = true;
+			_bHavePath = true;
 		}
 		
 		public abstract void Update( GameTime time );
@@ -64,7 +64,7 @@ namespace Core.Physic.Controllers
 		
 		public bool HavePath
 		{
-			get { return _Path; }
+			get { return _bHavePath; }
 		}
 		#endregion
 
@@ -74,7 +74,7 @@ namespace Core.Physic.Controllers
         protected float _maxAngVelocity;
         protected float _maxVelocity;
 		protected bool _bEnable;
-		protected bool _Path;
+		protected bool _bHavePath;
 
     }
 }

@@ -60,12 +60,12 @@ namespace Core.Physic.Controllers
         /// Advances along the path: the old next point becomes current and the given point is
         /// queued as next; the previous current point is dropped.
         /// </summary>
-        public void SwapWayPoint(Vector3 vector3, float speedFactor)
+        public void SwapWayPoint(Vector3 next, float speedFactor)
         {
             _currentViewPoint = _nextViewPoint;
             _speedFactor = _nextSpeedFactor;
 
-            _nextViewPoint = vector3;
+            _nextViewPoint = next;
             _nextSpeedFactor = speedFactor;
         }
     }
