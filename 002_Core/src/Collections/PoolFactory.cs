@@ -22,14 +22,13 @@ namespace Core.Collections
 
         public void CreatePool<T>(int nSize) where T: class, new()
         {
-            T instance = null;
             Type tType = typeof(T);
             // Only a public method named GetClassID is found. It is invoked with a null target, so
             // it must be static or the call throws. Types without it are not pooled.
             MethodInfo tInfOper = tType.GetMethod("GetClassID");
             if (tInfOper != null)
             {
-                int nID = (int) tInfOper.Invoke(instance, null); 
+                int nID = (int) tInfOper.Invoke(null, null); 
                 // A second pool request for an existing ID is ignored. Two types sharing an ID
                 // keep only the first, and a different type with the same Name makes the add
                 // throw.

@@ -69,7 +69,7 @@ namespace Core.Dat
 			int pos = 0;
 			int parseCommentLine = 0;
 			bool addNewToken = false;
-			string tmp = String.Empty;
+			string token = String.Empty;
 
 			bool inString = false;
 			bool escapeChar = false;
@@ -77,12 +77,12 @@ namespace Core.Dat
 			int newLineCount = 0;
 			while (pos < _currentLine.Length)
 			{
-				bool notIncrement = true;
+				bool advance = true;
 				char ch = _currentLine[pos];
-				bool greater = pos < (_currentLine.Length - 1);
+				bool hasNextChar = pos < (_currentLine.Length - 1);
 				char nextCh = '\0';
 
-				if (greater)
+				if (hasNextChar)
 					nextCh = _currentLine[pos + 1];
 
 				if (ch == '\r')
@@ -97,7 +97,7 @@ namespace Core.Dat
 				{
 					// A backslash followed by a quote keeps the quote inside the string and drops
 					// the backslash.
-					if (ch == '\\' && greater && nextCh == '\"')
+					if (ch == '\\' && hasNextChar && nextCh == '\"')
 						escapeChar = true;
 					else
 					{
@@ -107,13 +107,13 @@ namespace Core.Dat
 
 							// An empty quoted string becomes the two-character token "" so it is
 							// not lost.
-							if(tmp.Length == 0)
-								tmp = "\"\"";
+							if(token.Length == 0)
+								token = "\"\"";
 
-							addNewToken = (tmp.Length > 0);
+							addNewToken = (token.Length > 0);
 						}
 						else
-							tmp = tmp + ch;
+							token = token + ch;
 
 						escapeChar = false;
 					}
@@ -126,21 +126,21 @@ namespace Core.Dat
 						parseCommentLine = 0;
 					}
 					else
-						tmp += ch;
+						token += ch;
 				}
 				else if (ch == '\"')
 				{
 					inString = true;
-					addNewToken = (tmp.Length > 0);
+					addNewToken = (token.Length > 0);
 				}
 				else if (ch == ',')
 				{
 					// With pending text, pos is not advanced, so the comma is read again and
 					// emitted alone: "1,2" gives 1 , 2.
-					if (tmp.Length == 0)
-						tmp = ",";
+					if (token.Length == 0)
+						token = ",";
 					else
-						notIncrement = false;
+						advance = false;
 
 					addNewToken = true;
 				}
@@ -150,26 +150,26 @@ namespace Core.Dat
 					// the line up to CR becomes one token: "a // x" gives a, //, " x".
 					parseCommentLine ++;
 
-					tmp = tmp + ch;
+					token = token + ch;
 
 					if (parseCommentLine == 2)
 						addNewToken = true;
 				}
 				else if (ch == ' ' || ch == '\r' || ch == '\n' || ch == '\t')
 				{
-					addNewToken = (tmp.Length > 0);
+					addNewToken = (token.Length > 0);
 				}
 				else
-					tmp = tmp + ch;
+					token = token + ch;
 
 				if (addNewToken)
 				{
-					_currentTokens.Add(tmp);
-					tmp = String.Empty;
+					_currentTokens.Add(token);
+					token = String.Empty;
 					addNewToken = false;
 				}
 
-				if(notIncrement)
+				if(advance)
 					pos ++;
 
 			}

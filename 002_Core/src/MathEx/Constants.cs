@@ -6,6 +6,6 @@ namespace Core.MathEx
     public class Constants
     {
         public const float Epsilon = 0.00001f;
-        public const float Infinite = 3.4028235E+38f;
+        public const float Infinite = float.MaxValue;
     }
 }

@@ -58,7 +58,7 @@ namespace Core.MathEx
             p43.X = p4.X - p3.X;
             p43.Y = p4.Y - p3.Y;
             p43.Z = p4.Z - p3.Z;
-            if (Math.Abs(p43.X) < 0.00001f && Math.Abs(p43.Y) < 0.00001f && Math.Abs(p43.Z) < 0.00001f)
+            if (Math.Abs(p43.X) < Constants.Epsilon && Math.Abs(p43.Y) < Constants.Epsilon && Math.Abs(p43.Z) < Constants.Epsilon)
             {
                 pa = Vector3.Zero;
                 pb = Vector3.Zero;
@@ -69,7 +69,7 @@ namespace Core.MathEx
             p21.X = p2.X - p1.X;
             p21.Y = p2.Y - p1.Y;
             p21.Z = p2.Z - p1.Z;
-            if (Math.Abs(p21.X) < 0.00001f && Math.Abs(p21.Y) < 0.00001f && Math.Abs(p21.Z) < 0.00001f)
+            if (Math.Abs(p21.X) < Constants.Epsilon && Math.Abs(p21.Y) < Constants.Epsilon && Math.Abs(p21.Z) < Constants.Epsilon)
             {
                 pa = Vector3.Zero;
                 pb = Vector3.Zero;
@@ -87,7 +87,7 @@ namespace Core.MathEx
             float denom = d2121 * d4343 - d4321 * d4321;
             // A near-zero denominator means the lines are parallel or nearly so, and the closest
             // pair is then not unique.
-            if (Math.Abs(denom) < 0.00001f)
+            if (Math.Abs(denom) < Constants.Epsilon)
             {
                 pa = Vector3.Zero;
                 pb = Vector3.Zero;
@@ -142,7 +142,7 @@ namespace Core.MathEx
         {
             float s = normal.X * (p0.X - p1.X) + normal.Y * (p0.Y - p1.Y) + normal.Z * (p0.Z - p1.Z);
 
-            if (Math.Abs(s) < 0.00001f) 
+            if (Math.Abs(s) < Constants.Epsilon) 
             {
                 hit = Vector3.Zero;
                 return false;
@@ -202,7 +202,7 @@ namespace Core.MathEx
             float fB0 = Vector3.Dot(diff, edge0);
             float fB1 = Vector3.Dot(diff, edge1);
             float fC = diff.LengthSquared();
-            float fDet = (float)Math.Abs(fA00 * fA11 - fA01 * fA01);
+            float fDet = Math.Abs(fA00 * fA11 - fA01 * fA01);
             float fS = fA01 * fB1 - fA11 * fB0;
             float fT = fA01 * fB0 - fA00 * fB1;
 

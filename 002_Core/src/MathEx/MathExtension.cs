@@ -5,8 +5,8 @@ namespace Core.MathEx
 {
     public static class MathExtension
     {
-        private const float TwoPi = 6.2831855f;
-        private const float Pi = 3.1415927f;
+        private const float TwoPi = MathHelper.TwoPi;
+        private const float Pi = MathHelper.Pi;
 
         public static int Clamp(int value, int min, int max)
         {

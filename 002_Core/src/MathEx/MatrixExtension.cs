@@ -79,18 +79,18 @@ namespace Core.MathEx
 
         static public Matrix Invert33(Matrix matrix)
         {
-            float num1 = matrix.M11 * matrix.M22;
-            float num2 = matrix.M11 * matrix.M32;
-            float num3 = matrix.M21 * matrix.M12;
-            float num4 = matrix.M31 * matrix.M12;
-            float num5 = matrix.M21 * matrix.M13;
-            float num6 = matrix.M31 * matrix.M13;
+            float m11m22 = matrix.M11 * matrix.M22;
+            float m11m32 = matrix.M11 * matrix.M32;
+            float m21m12 = matrix.M21 * matrix.M12;
+            float m31m12 = matrix.M31 * matrix.M12;
+            float m21m13 = matrix.M21 * matrix.M13;
+            float m31m13 = matrix.M31 * matrix.M13;
             // This is the determinant of the upper 3x3 block, expanded with the six cached
             // products. For a rotation matrix it is 1.
-            float num7 = num1 * matrix.M33 - num2 * matrix.M23 - num3 * matrix.M33 + num4 * matrix.M23 + num5 * matrix.M32 - num6 * matrix.M22;
+            float det = m11m22 * matrix.M33 - m11m32 * matrix.M23 - m21m12 * matrix.M33 + m31m12 * matrix.M23 + m21m13 * matrix.M32 - m31m13 * matrix.M22;
             // A singular matrix gives a determinant of 0, so factor becomes infinity and the
             // result fills with infinity or NaN. Nothing checks for this.
-            float factor = 1 / num7;
+            float factor = 1 / det;
 
             Matrix result;
 
@@ -102,12 +102,12 @@ namespace Core.MathEx
             result.M13 = (matrix.M12 * matrix.M23 - matrix.M22 * matrix.M13) * factor;
             result.M14 = 0;
             result.M21 = -(matrix.M21 * matrix.M33 - matrix.M31 * matrix.M23) * factor;
-            result.M22 = (matrix.M11 * matrix.M33 - num6) * factor;
-            result.M23 = -(matrix.M11 * matrix.M23 - num5) * factor;
+            result.M22 = (matrix.M11 * matrix.M33 - m31m13) * factor;
+            result.M23 = -(matrix.M11 * matrix.M23 - m21m13) * factor;
             result.M24 = 0;
             result.M31 = (matrix.M21 * matrix.M32 - matrix.M31 * matrix.M22) * factor;
-            result.M32 = -(num2 - num4) * factor;
-            result.M33 = (num1 - num3) * factor;
+            result.M32 = -(m11m32 - m31m12) * factor;
+            result.M33 = (m11m22 - m21m12) * factor;
             result.M34 = 0;
             result.M41 = 0;
             result.M42 = 0;
@@ -119,16 +119,16 @@ namespace Core.MathEx
         static public void Invert33(ref Matrix matrix, out Matrix result)
         {
 
-            float num1 = matrix.M11 * matrix.M22;
-            float num2 = matrix.M11 * matrix.M32;
-            float num3 = matrix.M21 * matrix.M12;
-            float num4 = matrix.M31 * matrix.M12;
-            float num5 = matrix.M21 * matrix.M13;
-            float num6 = matrix.M31 * matrix.M13;
+            float m11m22 = matrix.M11 * matrix.M22;
+            float m11m32 = matrix.M11 * matrix.M32;
+            float m21m12 = matrix.M21 * matrix.M12;
+            float m31m12 = matrix.M31 * matrix.M12;
+            float m21m13 = matrix.M21 * matrix.M13;
+            float m31m13 = matrix.M31 * matrix.M13;
             // This is the same determinant and adjugate as the by-value overload. It is equally
             // unguarded when the determinant is 0.
-            float num7 = num1 * matrix.M33 - num2 * matrix.M23 - num3 * matrix.M33 + num4 * matrix.M23 + num5 * matrix.M32 - num6 * matrix.M22;
-            float factor = 1f / num7;
+            float det = m11m22 * matrix.M33 - m11m32 * matrix.M23 - m21m12 * matrix.M33 + m31m12 * matrix.M23 + m21m13 * matrix.M32 - m31m13 * matrix.M22;
+            float factor = 1f / det;
 
             // The input is copied before result is written, so result may alias matrix here as
             // well.
@@ -139,12 +139,12 @@ namespace Core.MathEx
             result.M13 = (source.M12 * source.M23 - source.M22 * source.M13) * factor;
             result.M14 = 0;
             result.M21 = -(source.M21 * source.M33 - source.M31 * source.M23) * factor;
-            result.M22 = (source.M11 * source.M33 - num6) * factor;
-            result.M23 = -(source.M11 * source.M23 - num5) * factor;
+            result.M22 = (source.M11 * source.M33 - m31m13) * factor;
+            result.M23 = -(source.M11 * source.M23 - m21m13) * factor;
             result.M24 = 0;
             result.M31 = (source.M21 * source.M32 - source.M31 * source.M22) * factor;
-            result.M32 = -(num2 - num4) * factor;
-            result.M33 = (num1 - num3) * factor;
+            result.M32 = -(m11m32 - m31m12) * factor;
+            result.M33 = (m11m22 - m21m12) * factor;
             result.M34 = 0;
             result.M41 = 0;
             result.M42 = 0;
@@ -733,23 +733,22 @@ namespace Core.MathEx
         static public void CreateSolidCuboidInertiaTensor(ref float mass, ref Vector3 extents, out Matrix result)
         {
             float massThird = 0.3333333f * mass; // 1/3
-            // Despite their names, these locals hold the squared extents, not differences.
-            float eSquaredDiffX = extents.X * extents.X;
-            float eSquaredDiffY = extents.Y * extents.Y;
-            float eSquaredDiffZ = extents.Z * extents.Z;
+            float e00Squared = extents.X * extents.X;
+            float e11Squared = extents.Y * extents.Y;
+            float e22Squared = extents.Z * extents.Z;
 
             result = new Matrix();
-            result.M11 = massThird * (eSquaredDiffY + eSquaredDiffZ);
+            result.M11 = massThird * (e11Squared + e22Squared);
             result.M12 = 0;
             result.M13 = 0;
             result.M14 = 0;
             result.M21 = 0;
-            result.M22 = massThird * (eSquaredDiffX + eSquaredDiffZ);
+            result.M22 = massThird * (e00Squared + e22Squared);
             result.M23 = 0;
             result.M24 = 0;
             result.M31 = 0;
             result.M32 = 0;
-            result.M33 = massThird * (eSquaredDiffX + eSquaredDiffY);
+            result.M33 = massThird * (e00Squared + e11Squared);
             result.M34 = 0;
             result.M41 = 0;
             result.M42 = 0;
@@ -806,15 +805,15 @@ namespace Core.MathEx
         {
 
             float onequartermrr = 0.25f * mass * radius * radius;
-            float onehmhh = 0.08333333f * mass * height * height;
+            float onetwelfthmhh = 0.08333333f * mass * height * height;
 
             result = new Matrix();
-            result.M11 = onehmhh + onequartermrr;
+            result.M11 = onetwelfthmhh + onequartermrr;
             result.M12 = 0;
             result.M13 = 0;
             result.M14 = 0;
             result.M21 = 0;
-            result.M22 = onehmhh + onequartermrr;
+            result.M22 = onetwelfthmhh + onequartermrr;
             result.M23 = 0;
             result.M24 = 0;
             result.M31 = 0;
@@ -830,15 +829,15 @@ namespace Core.MathEx
         static public Matrix CreateSolidCylinderInertiaTensor(float mass, float height, float radius)
         {
             float onequartermrr = 0.25f * mass * radius * radius;
-            float onehmhh = 0.08333333f * mass * height * height;
+            float onetwelfthmhh = 0.08333333f * mass * height * height;
 
             Matrix result;
-            result.M11 = onehmhh + onequartermrr;
+            result.M11 = onetwelfthmhh + onequartermrr;
             result.M12 = 0;
             result.M13 = 0;
             result.M14 = 0;
             result.M21 = 0;
-            result.M22 = onehmhh + onequartermrr;
+            result.M22 = onetwelfthmhh + onequartermrr;
             result.M23 = 0;
             result.M24 = 0;
             result.M31 = 0;

@@ -163,12 +163,12 @@ namespace Core.MathEx
         /// Rota sobre la Y
         /// </summary>
         /// <param name="vector3"></param>
-        /// <param name="p"></param>
+        /// <param name="angle"></param>
         /// <returns></returns>
-        public static Vector3 RotateY(Vector3 vector3, float p)
+        public static Vector3 RotateY(Vector3 vector3, float angle)
         {
-            float posX = ((float)Math.Cos(p) * vector3.X + (float)Math.Sin(p) * vector3.Z);
-            float posZ = (-(float)Math.Sin(p) * vector3.X + (float)Math.Cos(p) * vector3.Z);
+            float posX = ((float)Math.Cos(angle) * vector3.X + (float)Math.Sin(angle) * vector3.Z);
+            float posZ = (-(float)Math.Sin(angle) * vector3.X + (float)Math.Cos(angle) * vector3.Z);
             return new Vector3(posX, vector3.Y, posZ);
         }
 
@@ -178,9 +178,7 @@ namespace Core.MathEx
         public static float GetAngleY(this ref Vector3 vDir)
         {
             // Atan2(X, Z) measures the angle from +Z toward +X. For example, (1, 0, 0) gives pi/2.
-            float ang = (float)Math.Atan2(vDir.X, vDir.Z);
-
-            return ang;
+            return (float)Math.Atan2(vDir.X, vDir.Z);
         }
 
         /// <summary>
