@@ -97,9 +97,9 @@ namespace Core.SceneGraph.Grx
             }
         }
 
-        public void SetSpiralParams(float a, float b)
+        public void SetSpiralParams(float angularSpeed, float radius)
         {
-            particleSystem.SetSpiralParams(a, b);
+            particleSystem.SetSpiralParams(angularSpeed, radius);
         }
 
         public void SetVerticalSpeed(float fMinVertSpeed, float fMaxVertSpeed)

@@ -412,39 +412,39 @@ namespace Core.SceneGraph.Grx.Data
             switch (n.Used)
             {
             // POSITION
-            case 1:
+            case (int)FlagsData.POS:
                 Copy_POS(n, position);
                 break;
             // POSITION, NORMAL
-            case 3:
+            case (int)FlagsData.POS_N:
                 Copy_POS_N(n, position, normal);
                 break;
             // POSITION, NORMAL, UV0
-            case 7:
+            case (int)FlagsData.POS_N_U0:
                 Copy_POS_N_U0(n, position, normal, uv0);
                 break;
             // POSITION, NORMAL, UV0, UV1
-            case 15:
+            case (int)FlagsData.POS_N_U0_U1:
                 Copy_POS_N_U0_U1(n, position, normal, uv0, uv1);
                 break;
             // POSITION, COLOR0
-            case 17:
+            case (int)FlagsData.POS_C0:
                 Copy_POS_C0(n, position, color0);
                 break;
             // POSITION, NORMAL, COLOR0
-            case 19:
+            case (int)FlagsData.POS_N_C0:
                 Copy_POS_N_C0(n, position, normal, color0);
                 break;
             // POSITION, NORMAL, UV0, COLOR0
-            case 23:
+            case (int)FlagsData.POS_N_U0_C0:
                 Copy_POS_N_U0_C0(n, position, normal, uv0, color0);
                 break;
             // POSITION, NORMAL, UV0, UV1, COLOR0
-            case 31:
+            case (int)FlagsData.POS_N_U0_U1_C0:
                 Copy_POS_N_U0_U1_C0(n, position, normal, uv0, uv1, color0);
                 break;
             // POSITION, NORMAL, UV0, UV1, COLOR0, COLOR1
-            case 63:
+            case (int)FlagsData.POS_N_U0_U1_C0_C1:
                 Copy_POS_N_U0_U1_C0_C1(n, position, normal, uv0, uv1, color0, color1);
                 break;
             // Another not supported stream type
@@ -668,47 +668,47 @@ namespace Core.SceneGraph.Grx.Data
                 // Otherwise the matching Stream_ field is null.
                 switch (sections[j].Used)
                 {
-                    case 1:
+                    case (int)FlagsData.POS:
                         sizeInBytes = vdecl[j].VertexStride * sections[j].Stream_POS.Length;
                         vbuffer[j] = new VertexBuffer(gdevice, vdecl[j], sizeInBytes, BufferUsage.WriteOnly);
                         vbuffer[j].SetData(sections[j].Stream_POS);
                         break;
-                    case 3:
+                    case (int)FlagsData.POS_N:
                         sizeInBytes = vdecl[j].VertexStride * sections[j].Stream_POS_N.Length;
                         vbuffer[j] = new VertexBuffer(gdevice, vdecl[j], sizeInBytes, BufferUsage.WriteOnly);
                         vbuffer[j].SetData(sections[j].Stream_POS_N);
                         break;
-                    case 17:
+                    case (int)FlagsData.POS_C0:
                         sizeInBytes = vdecl[j].VertexStride * sections[j].Stream_POS_C0.Length;
                         vbuffer[j] = new VertexBuffer(gdevice, vdecl[j], sizeInBytes, BufferUsage.WriteOnly);
                         vbuffer[j].SetData(sections[j].Stream_POS_C0);
                         break;
-                    case 19:
+                    case (int)FlagsData.POS_N_C0:
                         sizeInBytes = vdecl[j].VertexStride * sections[j].Stream_POS_N_C0.Length;
                         vbuffer[j] = new VertexBuffer(gdevice, vdecl[j], sizeInBytes, BufferUsage.WriteOnly);
                         vbuffer[j].SetData(sections[j].Stream_POS_N_C0);
                         break;
-                    case 7:
+                    case (int)FlagsData.POS_N_U0:
                         sizeInBytes = vdecl[j].VertexStride * sections[j].Stream_POS_N_U0.Length;
                         vbuffer[j] = new VertexBuffer(gdevice, vdecl[j], sizeInBytes, BufferUsage.WriteOnly);
                         vbuffer[j].SetData(sections[j].Stream_POS_N_U0);
                         break;
-                    case 15:
+                    case (int)FlagsData.POS_N_U0_U1:
                         sizeInBytes = vdecl[j].VertexStride * sections[j].Stream_POS_N_U0_U1.Length;
                         vbuffer[j] = new VertexBuffer(gdevice, vdecl[j], sizeInBytes, BufferUsage.WriteOnly);
                         vbuffer[j].SetData(sections[j].Stream_POS_N_U0_U1);
                         break;
-                    case 23:
+                    case (int)FlagsData.POS_N_U0_C0:
                         sizeInBytes = vdecl[j].VertexStride * sections[j].Stream_POS_N_U0_C0.Length;
                         vbuffer[j] = new VertexBuffer(gdevice, vdecl[j], sizeInBytes, BufferUsage.WriteOnly);
                         vbuffer[j].SetData(sections[j].Stream_POS_N_U0_C0);
                         break;
-                    case 31:
+                    case (int)FlagsData.POS_N_U0_U1_C0:
                         sizeInBytes = vdecl[j].VertexStride * sections[j].Stream_POS_N_U0_U1_C0.Length;
                         vbuffer[j] = new VertexBuffer(gdevice, vdecl[j], sizeInBytes, BufferUsage.WriteOnly);
                         vbuffer[j].SetData(sections[j].Stream_POS_N_U0_U1_C0);
                         break;
-                    case 63:
+                    case (int)FlagsData.POS_N_U0_U1_C0_C1:
                         sizeInBytes = vdecl[j].VertexStride * sections[j].Stream_POS_N_U0_U1_C0_C1.Length;
                         vbuffer[j] = new VertexBuffer(gdevice, vdecl[j], sizeInBytes, BufferUsage.WriteOnly);
                         vbuffer[j].SetData(sections[j].Stream_POS_N_U0_U1_C0_C1);
@@ -866,12 +866,12 @@ namespace Core.SceneGraph.Grx.Data
 
                 Effect effect = GetEffect(i);
 
-                Matrix mymatrix;
+                Matrix worldInverse;
                 // The inverse transpose of the world matrix transforms normals correctly under
                 // non-uniform scale.
-                Matrix.Invert(ref modelMatrix, out mymatrix);
+                Matrix.Invert(ref modelMatrix, out worldInverse);
                 Matrix worldInverseTranspose;
-                Matrix.Transpose(ref mymatrix, out worldInverseTranspose);
+                Matrix.Transpose(ref worldInverse, out worldInverseTranspose);
 
                 Matrix worldViewProjection;
                 Matrix.Multiply(ref modelMatrix, ref context.ViewProjectionMatrix, out worldViewProjection);

@@ -285,27 +285,27 @@ namespace Core.SceneGraph.Grx.Data
                 // normal far plane still render.
                 if (meshParams[section].FarProjection)
                 {
-                    Matrix wit, temp;
+                    Matrix worldInverse, worldInverseTranspose;
                     // Inverse transpose of the world matrix keeps normals perpendicular under
                     // non-uniform scale.
-                    Matrix.Invert(ref finalWorld, out wit);
-                    Matrix.Transpose(ref wit, out temp);
+                    Matrix.Invert(ref finalWorld, out worldInverse);
+                    Matrix.Transpose(ref worldInverse, out worldInverseTranspose);
                     Matrix wvp;
                     Matrix.Multiply(ref finalWorld, ref context.ViewProjectionFarMatrix, out wvp);
                     effectParams._epProjection.SetValue(context.ProjectionFarMatrix);
-                    effectParams._epWorldInverseTranspose.SetValue(temp);
+                    effectParams._epWorldInverseTranspose.SetValue(worldInverseTranspose);
                     effectParams._epWorldViewProjection.SetValue(wvp);
                 }
                 else
                 {
-                    Matrix wit, temp;
-                    Matrix.Invert(ref finalWorld, out wit);
-                    Matrix.Transpose(ref wit, out temp);
+                    Matrix worldInverse, worldInverseTranspose;
+                    Matrix.Invert(ref finalWorld, out worldInverse);
+                    Matrix.Transpose(ref worldInverse, out worldInverseTranspose);
 
                     Matrix wvp;
                     Matrix.Multiply(ref finalWorld, ref context.ViewProjectionMatrix, out wvp);
                     effectParams._epProjection.SetValue(context.ProjectionMatrix);
-                    effectParams._epWorldInverseTranspose.SetValue(temp);
+                    effectParams._epWorldInverseTranspose.SetValue(worldInverseTranspose);
                     effectParams._epWorldViewProjection.SetValue(wvp);
 
                 }

@@ -115,7 +115,7 @@ namespace Core.SceneGraph.Grx.Data
 
                 Vector3[] positions = new Vector3[myWidth * myHeight];
 
-                int num = 0;
+                int vertexIdx = 0;
 
                 // Subtracting the center puts grid coordinates in -8..7, so the mesh sits roughly
                 // centered on the origin before scaling.
@@ -128,18 +128,18 @@ namespace Core.SceneGraph.Grx.Data
                        Vector3 vp = new Vector3(i, 0, j);
                        vp -= center;
 
-                       myVertices[num].Position = vp;
-                       myVertices[num].Normal = new Vector3(0, 1, 0);
+                       myVertices[vertexIdx].Position = vp;
+                       myVertices[vertexIdx].Normal = new Vector3(0, 1, 0);
                        // The UVs run from 0 to 15/16 = 0.9375 across the grid, so the normal map
                        // spans about one repeat before the shader's vTextureScale.
-                       myVertices[num].TextureCoordinate.X = i / TileMetric;
-                       myVertices[num].TextureCoordinate.Y = j / TileMetric;
+                       myVertices[vertexIdx].TextureCoordinate.X = i / TileMetric;
+                       myVertices[vertexIdx].TextureCoordinate.Y = j / TileMetric;
 
                        // The bounding sphere is built from scaled points in model space (about
                        // -800000..700000 per axis). Position and mat44 are not applied to it.
-                       positions[num] = (vp) * myScale;
+                       positions[vertexIdx] = (vp) * myScale;
 
-                       num++;
+                       vertexIdx++;
                     }
                 }
                 _bsphere = BoundingSphere.CreateFromPoints(positions);

@@ -47,7 +47,7 @@ namespace Core.SceneGraph.Grx.Glow
             _patch[3].Position = new Vector3(1f, 1f, 0f);
             _patch[3].UV = new Vector2(1f, 0f);
 
-            LoadParticleEffect(content);
+            LoadGlowEffect(content);
 
             _vertexBuffer = new DynamicVertexBuffer(_gdevice, GlowVertex.VertexDeclaration, 4, BufferUsage.WriteOnly);
 
@@ -99,7 +99,7 @@ namespace Core.SceneGraph.Grx.Glow
         {
         }
 
-        private void LoadParticleEffect(ContentManager content)
+        private void LoadGlowEffect(ContentManager content)
         {
             Effect effect = content.Load<Effect>("shaders\\glows\\gloweffect");
             // The effect is cloned so the texture set here does not change other glows sharing the
@@ -188,7 +188,7 @@ namespace Core.SceneGraph.Grx.Glow
         private void CommitToVertexBuffer()
         {
             // Stride of 20 bytes must match GlowVertex: a float3 position plus a float2 UV.
-            int vertexStride = 20;
+            int vertexStride = GlowVertex.SizeInBytes;
             _vertexBuffer.SetData<GlowVertex>(0, _patch, 0, _patch.Length, vertexStride, SetDataOptions.NoOverwrite);
         }
 

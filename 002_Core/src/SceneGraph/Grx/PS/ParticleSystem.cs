@@ -130,9 +130,9 @@ namespace Core.SceneGraph.Grx.PS
         /// <summary>
         /// Angular speed (radians per second) and radius of the turn around the vertical axis.
         /// </summary>
-        public void SetSpiralParams(float a, float b)
+        public void SetSpiralParams(float angularSpeed, float radius)
         {
-            _spiral = new Vector2(a, b);
+            _spiral = new Vector2(angularSpeed, radius);
         }
 
         public void SetVerticalSpeed(float fMinVertSpeed, float fMaxVertSpeed)

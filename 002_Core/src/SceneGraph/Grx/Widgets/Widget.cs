@@ -195,7 +195,7 @@ namespace Core.SceneGraph.Grx.Widgets
                                int offsetX, int offsetY,
                                Vector4 color, float rotation, float depth)
         {
-            bool b = false;
+            bool changed = false;
             IconSection icon = _icons[idxIcon];
 
             if (icon != null)
@@ -217,10 +217,10 @@ namespace Core.SceneGraph.Grx.Widgets
                 Vector2 size = _manager.GetIconSizeFloat(idTexture, str);
                 icon.Size[0] = size;
                 icon.Size[1] = size;
-                b = true;
+                changed = true;
             }
 
-            return b;
+            return changed;
         }
 
 
@@ -412,7 +412,7 @@ namespace Core.SceneGraph.Grx.Widgets
 
         public void GetTextSize(out Vector2 v)
         {
-            v = new Vector2((float)_vTextSize.X, (float)_vTextSize.Y);            
+            v = new Vector2(_vTextSize.X, _vTextSize.Y);            
         }
 
         public Vector2i TextOffset
@@ -427,7 +427,7 @@ namespace Core.SceneGraph.Grx.Widgets
         /// </summary>
         public void SetPosition(int x, int y)
         {
-            Vector2 pos = new Vector2((float)x, (float)y);
+            Vector2 pos = new Vector2(x, y);
             pos *= 0.01f;
             pos *= ViewSize;
             _position.X = (int)pos.X;
@@ -597,7 +597,7 @@ namespace Core.SceneGraph.Grx.Widgets
                     {
                         textPosition.X = posBase.X + _messageOffset.X;
                         textPosition.Y = posBase.Y + _messageOffset.Y;
-                        Build.Assets.Grx.CustomFontTexture idTexFont = _manager.GetTextureFont(_idFont);
+                        Build.Assets.Grx.CustomFontTexture font = _manager.GetTextureFont(_idFont);
 
                         if (_bEnable)
                         {
@@ -609,7 +609,7 @@ namespace Core.SceneGraph.Grx.Widgets
                         }
 
                         color = Color.FromNonPremultiplied(color.R, color.G, color.B, (int)(_fAlpha * 255 * _fAlphaVisible));
-                        spb.DrawString(idTexFont.SpriteFont, _message, textPosition, color, 0.0f, Vector2.Zero, 1f, SpriteEffects.None, _messageDepth);                       
+                        spb.DrawString(font.SpriteFont, _message, textPosition, color, 0.0f, Vector2.Zero, 1f, SpriteEffects.None, _messageDepth);                       
                     }
                 } 
             }         
@@ -625,7 +625,7 @@ namespace Core.SceneGraph.Grx.Widgets
 
             foreach (IconSection icon in _icons)
             {               
-                Build.Assets.Grx.CustomFontTexture idTex = _manager.GetIconResource(icon.IdTexture[status]);
+                Build.Assets.Grx.CustomFontTexture iconFont = _manager.GetIconResource(icon.IdTexture[status]);
                 pos.X = posBase.X + icon.Offsets[status].X;
                 pos.Y = posBase.Y + icon.Offsets[status].Y;
 
@@ -641,7 +641,7 @@ namespace Core.SceneGraph.Grx.Widgets
 
                 // The origin at half the glyph size makes rotation and scaling pivot on the icon's
                 // centre.
-                spb.DrawString(idTex.SpriteFont, icon.Chrs[status], pos, c, icon.Rotation[status], icon.Size[status]*0.5f,
+                spb.DrawString(iconFont.SpriteFont, icon.Chrs[status], pos, c, icon.Rotation[status], icon.Size[status]*0.5f,
                                _fScaleAnim * _vScaleIcon, SpriteEffects.None, icon.Depth);
             }
         }
@@ -670,13 +670,11 @@ namespace Core.SceneGraph.Grx.Widgets
         /// </summary>
         private void AddTextSize(string msg)
         {
-            char chr;
             Vector2i size;
 
             foreach (char c in msg)
             {
-                chr = c;
-                size = _manager.GetFontSizeFloat(_idFont, chr);
+                size = _manager.GetFontSize(_idFont, c);
                 _vTextSize.X += size.X;
                 _vTextSize.Y += size.Y;
             }
@@ -687,7 +685,7 @@ namespace Core.SceneGraph.Grx.Widgets
             Vector2i size;
             for (int i = 0; i < msg.Length; i++)
             {
-                size = _manager.GetFontSizeFloat(_idFont, msg[i]);
+                size = _manager.GetFontSize(_idFont, msg[i]);
                 _vTextSize.X += size.X;
                 _vTextSize.Y += size.Y;
             }

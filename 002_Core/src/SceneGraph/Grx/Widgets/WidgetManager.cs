@@ -56,11 +56,11 @@ namespace Core.SceneGraph.Grx.Widgets
         /// <summary>
         /// Linear search over the list; returns null when no entry has the id.
         /// </summary>
-        internal CustomFontTexture GetIconResource(int p)
+        internal CustomFontTexture GetIconResource(int id)
         {
             foreach (var item in this._iconResources)
             {
-                if (item.Key == p)
+                if (item.Key == id)
                     return item.Value;
             }
             return null;
@@ -134,11 +134,11 @@ namespace Core.SceneGraph.Grx.Widgets
             }
         }
 
-        internal Texture2D GetTexture(int p)
+        internal Texture2D GetTexture(int id)
         {
             foreach (var item in this._textureResources)
             {
-                if (item.Key == p)
+                if (item.Key == id)
                     return item.Value;
             }
             return null;
@@ -148,7 +148,7 @@ namespace Core.SceneGraph.Grx.Widgets
         {
             return Engine.GetTextureFont(id);
         }
-        internal Vector2i GetFontSizeFloat(int idFont, char chr)
+        internal Vector2i GetFontSize(int idFont, char chr)
         {
             CustomFontTexture tex = Engine.GetTextureFont(idFont);
             if (tex != null)
