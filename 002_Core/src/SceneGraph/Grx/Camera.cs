@@ -437,10 +437,10 @@ namespace Core.SceneGraph.Grx
             if (type == ProjectionType.Perspective)
             {
                 proj = Matrix.CreatePerspectiveFieldOfView(
-                    (float)angleOfView, aspectRatio, nearPlane, farPlane );
+                    angleOfView, aspectRatio, nearPlane, farPlane );
                 
                 projFar = Matrix.CreatePerspectiveFieldOfView(
-                    (float)angleOfView, aspectRatio, nearPlane, farPlane + 500.0f );
+                    angleOfView, aspectRatio, nearPlane, farPlane + 500.0f );
             }
             else if (ProjectionType.Orthogonal == type)
             {

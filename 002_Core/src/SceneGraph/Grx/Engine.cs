@@ -164,8 +164,8 @@ namespace Core.SceneGraph.Grx
             _primitiveDraw.LoadGraphicsContent(_contentManager);
             // The debug font is registered with id 0, matching DbgFontIdHigh, once: LoadContent
             // runs again after the device is recreated.
-            if (_fontsManager.GetTextureFont(0) == null)
-                LoadFont("art\\fonts\\myriadProSmall.texture", 0);
+            if (_fontsManager.GetTextureFont(DbgFontIdHigh) == null)
+                LoadFont("art\\fonts\\myriadProSmall.texture", DbgFontIdHigh);
 
             foreach (StandardModel model in _standardModels.Values)
             {
@@ -288,8 +288,7 @@ namespace Core.SceneGraph.Grx
                     _standardModels[assetpath] = model;
                 }
 
-                InstanceXNAModel instance = new InstanceXNAModel(model, assetpath, ++_currentId, flags);
-                return instance;
+                return new InstanceXNAModel(model, assetpath, ++_currentId, flags);
             }
             catch (Exception e)
             {
@@ -319,8 +318,7 @@ namespace Core.SceneGraph.Grx
                 else if (model.IsDisposed)
                     model.ModelAsset = asset;
 
-                InstanceXNAModel instance = new InstanceXNAModel(model, key, ++_currentId, flags);
-                return instance;
+                return new InstanceXNAModel(model, key, ++_currentId, flags);
             }
             catch (Exception e)
             {
@@ -341,8 +339,7 @@ namespace Core.SceneGraph.Grx
                     _waters[key] = water;
                 }
 
-                InstanceWater instance = new InstanceWater(water, key, ++_currentId, FlagsObject.Visible | FlagsObject.Water);
-                return instance;
+                return new InstanceWater(water, key, ++_currentId, FlagsObject.Visible | FlagsObject.Water);
             }
             catch (Exception e)
             {
@@ -407,8 +404,7 @@ namespace Core.SceneGraph.Grx
 
         public static Instance CreateDummy()
         {
-            InstanceDummy dummy = new InstanceDummy(++_currentId);
-            return dummy;
+            return new InstanceDummy(++_currentId);
         }
 
         public static PrimitiveDrawer Primitives

@@ -112,8 +112,7 @@ namespace Core.SceneGraph.Grx
 			Matrix invMatrix = Matrix.Invert(_xformUpdate);
 			Plane t;
 			Plane.Transform(ref plane, ref invMatrix, out t);
-            PlaneIntersectionType ret = BoundingBox.CreateFromSphere(boundingSphereModel).Intersects(t);
-			return ret;
+			return BoundingBox.CreateFromSphere(boundingSphereModel).Intersects(t);
 		}
 
 		/// <summary>

@@ -58,9 +58,9 @@ namespace Core.SceneGraph.Grx
         /// Only the glow point is advanced. The base Update is not called, so no timestamp or
         /// shadow-model update happens for glows.
         /// </summary>
-        internal override void Update(int dtsec)
+        internal override void Update(int dtmsec)
         {
-            _glowPoint.Update(dtsec);
+            _glowPoint.Update(dtmsec);
         }
 
         internal override void Draw(RenderDataContext context)
@@ -136,16 +136,12 @@ namespace Core.SceneGraph.Grx
         /// </summary>
         internal override PlaneIntersectionType Test(ref Plane plane)
         {
-            PlaneIntersectionType pit = PlaneIntersectionType.Intersecting;
-
-            return pit;
+            return PlaneIntersectionType.Intersecting;
         }
 
         internal override PlaneIntersectionType Test(Plane[] planes)
         {
-            PlaneIntersectionType pit = PlaneIntersectionType.Intersecting;
-
-            return pit;
+            return PlaneIntersectionType.Intersecting;
         }
 
         

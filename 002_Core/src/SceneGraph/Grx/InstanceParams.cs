@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 
+using Build.Assets.Grx;
 using Core.MathEx;
 using Microsoft.Xna.Framework;
 
@@ -67,8 +68,8 @@ namespace Core.SceneGraph.Grx
             // they stay null. All entries start as identity.
             if (bBlendWeights)
             {
-                Bones = new Matrix[39];
-                TempBones = new Matrix[39];
+                Bones = new Matrix[Animation.AnimatorChannel.NumMaxBones];
+                TempBones = new Matrix[Animation.AnimatorChannel.NumMaxBones];
                 for (int i = 0; i < Bones.Length; i++)
                 {
                     Bones[i] = Matrix.Identity;
@@ -94,35 +95,35 @@ namespace Core.SceneGraph.Grx
 
         public bool DepthBias
         {
-            get { return (MaterialGroup & 64) != 0; }
+            get { return (MaterialGroup & MaterialInfo.DepthBias) != 0; }
             set
             {
                 if (value)
-                    this.MaterialGroup |= 64;
+                    this.MaterialGroup |= MaterialInfo.DepthBias;
                 else
-                    this.MaterialGroup &= ~64;
+                    this.MaterialGroup &= ~MaterialInfo.DepthBias;
             }
         }
         public bool AlphaBlend
         {
-            get { return (MaterialGroup & 1) != 0; }
+            get { return (MaterialGroup & MaterialInfo.Blending) != 0; }
             set
             {
                 if (value)
-                    this.MaterialGroup |= 1;
+                    this.MaterialGroup |= MaterialInfo.Blending;
                 else
-                    this.MaterialGroup &= ~1;
+                    this.MaterialGroup &= ~MaterialInfo.Blending;
             }
         }
         public bool DepthWrite
         {
-            get { return (MaterialGroup & 2) == 0; }
+            get { return (MaterialGroup & MaterialInfo.NoZWrite) == 0; }
             set
             {
                 if (value)
-                    this.MaterialGroup &= ~2;
+                    this.MaterialGroup &= ~MaterialInfo.NoZWrite;
                 else
-                    this.MaterialGroup |= 2;
+                    this.MaterialGroup |= MaterialInfo.NoZWrite;
             }
         }
 

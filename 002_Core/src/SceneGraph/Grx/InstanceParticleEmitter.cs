@@ -131,10 +131,10 @@ namespace Core.SceneGraph.Grx
         /// <summary>
         /// Actualiza el emisor
         /// </summary>
-        /// <param name="dtsec">Tiempo en milisegundos</param>
-        internal override void Update(int dtsec)
+        /// <param name="dtmsec">Tiempo en milisegundos</param>
+        internal override void Update(int dtmsec)
         {
-            float dt = dtsec * 0.001f;
+            float dt = dtmsec * 0.001f;
 
             // Update the particle system.
             particleSystem.Matrix = _xformUpdate;
@@ -186,7 +186,7 @@ namespace Core.SceneGraph.Grx
             previousPosition = Position;
 
             // The system is given milliseconds, not seconds.
-            particleSystem.Update(dtsec);
+            particleSystem.Update(dtmsec);
         }
 
         internal override void Draw(RenderDataContext context)

@@ -25,10 +25,10 @@ namespace Core.SceneGraph.Grx
 
             _meshParams = new InstanceParams[_numSections];
             _meshParams[0] = new InstanceParams(false, 0);
-            // Slots 9 and 10 of the mesh parameters are preset to 800 and 1300; their meaning is
-            // set by the water drawing code.
-            _meshParams[0].Parameters[9] = new Variant(800f);
-            _meshParams[0].Parameters[10] = new Variant(1300f);
+            // Slots FogNear_V1 and FogFar_V1 of the mesh parameters are preset to 800 and 1300;
+            // their meaning is set by the water drawing code.
+            _meshParams[0].Parameters[(int)InstanceParams.ShaderParams.FogNear_V1] = new Variant(800f);
+            _meshParams[0].Parameters[(int)InstanceParams.ShaderParams.FogFar_V1] = new Variant(1300f);
         }
 
         public override bool IsDisposed
@@ -122,8 +122,7 @@ namespace Core.SceneGraph.Grx
             Matrix inverse = Matrix.Invert(_xformUpdate);
             Plane localPlane;
             Plane.Transform(ref plane, ref inverse, out localPlane);
-            PlaneIntersectionType result = BoundingBox.CreateFromSphere(boundingSphereModel).Intersects(localPlane);
-            return result;
+            return BoundingBox.CreateFromSphere(boundingSphereModel).Intersects(localPlane);
         }
 
         /// <summary>

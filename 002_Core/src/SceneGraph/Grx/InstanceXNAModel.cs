@@ -1,5 +1,6 @@
 namespace Core.SceneGraph.Grx
 {
+    using Build.Assets.Grx;
     using Core.SceneGraph.Grx.Animation;
     using Core.SceneGraph.Grx.Data;
     using Microsoft.Xna.Framework;
@@ -86,7 +87,7 @@ namespace Core.SceneGraph.Grx
                     // A material group with bit 1 or bit 8 set is sorted as transparent. Each key
                     // packs the instance index into the low 16 bits and the section into the bits
                     // above, so myIdx must stay below 65536.
-                    if ((materialGroup & 9) != 0)
+                    if ((materialGroup & (MaterialInfo.Blending | MaterialInfo.SaturateBlending)) != 0)
                     {
                         _transOrders.Add(myIdx | (i << 16));
                         _transMaterialInfo.Add(materialGroup);
@@ -146,9 +147,9 @@ namespace Core.SceneGraph.Grx
             // The plane is moved into model space so that it can be tested against the
             // untransformed local box.
             Matrix matrix = Matrix.Invert(this._xformUpdate);
-            Plane plane2;
-            Plane.Transform(ref plane, ref matrix, out plane2);
-            return BoundingBox.CreateFromSphere(this.boundingSphereModel).Intersects(plane2);
+            Plane localPlane;
+            Plane.Transform(ref plane, ref matrix, out localPlane);
+            return BoundingBox.CreateFromSphere(this.boundingSphereModel).Intersects(localPlane);
         }
 
         /// <summary>
@@ -171,13 +172,13 @@ namespace Core.SceneGraph.Grx
 
         internal override float? Test(ref Ray ray)
         {
-            Ray ray2;
+            Ray localRay;
             Matrix matrix = Matrix.Invert(this._xformUpdate);
-            ray2.Position = Vector3.Transform(ray.Position, matrix);
+            localRay.Position = Vector3.Transform(ray.Position, matrix);
             // TransformNormal ignores translation. With a scaled transform the direction is not
             // unit length, so the returned distance is in local units.
-            ray2.Direction = Vector3.TransformNormal(ray.Direction, matrix);
-            return BoundingBox.CreateFromSphere(this.boundingSphereModel).Intersects(ray2);
+            localRay.Direction = Vector3.TransformNormal(ray.Direction, matrix);
+            return BoundingBox.CreateFromSphere(this.boundingSphereModel).Intersects(localRay);
         }
 
         internal override void Draw(RenderDataContext context)
@@ -260,14 +261,14 @@ namespace Core.SceneGraph.Grx
             // joint has that name.
             if (this._model.SkinningData() != null)
             {
-                int num = 0;
+                int idxJoint = 0;
                 foreach (Build.Assets.Grx.Joint joint in this._model.SkinningData().Joints)
                 {
                     if (joint.Name == name)
                     {
-                        return num;
+                        return idxJoint;
                     }
-                    num++;
+                    idxJoint++;
                 }
             }
             return -1;

@@ -320,8 +320,8 @@ namespace Core.SceneGraph.Grx
 					}
 
                     int idx = val >> 16;
-                    context.Lighting.LightTypes[0] = 0;
-                    context.Lighting.LightTypes[1] = 0;
+                    context.Lighting.LightTypes[0] = (int)LightType.Off;
+                    context.Lighting.LightTypes[1] = (int)LightType.Off;
 
 					info.Draw(context, idx);
 
@@ -349,8 +349,8 @@ namespace Core.SceneGraph.Grx
 					}
 
                     int idx = val >> 16;
-                    context.Lighting.LightTypes[0] = 0;
-                    context.Lighting.LightTypes[1] = 0;
+                    context.Lighting.LightTypes[0] = (int)LightType.Off;
+                    context.Lighting.LightTypes[1] = (int)LightType.Off;
 
                     info.Draw(context,idx);
 

@@ -13,9 +13,9 @@ namespace Core.SceneGraph.Grx.Animation
         #region Bone Results
 
         public bool bUpdate;
-        public Quaternion[] Rotation = new Quaternion[39];
-        public Vector3[] Position = new Vector3[39];
-        public bool[] Updated = new bool[39];
+        public Quaternion[] Rotation = new Quaternion[AnimatorChannel.NumMaxBones];
+        public Vector3[] Position = new Vector3[AnimatorChannel.NumMaxBones];
+        public bool[] Updated = new bool[AnimatorChannel.NumMaxBones];
 
 
         #endregion

@@ -66,8 +66,7 @@ namespace Core.SceneGraph.Grx.Animation
                 }
 
                 // If no bone is called root, every index stays 0.
-                AnimationBinding ab = new AnimationBinding(hashAnimAsset, idxBones);
-                _animIdxBoneBindings.Add(animKey, ab);
+                _animIdxBoneBindings.Add(animKey, new AnimationBinding(hashAnimAsset, idxBones));
             }
         }
         /// <summary>

@@ -138,19 +138,19 @@ namespace Core.SceneGraph.Grx.Animation
         /// <summary>
         /// Copy the information about the passed AnimationPlayer into the current animation player
         /// </summary>
-        internal void Swap(AnimationPlayer _animPlayer2)
+        internal void Swap(AnimationPlayer source)
         {
-            _animAsset = _animPlayer2._animAsset;
-            _currentKeyframe = _animPlayer2._currentKeyframe;
-            _currentTimeValue = _animPlayer2._currentTimeValue;
-            _FPSFactor = _animPlayer2._FPSFactor;
-            _idxBoneBindings = _animPlayer2._idxBoneBindings;
-            _skinningDataValue = _animPlayer2._skinningDataValue;
-            _numLoops = _animPlayer2._numLoops;
-            _numMaxLoops = _animPlayer2._numMaxLoops;
-            _bAtEnd = _animPlayer2._bAtEnd;
-            _lastPositionLocator = _animPlayer2._lastPositionLocator;
-            _lastRotationLocator = _animPlayer2._lastRotationLocator;
+            _animAsset = source._animAsset;
+            _currentKeyframe = source._currentKeyframe;
+            _currentTimeValue = source._currentTimeValue;
+            _FPSFactor = source._FPSFactor;
+            _idxBoneBindings = source._idxBoneBindings;
+            _skinningDataValue = source._skinningDataValue;
+            _numLoops = source._numLoops;
+            _numMaxLoops = source._numMaxLoops;
+            _bAtEnd = source._bAtEnd;
+            _lastPositionLocator = source._lastPositionLocator;
+            _lastRotationLocator = source._lastRotationLocator;
         }
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace Core.SceneGraph.Grx.Animation
                 _numLoops ++;
                 // Only equality is tested, so loops of 0 or a negative count never reach it and
                 // the clip repeats indefinitely.
-                if ((int)_numLoops == _numMaxLoops)
+                if (_numLoops == _numMaxLoops)
                 {
                     // Clamps one time unit before Duration, because Duration itself would wrap to
                     // 0 under the modulo.
@@ -307,9 +307,9 @@ namespace Core.SceneGraph.Grx.Animation
             {
                 // Example: keys at 100 and 200, time 150, gives 0.5. Past the last key this ratio
                 // exceeds 1 and extrapolates.
-                float vv = ((float) (time - kf.Time)) / ((float)total);
-                Quaternion.Slerp(ref kf.Rotation, ref kf2.Rotation, vv, out rotation);
-                position = Vector3.Lerp(kf.Position, kf2.Position, vv);
+                float amount = (time - kf.Time) / total;
+                Quaternion.Slerp(ref kf.Rotation, ref kf2.Rotation, amount, out rotation);
+                position = Vector3.Lerp(kf.Position, kf2.Position, amount);
 
             }
             else

@@ -92,9 +92,9 @@ namespace Core.SceneGraph.Grx.Animation
         {
             if (idxChannel < _animChannels.Length)
             {
-                AnimationBinding αAnimBinding = _idxBoneBindings.GetIdxBoneBindings (animKey);
-                if (αAnimBinding != null)
-                    _animChannels [idxChannel].PlayAnim(animKey, αAnimBinding, loops);
+                AnimationBinding animBinding = _idxBoneBindings.GetIdxBoneBindings (animKey);
+                if (animBinding != null)
+                    _animChannels [idxChannel].PlayAnim(animKey, animBinding, loops);
             }
         }
 
@@ -102,9 +102,9 @@ namespace Core.SceneGraph.Grx.Animation
         {
             if (idxChannel < _animChannels.Length)
             {
-                AnimationBinding αAnimBinding = _idxBoneBindings.GetIdxBoneBindings(animKey);
-                if (αAnimBinding != null)
-                    _animChannels [idxChannel].BlendAnim(animKey, αAnimBinding, msec, numLoops);
+                AnimationBinding animBinding = _idxBoneBindings.GetIdxBoneBindings(animKey);
+                if (animBinding != null)
+                    _animChannels [idxChannel].BlendAnim(animKey, animBinding, msec, numLoops);
             }
         }
 
@@ -139,10 +139,10 @@ namespace Core.SceneGraph.Grx.Animation
         /// </summary>
         public int GetBoneIndex(string name)
         {
-            SkinningData r = _model.SkinningData();
-            for (int i = 0; i < r.Joints.Count; i ++)
+            SkinningData skinningData = _model.SkinningData();
+            for (int i = 0; i < skinningData.Joints.Count; i ++)
             {
-                if (r.Joints [i].Name == name)
+                if (skinningData.Joints [i].Name == name)
                     return i;
             }
 
@@ -234,11 +234,11 @@ namespace Core.SceneGraph.Grx.Animation
                 {
                     _iUpdateCountToAnim = 0;
 
-                    int iVal = 0;
-                    foreach (AnimatorChannel iAnimChannel in _animChannels)
+                    int idxChannel = 0;
+                    foreach (AnimatorChannel channel in _animChannels)
                     {
-                        iAnimChannel.Update(_iTimeToAnim, ref _boneResults [iVal], (iNearestLevel > 0));
-                        iVal ++;
+                        channel.Update(_iTimeToAnim, ref _boneResults [idxChannel], (iNearestLevel > 0));
+                        idxChannel ++;
                     }
                     _iTimeToAnim = 0;
                 }

@@ -49,22 +49,22 @@ namespace Core.SceneGraph.Grx.Animation
         }
 
 		/// <summary>
-		/// Weight μ = elapsed / blend time; 150 ms into a 300 ms blend gives 0.5. At μ &gt;= 1, or
-		/// on a throttled update mid-blend, the swap happens before sampling, so that frame shows
-		/// only the new clip.
+		/// Weight blendWeight = elapsed / blend time; 150 ms into a 300 ms blend gives 0.5. At
+		/// blendWeight &gt;= 1, or on a throttled update mid-blend, the swap happens before
+		/// sampling, so that frame shows only the new clip.
 		/// </summary>
 		internal void Update(int dtmesc, ref AnimBoneResult bones, bool bDiscardBlendDetail)
 		{
-            float μ;
+            float blendWeight;
             if (_blendingTimeMax > 0)
             {
                 _blendingTimeAcc += dtmesc;
-                μ = (float)_blendingTimeAcc / (float)_blendingTimeMax;
+                blendWeight = (float)_blendingTimeAcc / (float)_blendingTimeMax;
             }
             else
-                μ = 0.0f;
+                blendWeight = 0.0f;
 
-            if ((μ != 0 && bDiscardBlendDetail == true) || μ >= 1.0f)
+            if ((blendWeight != 0 && bDiscardBlendDetail == true) || blendWeight >= 1.0f)
             {
                 _blendingTimeMax = 0;
 
@@ -78,7 +78,7 @@ namespace Core.SceneGraph.Grx.Animation
                 _animPlayer1.Update(dtmesc, ref _bones1);
                 _animPlayer2.Update(dtmesc, ref _bones2);
 
-                AnimationPlayer.Blend(ref _bones1, ref _bones2, μ, ref bones);
+                AnimationPlayer.Blend(ref _bones1, ref _bones2, blendWeight, ref bones);
                 bones.bUpdate = true;
             }
             else if (_animPlayer1.CurrentClip != null)
@@ -107,10 +107,10 @@ namespace Core.SceneGraph.Grx.Animation
 		/// </summary>
 		public void PlayAnim(int animKey, AnimationBinding idxBoneBindings, int loops)
 		{
-			AnimAsset αAnimClip = Engine.GetAnimClip(idxBoneBindings.HashAnimAsset);
-			if (αAnimClip != null)
+			AnimAsset animClip = Engine.GetAnimClip(idxBoneBindings.HashAnimAsset);
+			if (animClip != null)
 			{
-				_animPlayer1.StartClip(αAnimClip, idxBoneBindings.BoneIdx, loops);
+				_animPlayer1.StartClip(animClip, idxBoneBindings.BoneIdx, loops);
                 _blendingTimeMax = 0;
 			}
 		}
@@ -121,18 +121,18 @@ namespace Core.SceneGraph.Grx.Animation
         /// </summary>
         public void BlendAnim(int animKey, AnimationBinding idxBoneBindings, int blendingTimeMS, int numLoops)
         {
-            AnimAsset αAnimClip = Engine.GetAnimClip(idxBoneBindings.HashAnimAsset);
-            if (αAnimClip != null)
+            AnimAsset animClip = Engine.GetAnimClip(idxBoneBindings.HashAnimAsset);
+            if (animClip != null)
             {
                 if (_animPlayer1.CurrentClip != null)
                 {
-                    _animPlayer2.StartClip(αAnimClip, idxBoneBindings.BoneIdx, numLoops);
+                    _animPlayer2.StartClip(animClip, idxBoneBindings.BoneIdx, numLoops);
                     _blendingTimeMax = blendingTimeMS; // Set of blending time.
                     _blendingTimeAcc = 0;
                 }
                 else
                 {
-                    _animPlayer1.StartClip(αAnimClip, idxBoneBindings.BoneIdx, numLoops);
+                    _animPlayer1.StartClip(animClip, idxBoneBindings.BoneIdx, numLoops);
                     _blendingTimeMax = 0;
                 }
             }
