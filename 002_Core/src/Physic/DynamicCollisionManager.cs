@@ -106,8 +106,7 @@ namespace Core.Physic
 
                 _vols.Add(volHM);
 
-                List<PhysicObject> phys = new List<PhysicObject>(128);
-                _physics.Add(phys);
+                _physics.Add(new List<PhysicObject>(128));
 
                 _activeVols[idx] = false;
             }
@@ -148,27 +147,27 @@ namespace Core.Physic
                     // Aunque no lo cubra ningún volumen... 
                     // lo añadimos al volumen más cercano
 
-                    int vIdxMax = -1;
-                    float distMax = float.MaxValue;
+                    int nearestVol = -1;
+                    float nearestDist = float.MaxValue;
                     for (int v = 0; v < _vols.Count; v++)
                     {
                         // The centre of the box on the ground plane.
                         Vector3 center = (_vols[v].Max + _vols[v].Min) * 0.5f;
                         center.Y = 0.0f;
                         float dist = Vector3.DistanceSquared(center, bounSph.Center);
-                        if (dist < distMax)
+                        if (dist < nearestDist)
                         {
-                            distMax = dist;
-                            vIdxMax = v;
+                            nearestDist = dist;
+                            nearestVol = v;
                         }
                     }
-                    // vIdxMax stays -1 only when there are no volumes, and then the primitive is
+                    // nearestVol stays -1 only when there are no volumes, and then the primitive is
                     // left untracked.
-                    if (vIdxMax != -1)
+                    if (nearestVol != -1)
                     {
-                        _physics[vIdxMax].Add(primitive);
+                        _physics[nearestVol].Add(primitive);
 
-                        _vols[vIdxMax] = BoundingBox.CreateMerged(_vols[vIdxMax], primitive.Body.CollisionSkin.WorldBoundingBox);
+                        _vols[nearestVol] = BoundingBox.CreateMerged(_vols[nearestVol], primitive.Body.CollisionSkin.WorldBoundingBox);
                     }
                 }
             }

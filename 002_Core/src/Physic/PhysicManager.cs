@@ -184,18 +184,18 @@ namespace Core.Physic
 
                 // Collects the primitives created for this level so the dynamic collision manager
                 // receives exactly those bodies.
-                List<PhysicObject> obj = new List<PhysicObject>(_asset.Volumes.Count);
+                List<PhysicObject> primitives = new List<PhysicObject>(_asset.Volumes.Count);
 
                 // Heightmaps
                 AddHeightmaps(_asset.HeightMaps);
 
                 // Collision primitives
-                AddCollisionPrimitives(_asset.Volumes, obj);
+                AddCollisionPrimitives(_asset.Volumes, primitives);
 
                 // Static Floor
                 AddStaticFloors(null, _asset.Floors, Matrix.Identity);
 
-                _dynamicCollisions.AddActiveVolumes(_asset.HeightMaps, _asset.Volumes, obj);
+                _dynamicCollisions.AddActiveVolumes(_asset.HeightMaps, _asset.Volumes, primitives);
             }
         }
 
@@ -511,8 +511,7 @@ namespace Core.Physic
         {
             // The chain is only constructed here; it is not registered through AddPhysicObject,
             // and its id is always 0.
-            ChainObject chain = new ChainObject(0, iGroup, iIgnoreGroup, fDistance, num, parent, position, false);
-            return chain;
+            return new ChainObject(0, iGroup, iIgnoreGroup, fDistance, num, parent, position, false);
         }
 
         public void CreateFromPhysicInfo(PhysicAsset physicInfo, Matrix matrix)
@@ -543,8 +542,7 @@ namespace Core.Physic
                 newTriangle.Plane = t.Plane;
                 newFloor.FloorTriangles.Add(newTriangle);
             }
-            KeyValuePair<PhysicObject, PhysicFloorAsset> kFloor = new KeyValuePair<PhysicObject, PhysicFloorAsset>(id, newFloor);
-            _dynamicFloors.Add(kFloor);
+            _dynamicFloors.Add(new KeyValuePair<PhysicObject, PhysicFloorAsset>(id, newFloor));
             _localDynamicFloors.Add(floor);
         }
 
@@ -634,10 +632,9 @@ namespace Core.Physic
                 {
                     // Updates its plane
                     Plane newPlane = Plane.Transform(t.Plane, mat);
-                    KeyValuePair<PhysicObject, PhysicFloorAsset> pair = _dynamicFloors[index];
                     // Each world triangle is rebuilt from its untouched local copy every frame, so
                     // transforms do not build up over time.
-                    pair.Value.FloorTriangles[tri].Plane = newPlane;
+                    _dynamicFloors[index].Value.FloorTriangles[tri].Plane = newPlane;
 
                     // Update its vertices
                     int vert = 0;
@@ -684,37 +681,37 @@ namespace Core.Physic
         {
             float? outval = null; // Result floor value
             float? dynResult = null; // Result floor value
-            Vector3 vec1 = Vector3.Zero; // Normal from static
-            Vector3 vec2 = Vector3.Zero; // Normal from dynamic
+            Vector3 staticNormal = Vector3.Zero; // Normal from static
+            Vector3 dynamicNormal = Vector3.Zero; // Normal from dynamic
 
             // Get how in case, we mustn't search any if we only will search for dynamic floors.
             if (search != FloorSearch.DynamicFloor)
             {
-                outval = GetStaticFloor(ref pos, fSnapDistance, out vec1);
+                outval = GetStaticFloor(ref pos, fSnapDistance, out staticNormal);
             }
 
             // Get how in case, we mustn't search any if we only will search for static floors.
             if (search != FloorSearch.StaticFloor)
             {
-                dynResult = GetDynamicFloor(ref pos, fSnapDistance, out vec2);
+                dynResult = GetDynamicFloor(ref pos, fSnapDistance, out dynamicNormal);
             }
 
             if (outval.HasValue && dynResult.HasValue)
             {
                 // The dynamic floor wins
-                vNormal = vec2;
+                vNormal = dynamicNormal;
                 return dynResult;
             }
 
             if (outval.HasValue)
             {
-                vNormal = vec1;
+                vNormal = staticNormal;
                 return outval;
             }
 
             if (dynResult.HasValue)
             {
-                vNormal = vec2;
+                vNormal = dynamicNormal;
                 return dynResult;
             }
 
@@ -1016,26 +1013,26 @@ namespace Core.Physic
 
         private void AddCollisionPrimitives(List<PhysicPrimitiveAsset> volumes, List<PhysicObject> primitives)
         {
-            Vector3 vec = Vector3.Zero;
+            Vector3 boxSize = Vector3.Zero;
             Matrix matrix = Matrix.Identity;
             ArchetypePhysic.PhysicGroup iGroup = ArchetypePhysic.PhysicGroup.Box;
             ArchetypePhysic.PhysicGroup iIgnroe = ArchetypePhysic.PhysicGroup.None;
 
             foreach (PhysicPrimitiveAsset volume in volumes)
             {
-                Vector3 mat = volume.MaterialParams;
+                Vector3 material = volume.MaterialParams;
                 // Zeroes the first material parameter for every level primitive, whatever value
                 // the asset holds.
-                mat.X = 0.0f;
+                material.X = 0.0f;
                 switch (volume.Type)
                 {
                     case PhysicPrimitiveAsset.Primitive.Box:
-                        volume.GetBox(out matrix, out vec);
+                        volume.GetBox(out matrix, out boxSize);
                         Matrix bxTransform = matrix;
                         bxTransform.Translation = Vector3.Zero;
                         // Rotation and translation are passed separately; the translation is
                         // cleared from the orientation matrix, so it is applied only once.
-                        BoxObject boxO = new BoxObject(-1, iGroup, iIgnroe, vec, bxTransform, matrix.Translation, mat, 10000.0f);
+                        BoxObject boxO = new BoxObject(-1, iGroup, iIgnroe, boxSize, bxTransform, matrix.Translation, material, 10000.0f);
                         boxO.Body.Immovable = true;
                         // Level primitives are immovable and inactive, yet keep active collisions
                         // so moving bodies still hit them.
@@ -1067,7 +1064,7 @@ namespace Core.Physic
                         volume.GetCapsule(out matrix, out length, out radio);
                         Matrix capMat = matrix;
                         capMat.Translation = Vector3.Zero;
-                        CapsuleObject capO = new CapsuleObject(-1, iGroup, iIgnroe, radio, length, capMat, matrix.Translation, mat);
+                        CapsuleObject capO = new CapsuleObject(-1, iGroup, iIgnroe, radio, length, capMat, matrix.Translation, material);
                         capO.Body.Immovable = true;
                         capO.Body.ApplyGravity = false;
                         capO.Body.SetInactive();
@@ -1093,7 +1090,7 @@ namespace Core.Physic
                         volume.GetSphere(out matrix, out radious);
                         Matrix spTransform = matrix;
                         spTransform.Translation = Vector3.Zero;
-                        SphereObject spO = new SphereObject(-1, iGroup, iIgnroe, radious, spTransform, matrix.Translation, mat, PrimitiveProperties.MassTypeEnum.Density, 10.0f);
+                        SphereObject spO = new SphereObject(-1, iGroup, iIgnroe, radious, spTransform, matrix.Translation, material, PrimitiveProperties.MassTypeEnum.Density, 10.0f);
                         spO.Body.Immovable = true;
                         spO.Body.ApplyGravity = false;
                         spO.Body.SetInactive();
@@ -1116,10 +1113,10 @@ namespace Core.Physic
                         break;
                     case PhysicPrimitiveAsset.Primitive.Cylinder:
                         float height = 0.0f, radius = 0.0f;
-                        volume.GetCylinder(out matrix, out radius, out height);
+                        volume.GetCylinder(out matrix, out height, out radius);
                         Matrix cyTransform = matrix;
                         cyTransform.Translation = Vector3.Zero;
-                        CylinderObject cyO = new CylinderObject(-1, iGroup, iIgnroe, height, radius, cyTransform, matrix.Translation, mat);
+                        CylinderObject cyO = new CylinderObject(-1, iGroup, iIgnroe, radius, height, cyTransform, matrix.Translation, material);
                         cyO.Body.Immovable = true;
                         cyO.Body.ApplyGravity = false;
                         cyO.Body.SetInactive();

@@ -20,11 +20,11 @@ namespace Core.Physic.PhysicObjects
             // box.
             Vector3.Transform(ref scale, ref orientation, out translation);
 
-            Vector3 position2 = -translation*0.5f;
-            Box primitive = new Box(position2, orientation, scale);
+            Vector3 boxPos = -translation*0.5f;
+            Box primitive = new Box(boxPos, orientation, scale);
             Skin.AddPrimitive(primitive, new MaterialProperties(material.X, material.Y, material.Z));
             Body.CollisionSkin = Skin;
-            SetMass(JigLibX.Geometry.PrimitiveProperties.MassDistributionEnum.Solid, JigLibX.Geometry.PrimitiveProperties.MassTypeEnum.Mass, (float) mass);
+            SetMass(JigLibX.Geometry.PrimitiveProperties.MassDistributionEnum.Solid, JigLibX.Geometry.PrimitiveProperties.MassTypeEnum.Mass, mass);
             Body.MoveTo(position, Matrix.Identity);
             // This must come after SetMass, since CoM is computed there.
             Skin.ApplyLocalTransform(new Transform(-CoM, Matrix.Identity));
@@ -43,9 +43,9 @@ namespace Core.Physic.PhysicObjects
             base. Clear();
         }
 
-        public void Force(Vector3 vector3)
+        public void Force(Vector3 impulse)
         {
-            Body.ApplyWorldImpulse(vector3);
+            Body.ApplyWorldImpulse(impulse);
         }
 
         public void ForceAngular(Vector3 angImpulse)

@@ -14,9 +14,9 @@ namespace Core.Physic.PhysicObjects
             : base( id, iGroup, iIgnoreGroup, "physic\\capsule",true )
         {
             // Shifts the capsule start by half a unit back along the oriented X axis.
-            Vector3 glop = Vector3.Transform(new Vector3(-0.5f, 0f, 0f), orientation);
+            Vector3 capsulePos = Vector3.Transform(new Vector3(-0.5f, 0f, 0f), orientation);
 
-            Capsule capsule = new Capsule(glop,
+            Capsule capsule = new Capsule(capsulePos,
                                           orientation, radius,
                                           length);
 

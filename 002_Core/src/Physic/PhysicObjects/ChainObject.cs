@@ -107,7 +107,7 @@ namespace Core.Physic.PhysicObjects
         _links.Add(pobject);
       }
 
-      float frictionTink = 0.95f;
+      float linkFriction = 0.95f;
       for (int i = 1; i <= numLinks; ++i)
       {
         HingeJoint hinge = new HingeJoint();
@@ -116,12 +116,12 @@ namespace Core.Physic.PhysicObjects
         if (i == 1)
         {
           hinge.Initialise(_links[i - 1].Body, _links[i].Body, Vector3.Backward, new Vector3(0, -widthLink, 0),
-            0.01f, 1.0f, 1.0f, 0.1f, 0.0f, false, 1.0f, frictionTink);
+            0.01f, 1.0f, 1.0f, 0.1f, 0.0f, false, 1.0f, linkFriction);
         }
         else
         {
           hinge.Initialise(_links[i - 1].Body, _links[i].Body, Vector3.Backward, new Vector3(0, -widthLink, 0),
-            0.1f, 1.0f, 1.0f, 0.1f, 0.0f, true, frictionTink, frictionTink);
+            0.1f, 1.0f, 1.0f, 0.1f, 0.0f, true, linkFriction, linkFriction);
         }
 
         if (bDropped)

@@ -48,9 +48,9 @@ namespace Core.Physic.PhysicObjects
             // The inertia is set by hand after SetMass and replaces what SetMass computed; h is
             // half the straight segment, and mass*h*h is a parallel-axis term.
             float inertiaX = 0.5f * mass * radius * radius + mass * h * h;
-            float inertia_yx = 0.25f * mass * radius * radius + (1.0f / 12.0f) * mass * length * length + mass * h * h;
-            float inertia_zy = inertia_yx;
-            body.SetBodyInertia(inertiaX, inertia_yx, inertia_zy);
+            float inertiaY = 0.25f * mass * radius * radius + (1.0f / 12.0f) * mass * length * length + mass * h * h;
+            float inertiaZ = inertiaY;
+            body.SetBodyInertia(inertiaX, inertiaY, inertiaZ);
 
             // Turned 90° about X so that the cylinder stands upright, then by the given orientation.
             body.MoveTo(position, Matrix.CreateRotationX(MathHelper.PiOver2) * orientation);

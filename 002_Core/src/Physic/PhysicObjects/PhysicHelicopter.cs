@@ -105,9 +105,9 @@ namespace Core.Physic.PhysicObjects
 
         public HelicopterController CreateController(HelicopterMovements _physicController)
         {
-            HelicopterController ret = new HelicopterController(this, _physicController);
-            PhysicManager.Instance.PhysicSystem.AddController(ret);
-            return ret;
+            HelicopterController controller = new HelicopterController(this, _physicController);
+            PhysicManager.Instance.PhysicSystem.AddController(controller);
+            return controller;
         }
 
         public override bool ActiveCollision

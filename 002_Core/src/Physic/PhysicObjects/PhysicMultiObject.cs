@@ -51,43 +51,43 @@ namespace Core.Physic.PhysicObjects
             Vector3 scale = new Vector3(1, 1, 1);
             float length = 0, radius = 0, size = 0;
             int i = 0;
-            foreach (PhysicPrimitiveAsset box in primitives.Volumes)
+            foreach (PhysicPrimitiveAsset prim in primitives.Volumes)
             {
 
-                Vector3 material = box.MaterialParams;
-                material.X = MathHelper.Clamp(box.MaterialParams.X, 0, 1.0f);
-                material.Y = MathHelper.Clamp(box.MaterialParams.Y, 0, 1.0f);
-                material.Z = MathHelper.Clamp(box.MaterialParams.Z, 0, 1.0f);
+                Vector3 material = prim.MaterialParams;
+                material.X = MathHelper.Clamp(prim.MaterialParams.X, 0, 1.0f);
+                material.Y = MathHelper.Clamp(prim.MaterialParams.Y, 0, 1.0f);
+                material.Z = MathHelper.Clamp(prim.MaterialParams.Z, 0, 1.0f);
                 // The elasticity component is forced to zero after clamping, so the asset's first
                 // material value never takes effect.
                 material.X = 0;
-                switch (box.Type)
+                switch (prim.Type)
                 {
                 case PhysicPrimitiveAsset.Primitive.Box:
-                    box.GetBox(out local, out scale);
+                    prim.GetBox(out local, out scale);
                     offset = local.Translation;
                     local.Translation = Vector3.Zero;
-                    AddBox(local, offset, scale, material,box.Name);
+                    AddBox(local, offset, scale, material,prim.Name);
                     break;
                 case PhysicPrimitiveAsset.Primitive.Capsule:
-                    box.GetCapsule(out local, out length, out radius);
+                    prim.GetCapsule(out local, out length, out radius);
                     offset = local.Translation;
                     local.Translation = Vector3.Zero;
                     // Capsule radius and length are scaled to 70% of the asset values, e.g. a
                     // radius of 1.0 becomes 0.7.
-                    AddCapsule(local, offset, radius * 0.7f, length * 0.7f, material,box.Name);
+                    AddCapsule(local, offset, radius * 0.7f, length * 0.7f, material,prim.Name);
                     break;
                 case PhysicPrimitiveAsset.Primitive.Sphere:
-                    box.GetSphere(out local, out size);
+                    prim.GetSphere(out local, out size);
                     offset = local.Translation;
                     local.Translation = Vector3.Zero;
-                    AddSphere(local, offset, size, material,box.Name);
+                    AddSphere(local, offset, size, material,prim.Name);
                     break;
                 case PhysicPrimitiveAsset.Primitive.Cylinder:
-                    box.GetCylinder(out local, out radius, out length);
+                    prim.GetCylinder(out local, out length, out radius);
                     offset = local.Translation;
                     local.Translation = Vector3.Zero;
-                    AddCylinder(local, offset, length, radius, material,box.Name);
+                    AddCylinder(local, offset, radius, length, material,prim.Name);
                     break;
                 }
                 i++;

@@ -46,19 +46,18 @@ namespace Core.Physic.PhysicObjects
             Body.ExternalData = this; // делаем контекст физического тела
             
             PhysicFloorAssetList list = physicInfo.Floors;
-            int count = list.Count;
             // The ship's deck: its first floor.
-            if (count > 0)
+            if (list.Count > 0)
                 _floor = list[0];
             Skin.callbackFn += new CollisionCallbackFn(OnCollision);
         }
  
         public ShipController CreateController(ShipMovements _sensor)
         {
-            ShipController tmp = new ShipController(this, _sensor);
+            ShipController controller = new ShipController(this, _sensor);
             // The controller only acts once it is registered with the physics system.
-            PhysicManager.Instance.PhysicSystem.AddController(tmp);
-            return tmp;
+            PhysicManager.Instance.PhysicSystem.AddController(controller);
+            return controller;
         }
 
         #endregion
@@ -124,7 +123,7 @@ namespace Core.Physic.PhysicObjects
             // JigLibX calls this for each candidate contact; returning false drops it. Only a pair
             // where both skins are the same object is dropped, so the ship never collides with
             // itself.
-            if ((object)skin0 != (object)skin1) return true;
+            if (skin0 != skin1) return true;
             return false;
         }
         #endregion

@@ -89,7 +89,7 @@ namespace Core.Physic.PhysicObjects
         {
           // Vertex count before this part is appended; each part's local indices are shifted by it
           // so they point into the shared vertex list.
-          int i = vertices.Count;
+          int vertexBase = vertices.Count;
           Vector3[] finalVertices = new Vector3[part.NumVertices];
           // The position is the first element of each vertex, one vertex stride apart.
           int stride = part.VertexBuffer.VertexDeclaration.VertexStride;
@@ -122,9 +122,9 @@ namespace Core.Physic.PhysicObjects
           {
             // Indices are written in reverse order, which flips each triangle's winding for the
             // collision mesh. For example, a source triangle (a, b, c) is stored as (c, b, a).
-            totIndices[n].I0 = unpackedIndices[n * 3 + 2] + i;
-            totIndices[n].I1 = unpackedIndices[n * 3 + 1] + i;
-            totIndices[n].I2 = unpackedIndices[n * 3 + 0] + i;
+            totIndices[n].I0 = unpackedIndices[n * 3 + 2] + vertexBase;
+            totIndices[n].I1 = unpackedIndices[n * 3 + 1] + vertexBase;
+            totIndices[n].I2 = unpackedIndices[n * 3 + 0] + vertexBase;
           }
 
           indices.AddRange(totIndices);
@@ -139,12 +139,10 @@ namespace Core.Physic.PhysicObjects
     {
       // The asset's indices are used as stored, so they must already refer to the asset's own
       // vertex list.
-      Matrix xform = orientation;
 
       foreach (Vector3 vertex in smesh.VertexList)
       {
-        Vector3 vp = Vector3.Transform(vertex, xform);
-        vertices.Add(vp);
+        vertices.Add(Vector3.Transform(vertex, orientation));
       }
 
       foreach (TriangleVertexIndicesAsset triangleVertexIndices in smesh.IndexList)
