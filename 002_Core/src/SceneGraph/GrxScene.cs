@@ -19,8 +19,7 @@ namespace Core.SceneGraph {
     /// </summary>
     public class GrxScene : DrawableGameComponent {
         /// <summary>
-        /// Safe-frame margins in pixels. SafeHeightHigh is also passed to the Camera constructor as
-        /// its first argument.
+        /// Safe-frame margins in pixels.
         /// </summary>
         private const float SafeWidth = 96, SafeHeightLow = 56, SafeHeightHigh = 40;
 
@@ -92,7 +91,7 @@ namespace Core.SceneGraph {
             // The aspect ratio is taken from the viewport, and the float cast avoids integer
             // division (1280/720 gives 1.777 instead of 1). Near is 1 and far is 1300 until Far is
             // set.
-            m_camera = new Camera(SafeHeightHigh, device.Viewport.Width / (float)device.Viewport.Height, 1, 1300);
+            m_camera = new Camera(40, device.Viewport.Width / (float)device.Viewport.Height, 1, 1300);
             m_camera.World = Matrix.Identity;
 
             // Quadtree con los datos iniciales de la escena
@@ -745,9 +744,7 @@ namespace Core.SceneGraph {
             inverseWorldViewProjection = Matrix.Transpose(inverseWorldViewProjection);
 
             planeCoefficients = Vector4.Transform(planeCoefficients, inverseWorldViewProjection);
-            Plane finalPlane = new Plane(planeCoefficients);
-
-            return finalPlane;
+            return new Plane(planeCoefficients);
         }
         #endregion
 

@@ -90,25 +90,25 @@ namespace Core.SceneGraph
                 for (int x = 0; x < _assetMap.GroupZones.Count; x++)
                 {
                     // Instancias de meshes en el mapa
-                    foreach(Nemesis.AssetMap2.Instance u in _assetMap.GroupZones[x].Instances)
+                    foreach(Nemesis.AssetMap2.Instance mapInstance in _assetMap.GroupZones[x].Instances)
                     {
                         instanceLoaded ++;
 
                         if(instanceLoaded == iStep)
                         {
-                            InstanceXNAModel instance = Grx.Engine.CreateInstanceModel(u.Name, FlagsObject.Visible | FlagsObject.Standar | FlagsObject.Static);
+                            InstanceXNAModel instance = Grx.Engine.CreateInstanceModel(mapInstance.Name, FlagsObject.Visible | FlagsObject.Standar | FlagsObject.Static);
 
-                            instance.SetXForm(u.XForm);
-                            instance.SetScale(ref u.Scale);
+                            instance.SetXForm(mapInstance.XForm);
+                            instance.SetScale(ref mapInstance.Scale);
                             instance.UpdateWorld();
 
                             // Add Keys Light.
-                            if (u.Lights.Count > 0)
+                            if (mapInstance.Lights.Count > 0)
                             {
                                 int seccion = 0;
                                 // Each int[] applies to the section with the same index, from the
                                 // first light entry only.
-                                foreach (int[] secval in u.Lights[0].LightsIndexSection)
+                                foreach (int[] secval in mapInstance.Lights[0].LightsIndexSection)
                                 {
                                     instance.SetLightAffect(seccion, secval);
                                     seccion++;
@@ -116,7 +116,7 @@ namespace Core.SceneGraph
                             }
 
                             // Lowercased so name matching ignores case.
-                            string name = u.Name.ToLower();
+                            string name = mapInstance.Name.ToLower();
 
                             // Fondos.
                             if (name.Contains("fondo"))
@@ -154,9 +154,9 @@ namespace Core.SceneGraph
 
                 bRet = (instanceLoaded == iStep);
             }
-            catch (Exception ß)
+            catch (Exception ex)
             {
-                Console.WriteLine(ß.Message);
+                Console.WriteLine(ex.Message);
             }
 
             return bRet;

@@ -62,8 +62,7 @@ namespace Core.Threading
         {
             if (bSyncrhonous == true)
             {
-                Model model = _ThreadContentManager.Load<Model>(path);
-                return model;
+                return _ThreadContentManager.Load<Model>(path);
             }
 
             SetNewRequest(ResourceType.Model, path, bSyncrhonous);
@@ -75,8 +74,7 @@ namespace Core.Threading
         {
             if (bSyncrhonous == true)
             {
-                AnimAsset animAsset = _ThreadContentManager.Load<AnimAsset>(path);
-                return animAsset;
+                return _ThreadContentManager.Load<AnimAsset>(path);
             }
 
             SetNewRequest(ResourceType.Animation, path, bSyncrhonous);
@@ -88,8 +86,7 @@ namespace Core.Threading
         {
             if (bSyncrhonous == true)
             {
-                Texture2D texture2D = _ThreadContentManager.Load<Texture2D>(path);
-                return texture2D;
+                return _ThreadContentManager.Load<Texture2D>(path);
             }
 
             SetNewRequest(ResourceType.Texture2D, path, bSyncrhonous);
@@ -101,8 +98,7 @@ namespace Core.Threading
         {
             if (bSyncrhonous == true)
             {
-                AssetMap2 map = _ThreadContentManager.Load<AssetMap2>(path);
-                return map;
+                return _ThreadContentManager.Load<AssetMap2>(path);
             }
 
             SetNewRequest(ResourceType.Map, path, bSyncrhonous);

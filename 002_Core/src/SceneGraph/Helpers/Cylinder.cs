@@ -32,7 +32,7 @@ namespace Core.SceneGraph.Helpers
             // polygon vertices
             for (int i = 0; i < segments * 2; i += 2)
             {
-                Vector3 pos = new Vector3((float)Math.Sin((float)theta) * radius, 0f, (float)Math.Cos((float)theta) * radius);
+                Vector3 pos = new Vector3((float)Math.Sin(theta) * radius, 0f, (float)Math.Cos(theta) * radius);
                 verts[i].Pos = Vector3.Transform(pos, xform);
                 verts[i].Normal = Vector3.TransformNormal(pos, xform);
                 verts[i].Normal.Normalize();
@@ -82,7 +82,7 @@ namespace Core.SceneGraph.Helpers
             // external quad
             for (ushort i = 0; i < maxVertex; i += 2)
             {
-                indices[idx++] = (ushort)(i);
+                indices[idx++] = i;
                 indices[idx++] = (ushort)(i + 1);
                 indices[idx++] = (ushort)((i + 2) % maxVertex);
                 indices[idx++] = (ushort)(i + 1);
@@ -96,7 +96,7 @@ namespace Core.SceneGraph.Helpers
             {
                 indices[idx++] = 1;
                 indices[idx++] = (ushort)((k + 2) % maxVertex);
-                indices[idx++] = (ushort)(k);
+                indices[idx++] = k;
 
                 k += 2;
             }

@@ -32,15 +32,15 @@ namespace Core.SceneGraph.Helpers
         /// </summary>
         private static VertexTypePositionUnlightVertex MakeNormal(VertexTypePositionUnlightVertex v)
         {
-            VertexTypePositionUnlightVertex normal = new VertexTypePositionUnlightVertex();
-            normal = v;
+            VertexTypePositionUnlightVertex result = new VertexTypePositionUnlightVertex();
+            result = v;
 
             Vector3 nn = v.Pos;
             nn.Normalize();
-            normal.Normal.X = nn.X;
-            normal.Normal.Y = nn.Y;
-            normal.Normal.Z = nn.Z;
-            return normal;
+            result.Normal.X = nn.X;
+            result.Normal.Y = nn.Y;
+            result.Normal.Z = nn.Z;
+            return result;
         }
 
         /// <summary>
@@ -59,30 +59,30 @@ namespace Core.SceneGraph.Helpers
         /// </summary>
         internal VertexTypePositionUnlightVertex[] CreateSphereVertex_PNT(Matrix t44)
         {
-            VertexTypePositionUnlightVertex[] array = null;
+            VertexTypePositionUnlightVertex[] vertices = null;
             if (m_nsegs > 1)
             {
-                int num = 4 * m_nsegs * m_nsegs + 2;
-                array = new VertexTypePositionUnlightVertex[num];
+                int numVertices = 4 * m_nsegs * m_nsegs + 2;
+                vertices = new VertexTypePositionUnlightVertex[numVertices];
 
                 // Layout: top pole at 0 and bottom pole at 1. Then each non-equator vertex is
                 // stored as an interleaved pair, upper at 2k and its Y-mirror at 2k+1. The equator
                 // ring comes last and is not doubled.
                 int pos = 0;
-                array[pos].Pos.X = 0;
-                array[pos].Pos.Y = 0.5f;
-                array[pos].Pos.Z = 0;
-                array[pos] = MakeNormal(array[pos]);
-                array[pos].Pos = Vector3.Transform(array[pos].Pos, t44);
-                MakeSphereTextureCoor(array[pos].Normal, ref array[pos].UV);
+                vertices[pos].Pos.X = 0;
+                vertices[pos].Pos.Y = 0.5f;
+                vertices[pos].Pos.Z = 0;
+                vertices[pos] = MakeNormal(vertices[pos]);
+                vertices[pos].Pos = Vector3.Transform(vertices[pos].Pos, t44);
+                MakeSphereTextureCoor(vertices[pos].Normal, ref vertices[pos].UV);
                 pos++;
 
-                array[pos].Pos.X = 0;
-                array[pos].Pos.Y = -0.5f;
-                array[pos].Pos.Z = 0;
-                array[pos] = MakeNormal(array[pos]);
-                array[pos].Pos = Vector3.Transform(array[pos].Pos, t44);
-                MakeSphereTextureCoor(array[pos].Normal, ref array[pos].UV);
+                vertices[pos].Pos.X = 0;
+                vertices[pos].Pos.Y = -0.5f;
+                vertices[pos].Pos.Z = 0;
+                vertices[pos] = MakeNormal(vertices[pos]);
+                vertices[pos].Pos = Vector3.Transform(vertices[pos].Pos, t44);
+                MakeSphereTextureCoor(vertices[pos].Normal, ref vertices[pos].UV);
                 pos++;
 
                 for (int i = 1; i < m_nsegs; i++)
@@ -101,24 +101,24 @@ namespace Core.SceneGraph.Helpers
                         float s = (float)Math.Sin(angle);
                         float c = (float)Math.Cos(angle);
                         float x = z * c;
-                        float xn = y;
+                        float yn = y;
                         float zn = z * s;
-                        array[pos].Pos.X = x;
-                        array[pos].Pos.Y = xn;
-                        array[pos].Pos.Z = zn;
-                        array[pos] = MakeNormal(array[pos]);
-                        array[pos].Pos = Vector3.Transform(array[pos].Pos, t44);
+                        vertices[pos].Pos.X = x;
+                        vertices[pos].Pos.Y = yn;
+                        vertices[pos].Pos.Z = zn;
+                        vertices[pos] = MakeNormal(vertices[pos]);
+                        vertices[pos].Pos = Vector3.Transform(vertices[pos].Pos, t44);
                        
-                        MakeSphereTextureCoor(array[pos].Normal, ref array[pos].UV);
+                        MakeSphereTextureCoor(vertices[pos].Normal, ref vertices[pos].UV);
                         pos++;
 
-                        array[pos].Pos.X = x;
-                        array[pos].Pos.Y = -xn;
-                        array[pos].Pos.Z = zn;
-                        array[pos] = MakeNormal(array[pos]);
-                        array[pos].Pos = Vector3.Transform(array[pos].Pos, t44);
+                        vertices[pos].Pos.X = x;
+                        vertices[pos].Pos.Y = -yn;
+                        vertices[pos].Pos.Z = zn;
+                        vertices[pos] = MakeNormal(vertices[pos]);
+                        vertices[pos].Pos = Vector3.Transform(vertices[pos].Pos, t44);
 
-                        MakeSphereTextureCoor(array[pos].Normal, ref array[pos].UV);
+                        MakeSphereTextureCoor(vertices[pos].Normal, ref vertices[pos].UV);
                         pos++;
                     }
                 }
@@ -130,18 +130,18 @@ namespace Core.SceneGraph.Helpers
 			        float y = (float)Math.Cos(angle);
 			        float x = 0.5f*y;
 			        float zn = 0.5f*z;
-                    array[pos].Pos.X = x;
-                    array[pos].Pos.Y = 0;
-                    array[pos].Pos.Z = zn;
-                    array[pos] = MakeNormal(array[pos]);
-                    array[pos].Pos = Vector3.Transform(array[pos].Pos, t44);
-                    MakeSphereTextureCoor(array[pos].Normal, ref array[pos].UV);
+                    vertices[pos].Pos.X = x;
+                    vertices[pos].Pos.Y = 0;
+                    vertices[pos].Pos.Z = zn;
+                    vertices[pos] = MakeNormal(vertices[pos]);
+                    vertices[pos].Pos = Vector3.Transform(vertices[pos].Pos, t44);
+                    MakeSphereTextureCoor(vertices[pos].Normal, ref vertices[pos].UV);
                     pos++;
                 }
 
 
             }
-            return array;
+            return vertices;
         }
         internal ushort[] CreateSphereIndices_PNT()
         {

@@ -31,8 +31,8 @@ namespace Core.SceneGraph.Helpers
             float tu = 1.0f;
             float tv = 0.0f;
 
-            float du = (1.0f / (float)m_xdiv) * tilex;
-            float dv = (1.0f / (float)m_zdiv) * tiley;
+            float du = (1.0f / m_xdiv) * tilex;
+            float dv = (1.0f / m_zdiv) * tiley;
 
             int n = 0;
             for (int z = 0; z <= m_zdiv; z++)
@@ -77,7 +77,7 @@ namespace Core.SceneGraph.Helpers
             {
                 for (int x = 0; x < m_xdiv; x++)
                 {
-                    Indices[i++] = (ushort)(n);
+                    Indices[i++] = n;
                     Indices[i++] = (ushort)(n + 1);
                     Indices[i++] = (ushort)(n + w);
 

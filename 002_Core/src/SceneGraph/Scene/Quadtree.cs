@@ -51,8 +51,7 @@ namespace Core.SceneGraph.Scene
 			data.GetPosition( out spos );
 			// Only X and Z of the position are passed, so the tree works on the ground plane and Y
 			// is ignored.
-			QuadtreeNode nNode = m_root.Insert( data, +spos.X, +spos.Z );
-			return nNode;
+			return m_root.Insert( data, +spos.X, +spos.Z );
 		}
 		
 		
@@ -66,7 +65,7 @@ namespace Core.SceneGraph.Scene
 			// An instance that was never inserted has no node and gives false without any search.
 			if ( data.MySceneNode!=null )
 			{
-				QuadtreeNode node = data.MySceneNode as QuadtreeNode;
+				QuadtreeNode node = data.MySceneNode;
 			
 				if ( node.Remove( data ) )
 				{
